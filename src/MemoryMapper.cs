@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 
@@ -72,7 +73,7 @@ public class MemoryMapper
             {
                 // The struct goes at a byte offset equal to the slot index, so Read must be called
                 // with the same index to find it.
-                accessor.Write(index, ref t);
+                Marshal.StructureToPtr(t, accessor.SafeMemoryMappedViewHandle.DangerousGetHandle() + index, false);
             }
         }
         finally
@@ -90,7 +91,7 @@ public class MemoryMapper
             mutexs[index].WaitOne();
             using (MemoryMappedViewAccessor accessor = memoryMappers[index].CreateViewAccessor())
             {
-                accessor.Read(index, out t);
+                t = Marshal.PtrToStructure<T>(accessor.SafeMemoryMappedViewHandle.DangerousGetHandle() + index);
                 return t;
             }
         }

@@ -110,7 +110,7 @@ public class PanelActionMediator : Mediator
                 string name = ActionManager.clipTransName[tex.name];
                 toggle.GetComponentInChildren<InputField>().text = name;
                 toggle.GetComponentInChildren<InputField>().interactable = false;
-                toggle.GetComponent<UIExpansion.PropogateDrag>().scrollView = View.scrollView;
+                toggle.GetComponent<AppMain.UIExpansion.PropogateDrag>().scrollView = View.scrollView;
 
                 EventListener.Get(toggle.gameObject).onLeftClick = delegate (PointerEventData e)
                 {

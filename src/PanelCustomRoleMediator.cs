@@ -115,9 +115,9 @@ public class PanelCustomRoleMediator : PureMVC.Patterns.Mediator
                 // The left click sets selId as well, so the delete and edit actions target the
                 // clicked tile.
                 CustomRoleData.selId = newToggle.name;
-                CdMsg.ProcessSender.Instance.DoProcessCall(new CdMsg.FunCall(){
+                CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall(){
                            Namespace = "AppMain", className = "RoleManager", MethodName = "ActiveCustom",
-                           parameters = new CdMsg.FunParam[]{new CdMsg.FunParam(){StringValue = newToggle.name}}});
+                           parameters = new FunParam[]{new FunParam(){StringValue = newToggle.name}}});
                 SetSelected(newToggle.name);
                 newToggle.GetComponent<Toggle>().isOn = true;
             };
@@ -195,9 +195,9 @@ public class PanelCustomRoleMediator : PureMVC.Patterns.Mediator
     /// </summary>
     public void Onclick_Edit_2()
     {
-        CdMsg.ProcessSender.Instance.DoProcessCall(new CdMsg.FunCall(){
+        CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall(){
                            Namespace = "AppMain", className = "RoleManager", MethodName = "ActiveCustom",
-                           parameters = new CdMsg.FunParam[]{new CdMsg.FunParam(){StringValue = CustomRoleData.selId}}});
+                           parameters = new FunParam[]{new FunParam(){StringValue = CustomRoleData.selId}}});
         SetSelected(CustomRoleData.selId);
         messageBox_manager.Close();
         SendNotification("set_left", (int)LeftButtonEvent.RoleFaceFrame);

@@ -36,7 +36,7 @@ public class PanelExpMappingMediator : Mediator
                 }
                 else
                 {
-                    Facade.Instance.SendNotification("set_left", 1);
+                    Facade.SendNotification("set_left", 1);
                     View.OnBtnExitClick(true);
                 }
             }

@@ -90,7 +90,7 @@ public class PanelHotKeyView : MonoBehaviour
                                     MethodName = "ActiveHotKey",
                                     parameters = new FunParam[] { new FunParam { IntValue = btnHotKey.transform.GetSiblingIndex().ToString() } }
                                 };
-                                var task = CdMsg.ProcessSender.Instance.DoProcessCall(call);
+                                CdMsg.ProcessSender.Instance.DoProcessCall(call);
                             };
                             btnHotKey.GetComponentInChildren<Text>().text = $"{HotKeyData.data.mainKey}+{AppMain.HotKeyData.data.models[i].keycode.ToUpper()}";
                             if (tex)
@@ -113,7 +113,7 @@ public class PanelHotKeyView : MonoBehaviour
                                 MethodName = "ActiveHotKey",
                                 parameters = new FunParam[] { new FunParam { IntValue = (btnHotKeySetting.transform.GetSiblingIndex() - 1).ToString() } }
                             };
-                            var task = CdMsg.ProcessSender.Instance.DoProcessCall(call);
+                            CdMsg.ProcessSender.Instance.DoProcessCall(call);
                         };
 
                         btnHotKeySetting.GetComponentInChildren<Text>().text = m.name;

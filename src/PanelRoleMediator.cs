@@ -51,7 +51,7 @@ public class PanelRoleMediator : Mediator
         // roleType must be 0 to 3.
         if (cache == null || cache.roleType < 0 || cache.roleType > 3 || string.IsNullOrEmpty(cache.roleIndex))
         {
-            var task = CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall
+            CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall
             {
                 Namespace = "AppMain",
                 className = "RoleManager",

@@ -254,7 +254,7 @@ public class PanelSceneMediator : Mediator
     /// </summary>
     public void LoadToggles()
     {
-        RoleType role = AppMain.AppMain.GetInstance().roleType;
+        var role = AppMain.AppMain.GetInstance().roleType;
         View.RemoveTogglesInPanelCustom();
         for (int i = 0; i < SceneData.data.scenes.Count; i++)
         {

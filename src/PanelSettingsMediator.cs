@@ -24,7 +24,7 @@ public class PanelSettingsMediator : Mediator
             bool state = (bool)notification.Body;
             View.gameObject.SetActive(state);
      
-            Facade.Instance.SendNotification("mask_window", state);
+            Facade.SendNotification("mask_window", state);
         }
     }
 

@@ -144,7 +144,7 @@ public class live2Ddrive : MonoBehaviour
         string readyToDo = "";
         if (expExpand.expIndex.Count == 1)
         {
-            if (expExpand.type == AppMain.ExpressionType.expressions)
+            if (expExpand.type == AppMain.ExpType.Normal)
             {
                 readyToDo = string.Format(expExpand.cal, info.expressions[expExpand.expIndex[0]]);
             }
@@ -155,7 +155,7 @@ public class live2Ddrive : MonoBehaviour
         }
         else if (expExpand.expIndex.Count == 2)
         {
-            if (expExpand.type == AppMain.ExpressionType.expressions)
+            if (expExpand.type == AppMain.ExpType.Normal)
             {
                 readyToDo = string.Format(expExpand.cal, info.expressions[expExpand.expIndex[0]], info.expressions[expExpand.expIndex[1]]);
             }
@@ -166,7 +166,7 @@ public class live2Ddrive : MonoBehaviour
         }
         else if (expExpand.expIndex.Count == 3)
         {
-            if (expExpand.type == AppMain.ExpressionType.expressions)
+            if (expExpand.type == AppMain.ExpType.Normal)
             {
                 readyToDo = string.Format(expExpand.cal, info.expressions[expExpand.expIndex[0]], info.expressions[expExpand.expIndex[1]], info.expressions[expExpand.expIndex[2]]);
             }
@@ -177,7 +177,7 @@ public class live2Ddrive : MonoBehaviour
         }
         else if (expExpand.expIndex.Count == 4)
         {
-            if (expExpand.type == AppMain.ExpressionType.expressions)
+            if (expExpand.type == AppMain.ExpType.Normal)
             {
                 readyToDo = string.Format(expExpand.cal, info.expressions[expExpand.expIndex[0]], info.expressions[expExpand.expIndex[1]], info.expressions[expExpand.expIndex[2]], info.expressions[expExpand.expIndex[3]]);
             }

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Animations;
 using UnityEngine.Playables;
-using AppManager;
+using static AppManager;
 using LitJson;
 using UnityEngine.Audio;
 using Newtonsoft.Json;

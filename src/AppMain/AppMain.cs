@@ -6,7 +6,6 @@ using BI;
 using CdMsg;
 using Login;
 using Newtonsoft.Json;
-using Process;
 using PureMVC.Patterns;
 using UnityEngine;
 using static WindowsTools;

@@ -65,7 +65,7 @@ namespace AppMain
             {
                 // Only VRM mapping creates a reference model, so only this branch destroys it. The
                 // Live2D branch only clears the flag.
-                Destroy(dfuRole);
+                GameObject.Destroy(dfuRole);
                 roleCurrent.GetComponent<vrmDrive>().isMapping = false;
                 ViewInteractive.GetInstance().ExitMappingMode();
             }
@@ -86,7 +86,7 @@ namespace AppMain
             {
                 RoleManager.InitRoles();
             }
-            dfuRole = Instantiate(RoleManager.defaultRoles[0]) as GameObject;
+            dfuRole = GameObject.Instantiate(RoleManager.defaultRoles[0]) as GameObject;
             if (dfuRole != null)
             {
                 // Offset 0.7 on x and scaled to 0.9, so it stands beside the user's avatar at

@@ -1,4 +1,4 @@
-using HttpHelper;
+using static HttpHelper;
 using System.IO;
 using System.Threading;
 using UnityEngine;

@@ -1,0 +1,42 @@
+#!/usr/bin/env bash
+# Installs what the program needs on Debian (run as root): Mono and its libraries, gcc for the native
+# stand-ins, libassimp for the model loader, and for the service stand-in a local certificate authority
+# (trusted by the system and by Mono) and the services' host names mapped to this machine.
+set -euo pipefail
+cd "$(dirname "$0")"
+export DEBIAN_FRONTEND=noninteractive
+need=""
+for p in mono-complete libgdiplus libassimp-dev gcc python3 openssl ca-certificates; do
+  dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
+done
+if [ -n "$need" ]; then
+  apt-get update -qq
+  apt-get install -y -qq $need >/dev/null
+fi
+
+# Host names of the services the scripts call; the service stand-in answers them on this machine.
+HOSTS="ai-api.example staging-api.example api.update.example test.update.example log.example
+ component.example id-app.staging.portal.example id.app.portal.example scan.portal.example
+ www.portal.example livetool.example"
+for h in $HOSTS; do
+  grep -qE "^127\.0\.0\.1[[:space:]]+$h\$" /etc/hosts || echo "127.0.0.1 $h" >> /etc/hosts
+done
+
+# Local certificate authority and the stand-in's certificate for those names.
+certs=stubs/servers/certs
+mkdir -p "$certs"
+if [ ! -f "$certs/ca.pem" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Local stand-in CA" \
+    -keyout "$certs/ca.key" -out "$certs/ca.pem" 2>/dev/null
+fi
+if [ ! -f "$certs/server.pem" ]; then
+  san=$(for h in $HOSTS; do printf 'DNS:%s,' "$h"; done)
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$certs/server.key" -out "$certs/server.csr" 2>/dev/null
+  printf 'subjectAltName=%sDNS:localhost,IP:127.0.0.1\n' "$san" > "$certs/ext.cnf"
+  openssl x509 -req -in "$certs/server.csr" -CA "$certs/ca.pem" -CAkey "$certs/ca.key" -CAcreateserial \
+    -days 3650 -extfile "$certs/ext.cnf" -out "$certs/server.pem" 2>/dev/null
+fi
+cp "$certs/ca.pem" /usr/local/share/ca-certificates/game-standin-ca.crt
+update-ca-certificates >/dev/null 2>&1
+cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1 || true
+echo "install: done"

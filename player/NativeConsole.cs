@@ -1,0 +1,106 @@
+// The console's way into the operating system's stand-ins (stubs/native): key events for the
+// keyboard hooks and key state of user32 (and the engine's Input), the left button's drags for the
+// window moving of user32, and the answers of the file and folder dialogs.
+using System;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+static class NativeConsole
+{
+    [DllImport("user32.dll")]
+    static extern int stub_key(int vk, int down);
+    [DllImport("user32.dll")]
+    static extern void stub_mouse(int dx, int dy, int down);
+    [DllImport("user32.dll")]
+    static extern void stub_pick(string path);
+
+    /// <summary>KEY with MODIFIERS held: modifiers go down, the key goes down and up, modifiers go up.
+    /// Names are the engine's KeyCode names or "Ctrl", "Shift", "Alt", "Enter", "Esc", "0".."9", "Up"...</summary>
+    public static void Key(string key, string[] modifiers)
+    {
+        foreach (string m in modifiers)
+            Send(m, true);
+        Send(key, true);
+        Send(key, false);
+        for (int i = modifiers.Length - 1; i >= 0; i--)
+            Send(modifiers[i], false);
+    }
+
+    /// <summary>The OS side of the console's "mouse" command: with BUTTON 0 the left button goes down,
+    /// the cursor moves by (dx, dy) (engine pixels, y up) and the button goes up; otherwise it only moves.</summary>
+    public static void Mouse(int button, float dx, float dy)
+    {
+        if (button == 0)
+            stub_mouse(0, 0, 1);
+        stub_mouse((int)dx, -(int)dy, button == 0 ? 1 : 0);
+        if (button == 0)
+            stub_mouse(0, 0, 0);
+    }
+
+    /// <summary>Queues the answer of the next file or folder dialog.</summary>
+    public static void Pick(string path) => stub_pick(path);
+
+    static void Send(string name, bool down)
+    {
+        KeyCode code = ToKeyCode(name);
+        int vk = ToVk(code);
+        if (vk == 0)
+            throw new ArgumentException("unknown key: " + name);
+        Input.SetKey(code, down);
+        stub_key(vk, down ? 1 : 0);
+    }
+
+    static KeyCode ToKeyCode(string name)
+    {
+        switch (name.ToLowerInvariant())
+        {
+            case "ctrl": case "control": return KeyCode.LeftControl;
+            case "shift": return KeyCode.LeftShift;
+            case "alt": return KeyCode.LeftAlt;
+            case "enter": return KeyCode.Return;
+            case "esc": return KeyCode.Escape;
+            case "up": return KeyCode.UpArrow;
+            case "down": return KeyCode.DownArrow;
+            case "left": return KeyCode.LeftArrow;
+            case "right": return KeyCode.RightArrow;
+        }
+        if (name.Length == 1 && char.IsDigit(name[0]))
+            return KeyCode.Alpha0 + (name[0] - '0');
+        return Enum.TryParse(name, true, out KeyCode code) && Enum.IsDefined(typeof(KeyCode), code) ? code : KeyCode.None;
+    }
+
+    /// <summary>The Windows virtual-key code of a key (left-hand modifiers, as a low-level hook reports them).</summary>
+    static int ToVk(KeyCode c)
+    {
+        int k = (int)c;
+        if (c >= KeyCode.A && c <= KeyCode.Z) return 0x41 + k - (int)KeyCode.A;
+        if (c >= KeyCode.Alpha0 && c <= KeyCode.Alpha9) return 0x30 + k - (int)KeyCode.Alpha0;
+        if (c >= KeyCode.F1 && c <= KeyCode.F12) return 0x70 + k - (int)KeyCode.F1;
+        if (c >= KeyCode.Keypad0 && c <= KeyCode.Keypad9) return 0x60 + k - (int)KeyCode.Keypad0;
+        switch (c)
+        {
+            case KeyCode.Backspace: return 0x08;
+            case KeyCode.Tab: return 0x09;
+            case KeyCode.Return: return 0x0D;
+            case KeyCode.Escape: return 0x1B;
+            case KeyCode.Space: return 0x20;
+            case KeyCode.PageUp: return 0x21;
+            case KeyCode.PageDown: return 0x22;
+            case KeyCode.End: return 0x23;
+            case KeyCode.Home: return 0x24;
+            case KeyCode.LeftArrow: return 0x25;
+            case KeyCode.UpArrow: return 0x26;
+            case KeyCode.RightArrow: return 0x27;
+            case KeyCode.DownArrow: return 0x28;
+            case KeyCode.Insert: return 0x2D;
+            case KeyCode.Delete: return 0x2E;
+            case KeyCode.LeftShift: return 0xA0;
+            case KeyCode.RightShift: return 0xA1;
+            case KeyCode.LeftControl: return 0xA2;
+            case KeyCode.RightControl: return 0xA3;
+            case KeyCode.LeftAlt: return 0xA4;
+            case KeyCode.RightAlt: return 0xA5;
+        }
+        return 0;
+    }
+}

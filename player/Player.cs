@@ -1,0 +1,190 @@
+// The start: does the engine player's part. It builds the root objects that the program's scenes held
+// (the scenes themselves are not part of the scripts), runs the frame loop at 30 frames a second and feeds
+// the user's input from the console, one command a line (see README.md).
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+static class Player
+{
+    static readonly BlockingCollection<string> commands = new BlockingCollection<string>();
+    static int framesToRun;
+
+    static int Main(string[] args)
+    {
+        Console.OutputEncoding = new UTF8Encoding(false);
+        var reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+                commands.Add(line);
+            commands.CompleteAdding();
+        }) { IsBackground = true };
+        reader.Start();
+
+        SceneManager.sceneBuilder = index => { if (index == 1) Scenes.BuildMain(); };
+        if (args.Length > 0 && args[0] == "login")
+            Scenes.BuildLogin();
+        else
+            Scenes.BuildLoading();
+
+        var clock = Stopwatch.StartNew();
+        long frame = 0;
+        while (!EngineLoop.HasQuit)
+        {
+            if (framesToRun == 0 && commands.TryTake(out string command))
+            {
+                Console.WriteLine("> " + command);
+                string result = Commands.Run(command, ref framesToRun);
+                if (result != null)
+                    Console.WriteLine(result);
+                Console.Out.Flush();
+                continue;
+            }
+            EngineLoop.Step();
+            frame++;
+            if (framesToRun > 0 && --framesToRun == 0)
+            {
+                Console.WriteLine("ok");
+                Console.Out.Flush();
+            }
+            long wait = frame * 1000 / 30 - clock.ElapsedMilliseconds;
+            if (wait > 0)
+                Thread.Sleep((int)wait);
+            else if (wait < -1000)
+                frame = clock.ElapsedMilliseconds * 30 / 1000;
+        }
+        Console.Out.Flush();
+        return 0;
+    }
+}
+
+/// <summary>The console commands of README.md, run between frames.</summary>
+static class Commands
+{
+    public static string Run(string line, ref int framesToRun)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return "";
+        try
+        {
+            switch (words[0])
+            {
+                case "frames":
+                    framesToRun = Math.Max(1, int.Parse(words[1]));
+                    return null;
+                case "wait":
+                    framesToRun = Math.Max(1, (int)(float.Parse(words[1], CultureInfo.InvariantCulture) * 30));
+                    return null;
+                case "click":
+                case "rightclick":
+                    return Done(UserInput.Click(Find(Rest(line, 1)), words[0] == "click" ? PointerEventData.InputButton.Left : PointerEventData.InputButton.Right));
+                case "set":
+                    return Done(UserInput.Set(Find(words[1]), Rest(line, 2)));
+                case "drag":
+                    return Done(UserInput.Drag(Find(words[1]), Find(words[2])));
+                case "key":
+                    NativeConsole.Key(words[1], words.Skip(2).ToArray());
+                    return "ok";
+                case "mouse":
+                    Input.SetMouseMove(int.Parse(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture));
+                    return "ok";
+                case "wheel":
+                    Input.SetScroll(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    return "ok";
+                case "pick":
+                    NativeConsole.Pick(Rest(line, 1));
+                    return "ok";
+                case "dump":
+                    return Dump(words.Length > 1 ? Find(Rest(line, 1)) : null);
+                case "quit":
+                    Application.Quit();
+                    return "ok";
+                default:
+                    return "unknown command: " + words[0];
+            }
+        }
+        catch (Exception e)
+        {
+            return "error: " + e.Message;
+        }
+    }
+
+    static string Done(bool handled) => handled ? "ok" : "not handled";
+
+    static string Rest(string line, int skip)
+    {
+        string s = line.Trim();
+        for (int i = 0; i < skip; i++)
+        {
+            int sp = s.IndexOf(' ');
+            s = sp < 0 ? "" : s.Substring(sp + 1).TrimStart();
+        }
+        return s;
+    }
+
+    static string Plain(string name) => name.EndsWith("(Clone)") ? name.Substring(0, name.Length - 7) : name;
+
+    /// <summary>An object by its path from its root; a name matches with or without the engine's "(Clone)".</summary>
+    public static GameObject Find(string path)
+    {
+        string[] parts = path.Trim('/').Split('/');
+        Transform t = UnityEngine.Object.FindObjectsOfType<Transform>().Where(x => x.parent == null)
+            .FirstOrDefault(x => x.name == parts[0] || Plain(x.name) == parts[0]);
+        for (int i = 1; t != null && i < parts.Length; i++)
+        {
+            Transform next = null;
+            foreach (Transform c in t)
+                if (c.name == parts[i] || (next == null && Plain(c.name) == parts[i]))
+                    next = c;
+            t = next;
+        }
+        if (t == null)
+            throw new ArgumentException("no object " + path);
+        return t.gameObject;
+    }
+
+    static string Dump(GameObject root)
+    {
+        var sb = new StringBuilder();
+        if (root != null)
+            Dump(root.transform, "", sb);
+        else
+            foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(x => x.parent == null))
+                Dump(t, "", sb);
+        return sb.ToString().TrimEnd('\n');
+    }
+
+    static void Dump(Transform t, string indent, StringBuilder sb)
+    {
+        if (!t.gameObject.activeInHierarchy)
+            return;
+        sb.Append(indent).Append(Plain(t.name));
+        foreach (var c in t.GetComponents<Component>())
+        {
+            switch (c)
+            {
+                case Text x: sb.Append(" text=\"").Append(x.text).Append('"'); break;
+                case InputField x: sb.Append(" input=\"").Append(x.text).Append('"'); break;
+                case Toggle x: sb.Append(" toggle=").Append(x.isOn ? "on" : "off"); break;
+                case Slider x: sb.Append(" slider=").Append(x.value.ToString(CultureInfo.InvariantCulture)); break;
+                case Dropdown x: sb.Append(" dropdown=").Append(x.value).Append(x.options.Count > x.value && x.value >= 0 ? ":" + x.options[x.value].text : ""); break;
+                case Image x when x.sprite != null: sb.Append(" image=").Append(x.sprite.texture != null ? x.sprite.texture.width + "x" + x.sprite.texture.height : "sprite"); break;
+                case RawImage x when x.texture != null: sb.Append(" rawimage=").Append(x.texture.width).Append('x').Append(x.texture.height); break;
+                case Selectable x when !x.interactable: sb.Append(" disabled"); break;
+            }
+        }
+        sb.Append('\n');
+        foreach (Transform c in t)
+            Dump(c, indent + "  ", sb);
+    }
+}

@@ -1,0 +1,67 @@
+/* Stand-in for Windows' shell32.dll: the folder dialog (SHBrowseForFolderA, SHGetPathFromIDListA),
+ * built as libshell32.so. The dialog takes the next answer that the player queued in user32's
+ * stand-in (stub_pick); none queued, or a folder that does not exist, means the user cancelled.
+ * The item list it returns holds the folder's path and is freed with CoTaskMemFree (free). */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/stat.h>
+
+typedef struct
+{
+    void *hwndOwner, *pidlRoot;
+    char *pszDisplayName;
+    const char *lpszTitle;
+    uint32_t ulFlags;
+    void *lpfn;
+    intptr_t lParam;
+    int iImage;
+} BROWSEINFOA;
+
+/* user32's stand-in beside this library (the same copy that Mono loaded). */
+static void *u32(const char *name)
+{
+    static void *lib;
+    if (!lib)
+    {
+        Dl_info info;
+        char path[4096];
+        dladdr((void *)u32, &info);
+        strncpy(path, info.dli_fname, sizeof path - 20);
+        path[sizeof path - 20] = 0;
+        char *slash = strrchr(path, '/');
+        strcpy(slash ? slash + 1 : path, "libuser32.so");
+        lib = dlopen(path, RTLD_LAZY);
+    }
+    return lib ? dlsym(lib, name) : 0;
+}
+
+void *SHBrowseForFolderA(BROWSEINFOA *bi)
+{
+    int (*take)(char *, int) = u32("stub_take_pick");
+    char path[4096];
+    struct stat st;
+    if (!bi || !take || !take(path, 260))
+        return 0;
+    size_t n = strlen(path);
+    while (n > 1 && (path[n - 1] == '/' || path[n - 1] == '\\'))
+        path[--n] = 0;
+    if (stat(path, &st) || !S_ISDIR(st.st_mode))
+        return 0;
+    if (bi->pszDisplayName)
+    {
+        char *slash = strrchr(path, '/');
+        strcpy(bi->pszDisplayName, slash && slash[1] ? slash + 1 : path);
+    }
+    return strdup(path);
+}
+
+int SHGetPathFromIDListA(const char *pidl, char *buf)
+{
+    if (!pidl || !buf || strlen(pidl) >= 260)
+        return 0;
+    strcpy(buf, pidl);
+    return 1;
+}

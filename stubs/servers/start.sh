@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the service stand-in (server.py) in the background and returns once it listens.
+cd "$(dirname "$0")"
+[ -f certs/server.pem ] || { echo "run ./install.sh first" >&2; exit 1; }
+python3 server.py > server.log 2>&1 &
+for i in $(seq 1 50); do
+  grep -q listening server.log 2>/dev/null && { echo "service stand-in listening (pid $!)"; exit 0; }
+  kill -0 $! 2>/dev/null || break
+  sleep 0.1
+done
+cat server.log >&2; exit 1

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+/// <summary>Runs out/Game.exe as a user does: its own user data folder, console commands in, what it prints out.</summary>
+public sealed class GameProcess : IDisposable
+{
+    public static readonly string Root = FindRoot();
+    public readonly string DataDir;
+    readonly List<string> commands = new List<string>();
+
+    public GameProcess(string dataDir = null)
+    {
+        DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(DataDir);
+    }
+
+    static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln")))
+            dir = dir.Parent;
+        return dir?.FullName ?? throw new InvalidOperationException("Game.sln not found");
+    }
+
+    public GameProcess Send(params string[] lines)
+    {
+        commands.AddRange(lines);
+        return this;
+    }
+
+    /// <summary>Starts the program with the commands sent so far as its console input; waits until it ends.</summary>
+    public Output Run(string arg = "true", int timeoutSeconds = 120)
+    {
+        var psi = new ProcessStartInfo("mono", Path.Combine(Root, "out", "Game.exe") + (arg == null ? "" : " " + arg))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+            StandardOutputEncoding = Encoding.UTF8,
+            WorkingDirectory = Path.Combine(Root, "out"),
+        };
+        psi.EnvironmentVariables["GAME_DATA_DIR"] = DataDir;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        using (var p = Process.Start(psi))
+        {
+            var err = new StringBuilder();
+            p.ErrorDataReceived += (s, e) => { lock (err) err.AppendLine(e.Data); };
+            p.BeginErrorReadLine();
+            var outTask = p.StandardOutput.ReadToEndAsync();
+            foreach (var c in commands)
+                p.StandardInput.WriteLine(c);
+            p.StandardInput.Close();
+            bool ended = p.WaitForExit(timeoutSeconds * 1000);
+            if (!ended)
+                p.Kill();
+            p.WaitForExit();
+            commands.Clear();
+            lock (err)
+                return new Output(outTask.Result, err.ToString(), ended);
+        }
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(DataDir, true); } catch (IOException) { }
+    }
+}
+
+public sealed class Output
+{
+    public readonly string Stdout, Stderr;
+    public readonly bool Ended;
+
+    public Output(string stdout, string stderr, bool ended)
+    {
+        Stdout = stdout;
+        Stderr = stderr;
+        Ended = ended;
+    }
+
+    /// <summary>What the program printed in answer to the n-th (from 0) command that starts with the given text.</summary>
+    public string Of(string command, int n = 0)
+    {
+        var blocks = Stdout.Split(new[] { "\n> " }, StringSplitOptions.None).Select(b => b.TrimStart('>', ' '));
+        var hit = blocks.Where(b => b.StartsWith(command)).Skip(n).FirstOrDefault();
+        if (hit == null)
+            throw new InvalidOperationException("no answer to '" + command + "' in:\n" + Stdout + "\nstderr:\n" + Stderr);
+        int nl = hit.IndexOf('\n');
+        return nl < 0 ? "" : hit.Substring(nl + 1).TrimEnd();
+    }
+}
