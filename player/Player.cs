@@ -134,22 +134,26 @@ static class Commands
 
     static string Plain(string name) => name.EndsWith("(Clone)") ? name.Substring(0, name.Length - 7) : name;
 
-    /// <summary>An object by its path from its root; a name matches with or without the engine's "(Clone)".</summary>
+    /// <summary>
+    /// An object by its path from its root. A name matches with or without the engine's "(Clone)";
+    /// among siblings of one name, active ones come first, and NAME[N] picks the N-th (from 0).
+    /// </summary>
     public static GameObject Find(string path)
     {
-        string[] parts = path.Trim('/').Split('/');
-        Transform t = UnityEngine.Object.FindObjectsOfType<Transform>().Where(x => x.parent == null)
-            .FirstOrDefault(x => x.name == parts[0] || Plain(x.name) == parts[0]);
-        for (int i = 1; t != null && i < parts.Length; i++)
+        Transform t = null;
+        var level = UnityEngine.Object.FindObjectsOfType<Transform>().Where(x => x.parent == null).ToList();
+        foreach (string part in path.Trim('/').Split('/'))
         {
-            Transform next = null;
-            foreach (Transform c in t)
-                if (c.name == parts[i] || (next == null && Plain(c.name) == parts[i]))
-                    next = c;
-            t = next;
+            int n = 0, b = part.LastIndexOf('[');
+            string name = part;
+            if (b > 0 && part.EndsWith("]") && int.TryParse(part.Substring(b + 1, part.Length - b - 2), out n))
+                name = part.Substring(0, b);
+            t = level.Where(x => x.name == name || Plain(x.name) == name)
+                .OrderBy(x => x.gameObject.activeSelf ? 0 : 1).Skip(n).FirstOrDefault();
+            if (t == null)
+                throw new ArgumentException("no object " + path);
+            level = t.Cast<Transform>().ToList();
         }
-        if (t == null)
-            throw new ArgumentException("no object " + path);
         return t.gameObject;
     }
 

@@ -50,7 +50,8 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb) Lifecycle.EnabledChanged(mb);
             }
         }
-        public bool isActiveAndEnabled => m_Enabled && !IsDead && m_GameObject.activeInHierarchy;
+        // as in the engine, true only once OnEnable has been sent (a parent's OnEnable sees its children not yet enabled)
+        public bool isActiveAndEnabled => m_Enabled && !IsDead && m_GameObject.activeInHierarchy && (!(this is MonoBehaviour mb) || mb.m_OnEnableCalled);
     }
 
     public class MonoBehaviour : Behaviour

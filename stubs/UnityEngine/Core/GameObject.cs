@@ -109,9 +109,10 @@ namespace UnityEngine
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
+            // the object searched is always included; an inactive child is skipped with its children
             void Walk(GameObject go)
             {
-                if (!includeInactive && !go.activeSelf) return;
+                if (!includeInactive && !go.activeSelf && go != this) return;
                 list.AddRange(go.Comps(type));
                 foreach (var ch in go.transform.m_Children) Walk(ch.gameObject);
             }

@@ -131,8 +131,9 @@ namespace UnityEngine.EventSystems
             Press(hit, e);
             var press = e.pointerPress;
             var click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit);
+            bool handled = Handled(press, e) || Handled(click, e);
             Release(hit, e);
-            return Handled(press, e) || Handled(click, e);
+            return handled;
         }
 
         /// <summary>A left-button drag from one object onto another: down and potential drag on from, begin drag and drag
