@@ -96,9 +96,14 @@ static class Commands
                     NativeConsole.Key(words[1], words.Skip(2).ToArray());
                     return "ok";
                 case "mouse":
-                    Input.SetMouseMove(int.Parse(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture));
+                    // over the 3D view, off the panels
+                    UserInput.Hover(null);
+                    float dx = float.Parse(words[2], CultureInfo.InvariantCulture), dy = float.Parse(words[3], CultureInfo.InvariantCulture);
+                    Input.SetMouseMove(int.Parse(words[1]), dx, dy);
+                    NativeConsole.Mouse(int.Parse(words[1]), dx, dy);
                     return "ok";
                 case "wheel":
+                    UserInput.Hover(null);
                     Input.SetScroll(float.Parse(words[1], CultureInfo.InvariantCulture));
                     return "ok";
                 case "pick":
