@@ -11,7 +11,7 @@ public class FunCallTests
 {
     public FunCallTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-funcall", "Game"));
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-funcall"));
         EngineLoop.Reset();
         // wired as the main scene wires it
         var sender = new GameObject("ProcessSender").AddComponent<ProcessSender>();

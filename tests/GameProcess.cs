@@ -11,7 +11,7 @@ public sealed class GameProcess : IDisposable
     public static readonly string Root = FindRoot();
     public readonly string DataDir;
     /// <summary>Where the program keeps the user's data (FilePath.DataPath: beside the engine's persistent data folder).</summary>
-    public string UserData => Path.Combine(DataDir, "ARLiveData");
+    public string UserData => Path.Combine(DataDir, "DefaultCompany", "ARLiveData");
     readonly List<string> commands = new List<string>();
 
     public GameProcess(string dataDir = null)
@@ -46,7 +46,7 @@ public sealed class GameProcess : IDisposable
             StandardOutputEncoding = Encoding.UTF8,
             WorkingDirectory = Path.Combine(Root, "out"),
         };
-        psi.EnvironmentVariables["GAME_DATA_DIR"] = Path.Combine(DataDir, "Game");
+        psi.EnvironmentVariables["GAME_DATA_DIR"] = DataDir;
         psi.EnvironmentVariables["MONO_IOMAP"] = "all";
         using (var p = Process.Start(psi))
         {

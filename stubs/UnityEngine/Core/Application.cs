@@ -34,9 +34,11 @@ namespace UnityEngine
         {
             get
             {
+                // <base>/<company>/<product>, as the engine lays it out; GAME_DATA_DIR replaces the per-user base, so
+                // that what the scripts keep beside this folder (FilePath.DataPath) stays inside GAME_DATA_DIR too
                 var env = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
-                var dir = !string.IsNullOrEmpty(env) ? Path.GetFullPath(env)
-                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config/unity3d", companyName, productName);
+                var dir = Path.Combine(!string.IsNullOrEmpty(env) ? Path.GetFullPath(env)
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config/unity3d"), companyName, productName);
                 Directory.CreateDirectory(dir);
                 return dir;
             }
