@@ -53,17 +53,16 @@ static class Scenes
             root.SetActive(true);
     }
 
-    /// <summary>The login launcher's scene: its window and its panel.</summary>
+    /// <summary>The login launcher's scene: its window, an AppMain of the split layout (FilePath reads it), the panel.</summary>
     public static void BuildLogin()
     {
-        var login = Root("LoginProcess");
-        login.AddComponent<LoginProcess>();
-        login.SetActive(true);
-        var panel = Resources.Load("uiprefab/Login");
-        if (panel != null)
-            UnityEngine.Object.Instantiate(panel);
-        else
-            Debug.LogError("uiprefab/Login is missing");
+        var login = Root("LoginProcess", typeof(LoginProcess));
+        var appMain = Root("AppMain");
+        appMain.AddComponent<AppMain.AppMain>().IsSplit = true;
+        var events = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
+        foreach (var root in new[] { login, appMain, events })
+            root.SetActive(true);
+        UnityEngine.Object.Instantiate(Resources.Load("uiprefab/Login"));
     }
 
     static GameObject Root(string name, params Type[] components)

@@ -85,11 +85,11 @@ public sealed class Output
         Ended = ended;
     }
 
-    /// <summary>What the program printed in answer to the n-th (from 0) command that starts with the given text.</summary>
+    /// <summary>What the program printed in answer to the n-th (from 0) time it was given the command.</summary>
     public string Of(string command, int n = 0)
     {
         var blocks = Stdout.Split(new[] { "\n> " }, StringSplitOptions.None).Select(b => b.TrimStart('>', ' '));
-        var hit = blocks.Where(b => b.StartsWith(command)).Skip(n).FirstOrDefault();
+        var hit = blocks.Where(b => b.Split('\n')[0].TrimEnd() == command).Skip(n).FirstOrDefault();
         if (hit == null)
             throw new InvalidOperationException("no answer to '" + command + "' in:\n" + Stdout + "\nstderr:\n" + Stderr);
         int nl = hit.IndexOf('\n');

@@ -14,7 +14,7 @@ public class StartTests
         using (var game = new GameProcess())
         {
             var o = game.Send("frames 30", "dump " + Window, "quit", "click UI_root/messageBox_doubleButton/button1").Run();
-            string page = o.Of("dump");
+            string page = o.Of("dump " + Window);
             Assert.Contains("tg_faceCapture toggle=on", page);
             Assert.Contains("Panel_top", page);
             Assert.Contains("Panel_display_faceCapture", page);
@@ -39,7 +39,7 @@ public class StartTests
         {
             var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_role", "frames 2", "dump " + Window,
                 "click " + Window + "/Panel_left/tg_scene", "frames 2", "dump " + Window, "quit", "click UI_root/messageBox_doubleButton/button1").Run();
-            string role = o.Of("dump", 0), scene = o.Of("dump", 1);
+            string role = o.Of("dump " + Window, 0), scene = o.Of("dump " + Window, 1);
             Assert.Contains("Panel_display_role", role);
             Assert.Contains("InputField input=\"波兔\"", role);
             Assert.DoesNotContain("Panel_display_faceCapture", role);
@@ -63,7 +63,7 @@ public class StartTests
 
             var next = game.Send("frames 10", "click " + Window + "/Panel_left/tg_role", "frames 2", "dump " + list + "[0]",
                 "quit", "click UI_root/messageBox_doubleButton/button1").Run();
-            Assert.StartsWith("CustomToggle toggle=on", next.Of("dump"));
+            Assert.StartsWith("CustomToggle toggle=on", next.Of("dump " + list + "[0]"));
         }
     }
 

@@ -2,6 +2,7 @@
 # Starts the service stand-in (server.py) in the background and returns once it listens.
 cd "$(dirname "$0")"
 [ -f certs/server.pem ] || { echo "run ./install.sh first" >&2; exit 1; }
+(exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null && { echo "service stand-in already listening"; exit 0; }
 python3 server.py > server.log 2>&1 &
 for i in $(seq 1 50); do
   grep -q listening server.log 2>/dev/null && { echo "service stand-in listening (pid $!)"; exit 0; }
