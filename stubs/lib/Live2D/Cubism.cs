@@ -159,8 +159,7 @@ namespace Live2D.Cubism.Framework.Json
 
         /// <summary>
         /// Builds the model object: a root with CubismModel and children "Parameters" and "Parts" holding one object
-        /// per id. Textures the file names are loaded. The project's copy of the SDK attaches the project's
-        /// driver (live2Ddrive) to every model it builds; nothing in the scripts adds it.
+        /// per id. Textures the file names are loaded.
         /// </summary>
         public CubismModel ToModel(bool shouldImportAsOriginalWorkflow = false)
         {
@@ -199,7 +198,6 @@ namespace Live2D.Cubism.Framework.Json
             }).ToArray();
 
             CubismModel model = root.AddComponent<CubismModel>();
-            root.AddComponent<live2Ddrive>();
             return model;
         }
 
