@@ -20,12 +20,7 @@ public class SpringBone : MonoBehaviour
     /// </summary>
     public float beta = 1f;
 
-    private bool started;
-    private Quaternion restRotation;
-    private Vector3 boneAxis;
-    private float length;
-    private Vector3 tip;
-    private Vector3 prevTip;
+    private SpringTip spring;
 
     public void UpdateSpring()
     {
@@ -33,26 +28,58 @@ public class SpringBone : MonoBehaviour
         {
             return;
         }
-        if (!started)
+        if (spring == null)
         {
-            started = true;
-            restRotation = transform.localRotation;
-            boneAxis = child.localPosition.normalized;
-            length = Vector3.Distance(transform.position, child.position);
-            tip = prevTip = child.position;
+            spring = new SpringTip(transform, child);
         }
-        transform.localRotation = restRotation;
-        Vector3 rest = transform.position + transform.rotation * boneAxis * length;
-        Vector3 speed = (tip - prevTip) * beta * (1 - dragForce);
+        spring.Step(beta * (1 - dragForce), stiffnessForce, springForce, alpha);
+    }
+}
+
+/// <summary>
+/// One swinging bone (SpringBone, VRM.ChestSpringBone): its unswung pose, taken at the first step,
+/// and the moving tip at the bone's length.
+/// </summary>
+public class SpringTip
+{
+    private readonly Transform bone;
+    private readonly Quaternion restRotation;
+    private readonly Vector3 boneAxis;
+    private readonly float length;
+    private Vector3 tip;
+    private Vector3 prevTip;
+
+    public SpringTip(Transform bone, Transform child)
+    {
+        this.bone = bone;
+        restRotation = bone.localRotation;
+        boneAxis = child.localPosition.normalized;
+        length = Vector3.Distance(bone.position, child.position);
+        tip = prevTip = child.position;
+    }
+
+    /// <summary>
+    /// The tip keeps keep of its speed, is pulled by pull towards where the unswung bone points and
+    /// pushed by force; the bone turns by alpha towards it.
+    /// </summary>
+    public void Step(float keep, float pull, Vector3 force, float alpha)
+    {
+        if (bone == null)
+        {
+            return;
+        }
+        bone.localRotation = restRotation;
+        Vector3 rest = bone.position + bone.rotation * boneAxis * length;
+        Vector3 speed = (tip - prevTip) * keep;
         prevTip = tip;
-        tip += speed + (rest - tip) * stiffnessForce + springForce;
-        Vector3 dir = tip - transform.position;
+        tip += speed + (rest - tip) * pull + force;
+        Vector3 dir = tip - bone.position;
         if (dir.magnitude < 1e-6f)
         {
             return;
         }
-        tip = transform.position + dir.normalized * length;
-        Quaternion swung = Quaternion.FromToRotation(transform.rotation * boneAxis, dir) * transform.rotation;
-        transform.rotation = Quaternion.Slerp(transform.rotation, swung, alpha);
+        tip = bone.position + dir.normalized * length;
+        Quaternion swung = Quaternion.FromToRotation(bone.rotation * boneAxis, dir) * bone.rotation;
+        bone.rotation = Quaternion.Slerp(bone.rotation, swung, alpha);
     }
 }
