@@ -25,7 +25,7 @@ public class Live2DBSMapperUtility
         AutoMapperWithKeyWords(config);
         AutoMapperWithLive2DPlugin(config, modelPath);
     }
-    private static void AutoMapperWithKeyWords(RuntimeConfig config)
+    internal static void AutoMapperWithKeyWords(RuntimeConfig config)
     {
         // Each usable line of Animoji.txt needs at least 3 space-separated columns, and column 1
         // is the channel name. The line's index is also the key written into mapList.

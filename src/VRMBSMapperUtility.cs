@@ -1,4 +1,3 @@
-using System.Reflection;
 using AppMain;
 
 /// <summary>
@@ -9,9 +8,6 @@ using AppMain;
 /// </summary>
 public class VRMBSMapperUtility
 {
-    private static readonly MethodInfo mapperWithKeyWords =
-        typeof(Live2DBSMapperUtility).GetMethod("AutoMapperWithKeyWords", BindingFlags.NonPublic | BindingFlags.Static);
-
     public static void AutoMapperAnimoji(VRMRole role)
     {
         AutoMapperAnimoji(role.runtimeConfigInfo, role.vrm);
@@ -19,7 +15,6 @@ public class VRMBSMapperUtility
 
     public static void AutoMapperAnimoji(RuntimeConfig config, string modelPath)
     {
-        // The keyword matching is a private step of Live2DBSMapperUtility and is shared, not copied.
-        mapperWithKeyWords.Invoke(null, new object[] { config });
+        Live2DBSMapperUtility.AutoMapperWithKeyWords(config);
     }
 }
