@@ -173,11 +173,15 @@ static class Commands
         return sb.ToString().TrimEnd('\n');
     }
 
+    static string Num(float v) => Math.Round(v, 1).ToString(CultureInfo.InvariantCulture);
+
     static void Dump(Transform t, string indent, StringBuilder sb)
     {
         if (!t.gameObject.activeInHierarchy)
             return;
         sb.Append(indent).Append(Plain(t.name));
+        if (t.localRotation != Quaternion.identity)
+            sb.Append(" rot=").Append(Num(t.localEulerAngles.x)).Append(',').Append(Num(t.localEulerAngles.y)).Append(',').Append(Num(t.localEulerAngles.z));
         foreach (var c in t.GetComponents<Component>())
         {
             switch (c)
@@ -190,6 +194,11 @@ static class Commands
                 case Image x when x.sprite != null: sb.Append(" image=").Append(x.sprite.texture != null ? x.sprite.texture.width + "x" + x.sprite.texture.height : "sprite"); break;
                 case RawImage x when x.texture != null: sb.Append(" rawimage=").Append(x.texture.width).Append('x').Append(x.texture.height); break;
                 case Selectable x when !x.interactable: sb.Append(" disabled"); break;
+                case SkinnedMeshRenderer x when x.sharedMesh != null:
+                    for (int i = 0; i < x.sharedMesh.blendShapeCount; i++)
+                        if (x.GetBlendShapeWeight(i) != 0) sb.Append(' ').Append(x.sharedMesh.GetBlendShapeName(i)).Append('=').Append(Num(x.GetBlendShapeWeight(i)));
+                    break;
+                case Live2D.Cubism.Core.CubismParameter x: sb.Append(" value=").Append(Num(x.Value)); break;
             }
         }
         sb.Append('\n');
