@@ -13,6 +13,8 @@ public sealed class GameProcess : IDisposable
     /// <summary>Where the program keeps the user's data (FilePath.DataPath: beside the engine's persistent data folder).</summary>
     public string UserData => Path.Combine(DataDir, "DefaultCompany", "ARLiveData");
     readonly List<string> commands = new List<string>();
+    /// <summary>Environment variables of the program (the device stand-in's settings, e.g. KSAVATAR_FEED).</summary>
+    public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
 
     public GameProcess(string dataDir = null)
     {
@@ -48,6 +50,8 @@ public sealed class GameProcess : IDisposable
         };
         psi.EnvironmentVariables["GAME_DATA_DIR"] = DataDir;
         psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        foreach (var e in Env)
+            psi.EnvironmentVariables[e.Key] = e.Value;
         using (var p = Process.Start(psi))
         {
             var err = new StringBuilder();
