@@ -203,6 +203,11 @@ public class PanelLive2DRoleView : MonoBehaviour
                 SetSelected(newToggle.name);
                 newToggle.GetComponent<Toggle>().isOn = true;
             };
+            EventListener.Get(newToggle).onClick = e =>
+            {
+                if (e.button == UnityEngine.EventSystems.PointerEventData.InputButton.Right)
+                    ToggleRightClick(index);
+            };
      
             newToggle.GetComponentInChildren<InputField>().text = Live2DRoleData.data.roles[i].name;
             newToggle.GetComponent<AppMain.UIExpansion.PropogateDrag>().scrollView = scrollView;
