@@ -295,8 +295,8 @@ public class PanelVRMRoleView : MonoBehaviour {
         // Takes the text before the first dot. "my.model.vrm" gives "my".
         string name = fileName.Split('.')[0];
         GameObject addVRMObject = UILoadManager.get("UploadingToggleBar");
-        // Placeholder bar shown while the import runs. It holds no Toggle, so the index-based
-        // lookups skip it.
+        // Placeholder bar shown while the import runs. Its Toggle lets the rebuild after the icon
+        // remove it with the role toggles.
         addVRMObject.name = "processObj";
         addVRMObject.transform.SetParent(group, false);
         addVRMObject.GetComponentInChildren<InputField>().text = name;
