@@ -18,8 +18,8 @@ namespace UnityEngine
     public static class Application
     {
         const string Company = "DefaultCompany";
-        // the folder of the exe (the engine stand-in's assembly sits beside it)
-        internal static string ExeDir => Path.GetDirectoryName(Path.GetFullPath(typeof(Application).Assembly.Location));
+        // the folder of the exe (the engine stand-in's assembly sits beside it; where it was loaded from, not a shadow copy)
+        internal static string ExeDir => Path.GetDirectoryName(new Uri(typeof(Application).Assembly.CodeBase).LocalPath);
 
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static bool isEditor => false;
