@@ -203,6 +203,11 @@ public class PanelLive2DRoleView : MonoBehaviour
                 SetSelected(newToggle.name);
                 newToggle.GetComponent<Toggle>().isOn = true;
             };
+            EventListener.Get(newToggle).onClick = e =>
+            {
+                if (e.button == UnityEngine.EventSystems.PointerEventData.InputButton.Right)
+                    ToggleRightClick(index);
+            };
      
             newToggle.GetComponentInChildren<InputField>().text = Live2DRoleData.data.roles[i].name;
             newToggle.GetComponent<AppMain.UIExpansion.PropogateDrag>().scrollView = scrollView;
@@ -407,9 +412,10 @@ public class PanelLive2DRoleView : MonoBehaviour
         {
             return;
         }
-        // LoadModelTemp returns null when the file is missing or fails to parse, and the next line
-        // then dereferences it.
+        // LoadModelTemp returns null when the file is missing or fails to parse.
         var model = LoadModelTemp(role.json);
+        if (model == null)
+            return;
         var blends = model.FindCubismModel().Parameters;
      
         // A default mapping is built only when the role has no blend-shape info yet. Existing info
