@@ -39,6 +39,7 @@ namespace UnityEngine
                 MainThreadContext.s_Instance.Run();
                 foreach (var op in World.operations.ToList()) if (op.m_Poll == null || op.m_Poll()) { World.operations.Remove(op); op.Complete(); }
                 foreach (var c in World.coroutines.ToList()) if (c.Ready()) c.Advance();
+                foreach (Animation a in World.SceneObjects(typeof(Animation)).ToList()) if (a.enabled) a.Tick(FrameStep * Time.timeScale);
                 foreach (var inv in World.invokes.Where(i => i.due <= Time.time).ToList())
                 {
                     if (inv.rate >= 0) inv.due += Math.Max(inv.rate, 1e-4f); else World.invokes.Remove(inv);

@@ -1,5 +1,5 @@
 // Stand-in for the engine's animation classes: AnimationClip, legacy Animation/AnimationState (clips
-// by name, play state and times kept; no curves are evaluated), Animator, Avatar/HumanDescription,
+// by name, play state and times; the frame loop advances the playing states and applies their curves), Animator, Avatar/HumanDescription,
 // Playables (graph bookkeeping), and the empty Audio/Video module types the scripts import.
 using System;
 using System.Collections.Generic;
@@ -170,6 +170,22 @@ namespace UnityEngine
             foreach (var s in States)
                 if (s.enabled && s.clip != null)
                     s.clip.SampleAnimation(gameObject, s.time);
+        }
+        /// <summary>The engine's animation step (after Update): advances the playing states by dt and applies them.
+        /// Loop wraps, ClampForever holds the last frame, other modes apply the last frame and stop.</summary>
+        internal void Tick(float dt)
+        {
+            foreach (var s in States.Where(s => s.enabled && s.clip != null))
+            {
+                s.time += dt * s.speed;
+                var mode = s.wrapMode == WrapMode.Default ? wrapMode : s.wrapMode;
+                if (s.time < s.length || mode == WrapMode.ClampForever) continue;
+                if (mode == WrapMode.Loop) { s.time = s.length > 0 ? s.time % s.length : 0; continue; }
+                s.clip.SampleAnimation(gameObject, s.length);
+                s.enabled = false;
+                s.time = 0;
+            }
+            Sample();
         }
         public IEnumerator<AnimationState> GetEnumerator() => States.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
