@@ -15,6 +15,7 @@ public class PanelHotKeyView : MonoBehaviour
     public GameObject[] objHotKeySettings;
     public GameObject panelHotKey;
     public GameObject panelHotKeySetting;
+    public MainHotKeySettingPanel mainKeySetting;
 
     public Sprite[] mainKeySprites;
 
@@ -34,6 +35,25 @@ public class PanelHotKeyView : MonoBehaviour
         // Hotkey data must be loaded before InitHotKey reads models.
         AppMain.HotKeyData.Json2Instance();
         InitHotKey();
+        mainKeySetting.InitTgValues((int)Enum.Parse(typeof(MainKeyType), HotKeyData.data.mainKey));
+        mainKeySetting.OnKeySelectChanged = OnMainKeyChanged;
+    }
+
+    /// <summary>
+    /// The chosen modifier key (an index into MainKeyType) is saved, the main process reloads it, and the
+    /// button labels show it.
+    /// </summary>
+    void OnMainKeyChanged(int index)
+    {
+        HotKeyData.data.mainKey = ((MainKeyType)index).ToString();
+        AppMain.HotKeyData.Instance2Json();
+        CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall
+        {
+            Namespace = "AppMain",
+            className = "HotKeyData",
+            MethodName = "Json2Instance",
+        });
+        LoadHotKeyBtns();
     }
 
     /// <summary>
