@@ -40,11 +40,13 @@ public class PanelHotKeyView : MonoBehaviour
     }
 
     /// <summary>
-    /// The chosen modifier key (an index into MainKeyType) is saved, the main process reloads it, and the
-    /// button labels show it.
+    /// A newly chosen modifier key (an index into MainKeyType) is saved, the main process reloads it, and
+    /// the button labels show it.
     /// </summary>
     void OnMainKeyChanged(int index)
     {
+        if (HotKeyData.data.mainKey == ((MainKeyType)index).ToString())
+            return;
         HotKeyData.data.mainKey = ((MainKeyType)index).ToString();
         AppMain.HotKeyData.Instance2Json();
         CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall
