@@ -1,15 +1,23 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
-/// <summary>The login launcher, against the sign-in service stand-in.</summary>
+/// <summary>The login launcher and analytics, against the service stand-in.</summary>
 public class LoginTests
 {
+    static readonly string Servers = Path.Combine(GameProcess.Root, "stubs", "servers");
+
+    static void StartServer()
+    {
+        using (var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(Servers, "start.sh")) { UseShellExecute = false }))
+            start.WaitForExit();
+    }
+
     [Fact]
     public void SignInWithAnSmsCode_ShowsTheStartUpSplash_ThenQuits()
     {
-        using (var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(GameProcess.Root, "stubs", "servers", "start.sh")) { UseShellExecute = false }))
-            start.WaitForExit();
+        StartServer();
         using (var game = new GameProcess())
         {
             // the user data folder is made by the main program's first start (the launcher saves into it)
@@ -22,5 +30,69 @@ public class LoginTests
             Assert.True(o.Ended);
             Assert.True(File.Exists(Path.Combine(game.UserData, "User.json")));
         }
+    }
+
+    [Fact]
+    public void SignInByQrCode_ShowsTheSplash_WhichStartsTheProgram_AndTheNextStartSignsInAlone()
+    {
+        StartServer();
+        using (var game = new GameProcess())
+        {
+            Directory.CreateDirectory(game.UserData);
+            var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "set Login/objQRCode/tgAutoLogin true", "frames 2", "dump Login/objQRCode",
+                "wait 1.5", "dump Login/objQRCode", "wait 1.5", "dump Login").Run("login");
+            Assert.Contains("imgQR image=120x120", o.Of("dump Login/objQRCode"));
+            Assert.Contains("ObjQRMask", o.Of("dump Login/objQRCode", 1));
+            Assert.Contains("textUserName text=\"qruser\"", o.Of("dump Login"));
+            Assert.Contains("textLoading text=\"启动遇到错误！\"", o.Of("dump Login"));
+            Assert.True(o.Ended);
+            o = game.Send("frames 2", "dump Login").Run("login");
+            Assert.Contains("textUserName text=\"qruser\"", o.Of("dump Login"));
+        }
+    }
+
+    [Fact]
+    public void AnExpiredQrCode_ShowsTheRetry_WhichAsksForANewCode()
+    {
+        StartServer();
+        string settings = Path.Combine(Servers, "settings.json");
+        File.WriteAllText(settings, "{\"qr\": \"expire\"}");
+        try
+        {
+            using (var game = new GameProcess())
+            {
+                var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "frames 2", "wait 1.5", "dump Login/objQRCode",
+                    "click Login/objQRCode/btnQRError", "frames 2", "dump Login/objQRCode", "quit").Run("login");
+                Assert.Contains("btnQRError\n    Text text=\"二维码已过期\"", o.Of("dump Login/objQRCode"));
+                Assert.DoesNotContain("btnQRError", o.Of("dump Login/objQRCode", 1));
+                Assert.Equal(2, (o.Stdout + o.Stderr).Split('\n').Count(l => l.Contains("qrLoginToken")));
+            }
+        }
+        finally
+        {
+            File.Delete(settings);
+        }
+    }
+
+    [Fact]
+    public void APageSwitch_ReachesTheAnalyticsStandIn()
+    {
+        StartServer();
+        string log = Path.Combine(Servers, "bi.log");
+        long before = File.Exists(log) ? new FileInfo(log).Length : 0;
+        using (var game = new GameProcess())
+        {
+            game.Send("frames 30", "click UI_root/Panel_window/Panel_left/tg_role", "frames 2",
+                "click UI_root/Panel_window/Panel_display_role/tabs/tg_VRM", "frames 2", "quit", "click UI_root/messageBox_doubleButton/button1").Run();
+        }
+        string received;
+        using (var f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            f.Position = before;
+            received = new StreamReader(f).ReadToEnd();
+        }
+        // one event a request, its "params" named as the service reads them, beside the common package
+        Assert.Contains("\"action\": \"ROLE_TAB_SWITH\", \"params\": {\"from\": \"预设\", \"to\": \"VRM\"}", received);
+        Assert.Contains("\"version_name\": \"1.0.0.0\"", received);
     }
 }

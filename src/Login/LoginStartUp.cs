@@ -18,6 +18,7 @@ namespace Login
         {
             textUserName.text = UserData.data.user.name;
             StartCoroutine(LoadAvatar(UserData.data.user.avatar));
+            StartProcess();
             StartCoroutine(Quit(2.0f));
         }
 

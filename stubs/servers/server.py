@@ -1,12 +1,26 @@
 # Stand-in for the HTTPS services the scripts call (sign-in, analytics, update checks), served on this
 # machine: install.sh maps their host names to 127.0.0.1 and makes the certificate's authority trusted.
-# The sign-in stand-in accepts any 6-digit code sent to a number it has texted.
-import json, os, random, ssl, sys, threading
+# The sign-in stand-in accepts any 6-digit code sent to a number it has texted; for the QR sign-in it serves a
+# blank code image and reports the scan, then the phone's confirmation, a moment later each. Analytics events
+# are kept, one JSON line a request ({"common": ..., "logs": ...}), in bi.log beside this file.
+# Settings: settings.json beside this file, read on each request, e.g. {"qr": "expire"} (every QR code expires
+# instead of being scanned).
+import base64, json, os, random, ssl, struct, sys, threading, time, zlib
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qsl, urlsplit
 
 texted = set()
+qr_codes = {}  # token -> the signature the next poll must carry
+here = os.path.dirname(os.path.abspath(__file__))
 lock = threading.Lock()
+
+
+def setting(name):
+    try:
+        with open(os.path.join(here, 'settings.json'), encoding='utf-8') as f:
+            return json.load(f).get(name)
+    except (OSError, ValueError):
+        return None
 
 
 def form(body):
@@ -33,7 +47,53 @@ def mobile_code(h, body):
             'acPasstoken': '%032x' % random.getrandbits(128), 'avatar': ''}
 
 
+def blank_png(w, h):
+    def chunk(kind, data):
+        return struct.pack('>I', len(data)) + kind + data + struct.pack('>I', zlib.crc32(kind + data))
+    rows = b''.join(b'\0' + b'\xff' * (w * 3) for _ in range(h))
+    return (b'\x89PNG\r\n\x1a\n' + chunk(b'IHDR', struct.pack('>IIBBBBB', w, h, 8, 2, 0, 0, 0))
+            + chunk(b'IDAT', zlib.compress(rows)) + chunk(b'IEND', b''))
+
+
+def qr_start(h, body):
+    token, sig = '%016x' % random.getrandbits(64), '%016x' % random.getrandbits(64)
+    with lock:
+        qr_codes[token] = sig
+    return {'result': 0, 'imageData': 'data:image/png;base64,' + base64.b64encode(blank_png(120, 120)).decode(),
+            'qrLoginToken': token, 'qrLoginSignature': sig}
+
+
+def qr_poll(body, reply):
+    """One long poll: a moment passes (the phone acts), then the code moves on with a new signature."""
+    f = form(body)
+    time.sleep(1)
+    with lock:
+        if qr_codes.get(f.get('qrLoginToken')) != f.get('qrLoginSignature'):
+            return {'result': 1, 'error_msg': '二维码无效'}
+        if setting('qr') == 'expire':
+            del qr_codes[f['qrLoginToken']]
+            return {'result': 1, 'error_msg': '二维码已过期'}
+        sig = qr_codes[f['qrLoginToken']] = '%016x' % random.getrandbits(64)
+    return dict(reply, result=0, qrLoginSignature=sig)
+
+
+def qr_scan(h, body):
+    return qr_poll(body, {})
+
+
+def qr_accept(h, body):
+    return qr_poll(body, {'userId': '20000001', 'ac_username': 'qruser', 'acPasstoken': '%032x' % random.getrandbits(128),
+                          'ac_userimg': ''})
+
+
 def bi_collect(h, body):
+    boundary = h.headers.get('Content-Type', '').split('boundary=')[-1].encode()
+    parts = {}
+    for part in body.split(b'--' + boundary)[1:-1]:
+        head, _, value = part.strip(b'\r\n').partition(b'\r\n\r\n')
+        parts[head.decode().split('name="')[-1].rstrip('"')] = json.loads(value.decode('utf-8'))
+    with lock, open(os.path.join(here, 'bi.log'), 'a', encoding='utf-8') as log:
+        log.write(json.dumps(parts, ensure_ascii=False) + '\n')
     return {'result': 1}
 
 
@@ -44,6 +104,9 @@ def check_upgrade(h, body):
 ROUTES = {
     '/rest/app/login/sms/send': sms_send,
     '/rest/app/login/mobileCode': mobile_code,
+    '/rest/pc-direct/qr/start': qr_start,
+    '/rest/pc-direct/qr/scanResult': qr_scan,
+    '/rest/pc-direct/qr/acceptResult': qr_accept,
     '/rest/wd/common/log/collect/misc2': bi_collect,
     '/rest/zt/appsupport/checkupgrade': check_upgrade,
 }
@@ -71,7 +134,6 @@ class Handler(BaseHTTPRequestHandler):
 
 
 def main():
-    here = os.path.dirname(os.path.abspath(__file__))
     port = int(os.environ.get('STANDIN_PORT', '443'))
     server = ThreadingHTTPServer(('127.0.0.1', port), Handler)
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
