@@ -1,6 +1,7 @@
 // The console's way into the operating system's stand-ins (stubs/native): key events for the
 // keyboard hooks and key state of user32 (and the engine's Input), the left button's drags for the
-// window moving of user32, and the answers of the file and folder dialogs.
+// window moving of user32, the answers of the file and folder dialogs, the messages that other
+// processes send to this one's windows, and what the user sees of the program's window.
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
@@ -13,6 +14,18 @@ static class NativeConsole
     static extern void stub_mouse(int dx, int dy, int down);
     [DllImport("user32.dll")]
     static extern void stub_pick(string path);
+    [DllImport("user32.dll")]
+    static extern void stub_pump();
+    [DllImport("user32.dll")]
+    static extern int GetWindowTextA(IntPtr hWnd, System.Text.StringBuilder text, int max);
+    [DllImport("user32.dll")]
+    static extern bool GetWindowRect(IntPtr hWnd, out WindowsTools.RECT rect);
+    [DllImport("user32.dll")]
+    static extern bool IsIconic(IntPtr hWnd);
+    [DllImport("user32.dll")]
+    static extern bool IsZoomed(IntPtr hWnd);
+    [DllImport("user32.dll")]
+    static extern IntPtr GetForegroundWindow();
 
     /// <summary>KEY with MODIFIERS held: modifiers go down, the key goes down and up, modifiers go up.
     /// Names are the engine's KeyCode names or "Ctrl", "Shift", "Alt", "Enter", "Esc", "0".."9", "Up"...</summary>
@@ -35,6 +48,21 @@ static class NativeConsole
         stub_mouse((int)dx, -(int)dy, button == 0 ? 1 : 0);
         if (button == 0)
             stub_mouse(0, 0, 0);
+    }
+
+    /// <summary>Hands the messages that wait for this process's windows to their window procedures.</summary>
+    public static void Pump() => stub_pump();
+
+    /// <summary>The program's window as the user sees it: title, position and size, show state, whether it is in front.</summary>
+    public static string Window()
+    {
+        IntPtr h = WindowsTools.ThisWnd;
+        var title = new System.Text.StringBuilder(256);
+        GetWindowTextA(h, title, title.Capacity);
+        GetWindowRect(h, out WindowsTools.RECT r);
+        string state = IsIconic(h) ? "minimized" : IsZoomed(h) ? "maximized" : "normal";
+        return "\"" + title + "\" " + r.Left + "," + r.Top + " " + (r.Right - r.Left) + "x" + (r.Bottom - r.Top) + " " + state
+            + (GetForegroundWindow() == h ? " foreground" : "");
     }
 
     /// <summary>Queues the answer of the next file or folder dialog.</summary>

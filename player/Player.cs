@@ -33,7 +33,7 @@ static class Player
         SceneManager.sceneBuilder = index => { if (index == 1) Scenes.BuildMain(); };
         if (args.Length > 0 && args[0] == "login")
             Scenes.BuildLogin();
-        else
+        else if (!Scenes.BuildSplit())
             Scenes.BuildLoading();
 
         var clock = Stopwatch.StartNew();
@@ -49,6 +49,7 @@ static class Player
                 Console.Out.Flush();
                 continue;
             }
+            NativeConsole.Pump();
             EngineLoop.Step();
             frame++;
             if (framesToRun > 0 && --framesToRun == 0)
@@ -106,6 +107,8 @@ static class Commands
                     UserInput.Hover(null);
                     Input.SetScroll(float.Parse(words[1], CultureInfo.InvariantCulture));
                     return "ok";
+                case "window":
+                    return NativeConsole.Window();
                 case "pick":
                     NativeConsole.Pick(Rest(line, 1));
                     return "ok";

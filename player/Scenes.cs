@@ -1,8 +1,11 @@
 // The scenes' root objects, built the way the scripts find them (the scene files are not part of the
-// scripts): the loading scene (build index 0), the main scene (index 1) and the login launcher's scene.
+// scripts): the loading scene (build index 0), the main scene (index 1) and the login launcher's scene;
+// in split mode, by the name the program runs under, the view's scene, or the menu's loading and main scenes.
 using System;
+using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 static class Scenes
@@ -63,6 +66,140 @@ static class Scenes
         foreach (var root in new[] { login, appMain, events })
             root.SetActive(true);
         UnityEngine.Object.Instantiate(Resources.Load("uiprefab/Login"));
+    }
+
+    [DllImport("user32.dll")]
+    static extern bool SetWindowTextA(IntPtr hWnd, string text);
+
+    /// <summary>
+    /// Split mode, when the program runs under the view's or the menu's name (AppVar): the window gets
+    /// that program's title, and its first scene is built. False under any other name.
+    /// </summary>
+    public static bool BuildSplit()
+    {
+        string name = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+        if (name == AppVar.MainName)
+        {
+            SetWindowTextA(WindowsTools.ThisWnd, AppVar.MainNameShow);
+            BuildView();
+            return true;
+        }
+        if (name == AppVar.UIName)
+        {
+            SetWindowTextA(WindowsTools.ThisWnd, AppVar.UINameShow);
+            SceneManager.sceneBuilder = index => { if (index == 1) BuildMenu(); };
+            BuildMenuLoading();
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>The view: the character, its camera and devices; calls come from the menu's window.</summary>
+    static void BuildView()
+    {
+        var receiver = Receiver();
+        var sender = Sender(AppVar.UINameShow);
+        var appManager = AppManagerRoot();
+        var main = Root("MainProcess", typeof(MainProcess));
+        var ai = Root("AIHandler", typeof(AIHandler));
+        var hotkeys = Root("HotKeyManager", typeof(AppMain.HotKeyManager));
+        var shots = Root("ScreenShotManager");
+        shots.AddComponent<AppMain.ScreenShotManager>().videoCapture = shots.AddComponent<Evereal.VideoCapture.VideoCapture>();
+        shots.AddComponent<ScreenRecordHelper>();
+
+        var camera = Root("Main Camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.AddComponent<AppMain.ViewInteractive>();
+        camera.AddComponent<Evereal.VideoCapture.FFmpegEncoder>();
+        var pendant = Root("PendantCam");
+        var pendantCamera = Child(pendant, "pendantCamera").AddComponent<Camera>();
+        pendantCamera.enabled = false;
+        pendant.AddComponent<PendantCam>().pendantCam = pendantCamera;
+
+        // the title bar of the borderless window
+        var bar = Root("Canvas_TopBar", typeof(Canvas));
+        var topBarObject = Child(bar, "TopBar");
+        topBarObject.AddComponent<Image>();
+        var topBar = topBarObject.AddComponent<TopBar>();
+        topBar.btnMinimize = Child(topBarObject, "btnMinimize").AddComponent<Button>();
+        topBar.btnMaximize = Child(topBarObject, "btnMaximize").AddComponent<Button>();
+        topBar.btnNormal = Child(topBarObject, "btnNormal").AddComponent<Button>();
+        topBar.btnNormal.gameObject.SetActive(false);
+        topBar.btnClose = Child(topBarObject, "btnClose").AddComponent<Button>();
+
+        // the panel that shows when the mouse reaches the screen's left edge
+        var side = Root("Canvas_Hide", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+        side.GetComponent<CanvasGroup>().alpha = 0;
+        var hide = side.AddComponent<HideWindow>();
+        hide.canvas = side.GetComponent<Canvas>();
+        hide.panel = Child(side, "Panel");
+        hide.panel.AddComponent<RectTransform>();
+
+        var appMain = Root("AppMain");
+        appMain.AddComponent<AppMain.AppMain>().IsSplit = true;
+        var events = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
+        events.AddComponent<AppMain.UIExpansion.WindowsInput>();
+
+        foreach (var root in new[] { receiver, sender, appManager, main, ai, hotkeys, shots, camera, pendant, bar, side, appMain, events })
+            root.SetActive(true);
+    }
+
+    /// <summary>The menu's loading scene: the single-instance check, then the log-in check of the command line.</summary>
+    static void BuildMenuLoading()
+    {
+        var handle = Root("ProcessHandle");
+        handle.AddComponent<Assets.Scripts.ProcessHandle>().lockedExe = AppVar.MainName;
+        var canvas = Root("Canvas", typeof(Canvas), typeof(CanvasScaler));
+        var loading = canvas.AddComponent<LoadingSceneUI>();
+        loading.text = Child(canvas, "Text").AddComponent<Text>();
+        loading.image = Child(canvas, "Image").AddComponent<Image>();
+        foreach (var root in new[] { handle, canvas })
+            root.SetActive(true);
+    }
+
+    /// <summary>The menu: the panels (StartUpCommand builds them from AppMain's Awake); calls go to the view's window.</summary>
+    static void BuildMenu()
+    {
+        var appManager = AppManagerRoot();
+        var ui = Root("UIProcess", typeof(UIProcess));
+        var sender = Sender(AppVar.MainNameShow);
+        var receiver = Receiver();
+        var events = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
+        events.AddComponent<AppMain.UIExpansion.WindowsInput>();
+        var cursor = Root("UIRootCursor");
+        cursor.AddComponent<UIRootCursor>().hoverCursorTexture = new Texture2D(32, 32);
+        var appMain = Root("AppMain");
+        appMain.AddComponent<AppMain.AppMain>().IsSplit = true;
+
+        foreach (var root in new[] { appManager, ui, sender, receiver, events, cursor, appMain })
+            root.SetActive(true);
+    }
+
+    static GameObject AppManagerRoot()
+    {
+        var appManager = Root("AppManager");
+        Child(appManager, "AppVersionManager").AddComponent<ObsaTo.AppVersionManager>();
+        Child(appManager, "BIManager").AddComponent<BIManager>();
+        appManager.AddComponent<AppManager>();
+        return appManager;
+    }
+
+    /// <summary>The sender of calls to the window titled receiver.</summary>
+    static GameObject Sender(string receiver)
+    {
+        var sender = Root("ProcessSender");
+        sender.AddComponent<CdMsg.ProcessSender>().receiver = receiver;
+        return sender;
+    }
+
+    /// <summary>The window procedure that hands the other process's calls to the dispatcher.</summary>
+    static GameObject Receiver()
+    {
+        var receiver = Root("ProcessReceiver");
+        var component = receiver.AddComponent<CdMsg.ProcessReceiver>();
+        component.OnReceiveMsg = new CdMsg.MsgOperatorEvent();
+        component.OnReceiveMsg.AddListener(CdMsg.FunCallDispatcher.OnMsg);
+        return receiver;
     }
 
     static GameObject Root(string name, params Type[] components)

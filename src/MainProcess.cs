@@ -15,6 +15,7 @@ public class MainProcess: MonoBehaviour
     private bool unique = true;
     private void Awake()
     {
+        UniqueProcess();
         WindowsTools.SetWndPosWithDefaultSize(600, Screen.currentResolution.height / 6);
     }
     private void Start()

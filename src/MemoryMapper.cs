@@ -40,7 +40,8 @@ public class MemoryMapper
             string name = memoryMapName + index;
             // CreateOrOpen lets whichever process comes first create the map, and the others
             // attach to the same memory.
-            memoryMappers[index] = MemoryMappedFile.CreateOrOpen(name, memoryCapacity, MemoryMappedFileAccess.ReadWrite);
+            // (a file in the user's data folder stands for the named map, which this runtime keeps to one process)
+            memoryMappers[index] = MemoryMappedFile.CreateFromFile(Path.Combine(Application.persistentDataPath, name), FileMode.OpenOrCreate, null, memoryCapacity, MemoryMappedFileAccess.ReadWrite);
             // The named mutex is shared across processes and starts unowned.
             mutexs[index] = new Mutex(false, name + "_memoryshare_mutex", out bool mutexFirstOne);
         }
@@ -53,7 +54,7 @@ public class MemoryMapper
     {
         if (stringMemoryMapper == null)
         {
-            stringMemoryMapper = MemoryMappedFile.CreateOrOpen(stringMapName, stringCapacity, MemoryMappedFileAccess.ReadWrite);
+            stringMemoryMapper = MemoryMappedFile.CreateFromFile(Path.Combine(Application.persistentDataPath, stringMapName), FileMode.OpenOrCreate, null, stringCapacity, MemoryMappedFileAccess.ReadWrite);
         }
         if (stringMutex == null)
         {

@@ -1,12 +1,24 @@
 /* Stand-in for Windows' user32.dll (windows, messages, keyboard hooks, hotkeys, system metrics),
- * built as libuser32.so, which Mono loads for DllImport("user32.dll"). The windows of this process
- * live in a table (class, title, style, position, size, show state, foreground, window procedure);
- * the engine's main window is there from the start. Messages are delivered by calling the window
- * procedure directly, on the calling thread. The screen is 1920x1080. Errors are left in errno
+ * built as libuser32.so, which Mono loads for DllImport("user32.dll"). The windows live in a table
+ * (owner process, class, title, style, position, size, show state, foreground, window procedure)
+ * that the user's processes share: a file mapped by each, "user32.windows" in the user's folder
+ * (GAME_DATA_DIR, else $HOME/.config/unity3d), so FindWindow finds another process's window by its
+ * title. The engine's main window is there from the start of each process; the windows of a process
+ * that has ended are gone. A message to a window of this process is delivered by calling the window
+ * procedure directly, on the calling thread; one to another process's window (WM_COPYDATA with a
+ * copy of its data) waits in the table until that process's main thread takes it (stub_pump, each
+ * frame, or while it waits on its own SendMessage) and returns its result. The screen is 1920x1080. Errors are left in errno
  * (Mono's GetLastWin32Error). Entries for the player, not part of Windows: stub_key (a key event for
  * the key state, the keyboard hooks and the hotkeys), stub_mouse (a mouse move with the left button
  * down or up), stub_pick and stub_take_pick (the answers for comdlg32's and shell32's dialogs). */
 #include <errno.h>
+#include <fcntl.h>
+#include <pthread.h>
+#include <signal.h>
+#include <stdio.h>
+#include <sys/file.h>
+#include <sys/mman.h>
+#include <sys/stat.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -29,6 +41,7 @@ typedef struct { uint32_t vkCode, scanCode, flags, time; uintptr_t dwExtraInfo; 
 typedef struct
 {
     int used, visible, state; /* state: 1 normal, 2 minimized, 3 maximized */
+    int pid;
     char cls[64], title[256];
     int x, y, w, h;
     intptr_t style, exstyle, userdata;
@@ -36,8 +49,29 @@ typedef struct
     int parent;
 } Win;
 
-static Win wins[MAXW];
-static int fg; /* foreground window: index + 1, 0 = none */
+/* A message sent to another process's window: 1 waiting, 2 taken, 3 answered. */
+typedef struct
+{
+    volatile int state;
+    int to, from;
+    unsigned msg;
+    intptr_t wp, lp, dwData, result;
+    int cb;
+    unsigned char data[65536];
+} Msg;
+
+#define MAXM 4
+
+static struct Table
+{
+    Win wins[MAXW];
+    int fg; /* foreground window: index + 1, 0 = none */
+    Msg msgs[MAXM];
+} *table;
+#define wins (table->wins)
+#define fg (table->fg)
+static int table_fd;
+static pthread_t main_thread;
 static HOOKPROC hooks[16];
 static int hook_ids[16], hook_type[16], nhooks, next_hook_id = 1;
 static unsigned char keys[256];
@@ -51,25 +85,34 @@ int SetForegroundWindow(void *h);
 
 static void *H(int i) { return (void *)(intptr_t)(0x10000 + 2 * i); }
 
+static int alive(int pid) { return pid == getpid() || kill(pid, 0) == 0 || errno != ESRCH; }
+
+static int live(Win *w) { return w->used && alive(w->pid); }
+
 static Win *W(void *h)
 {
     intptr_t i = ((intptr_t)h - 0x10000) / 2;
-    if ((intptr_t)h < 0x10000 || ((intptr_t)h & 1) || i >= MAXW || !wins[i].used)
+    if ((intptr_t)h < 0x10000 || ((intptr_t)h & 1) || i >= MAXW || !live(&wins[i]))
         return 0;
     return &wins[i];
 }
+
+static void lock(void) { flock(table_fd, LOCK_EX); }
+static void unlock(void) { flock(table_fd, LOCK_UN); }
 
 static int I(Win *w) { return (int)(w - wins); }
 
 static void *create(const char *cls, const char *title, intptr_t style, intptr_t exstyle, int x, int y, int cx, int cy, void *parent)
 {
+    lock();
     for (int i = 0; i < MAXW; i++)
     {
         Win *w = &wins[i];
-        if (w->used)
+        if (live(w))
             continue;
         memset(w, 0, sizeof *w);
         w->used = 1;
+        w->pid = getpid();
         strncpy(w->cls, cls ? cls : "", sizeof w->cls - 1);
         strncpy(w->title, title ? title : "", sizeof w->title - 1);
         w->style = style;
@@ -78,22 +121,113 @@ static void *create(const char *cls, const char *title, intptr_t style, intptr_t
         w->visible = (style & WS_VISIBLE) != 0;
         w->state = 1;
         w->parent = W(parent) ? I(W(parent)) + 1 : 0;
+        unlock();
         return H(i);
     }
+    unlock();
     return 0;
 }
 
-/* The engine's main window, which exists from the start of the process: 1280x720, centred, active. */
+/* The user's window table, then the engine's main window, which exists from the start of the
+ * process: 1280x720, centred, active. */
 __attribute__((constructor)) static void init(void)
 {
-    create("UnityWndClass", "Game", 0x00CF0000 | WS_VISIBLE, 0, 320, 180, 1280, 720, 0);
-    fg = 1;
+    char path[4096];
+    const char *dir = getenv("GAME_DATA_DIR"), *home = getenv("HOME");
+    if (dir && *dir)
+        snprintf(path, sizeof path, "%s", dir);
+    else
+        snprintf(path, sizeof path, "%s/.config/unity3d", home ? home : "/tmp");
+    mkdir(path, 0777);
+    strncat(path, "/user32.windows", sizeof path - strlen(path) - 1);
+    table_fd = open(path, O_RDWR | O_CREAT, 0666);
+    lock();
+    struct stat st;
+    if (fstat(table_fd, &st) == 0 && st.st_size < (off_t)sizeof *table)
+        ftruncate(table_fd, sizeof *table);
+    unlock();
+    table = mmap(0, sizeof *table, PROT_READ | PROT_WRITE, MAP_SHARED, table_fd, 0);
+    main_thread = pthread_self();
+    fg = I(W(create("UnityWndClass", "Game", 0x00CF0000 | WS_VISIBLE, 0, 320, 180, 1280, 720, 0))) + 1;
 }
+
+static intptr_t cross(Win *w, unsigned msg, intptr_t wp, intptr_t lp);
 
 static intptr_t call(Win *w, unsigned msg, intptr_t wp, intptr_t lp)
 {
+    if (w->pid != getpid())
+        return cross(w, msg, wp, lp);
     WNDPROC p = w->proc ? w->proc : DefWindowProcA;
     return p(H(I(w)), msg, wp, lp);
+}
+
+typedef struct { intptr_t dwData; int cbData; void *lpData; } COPYDATASTRUCT;
+
+/* Delivers the messages that wait for this process's windows (on its main thread only). */
+void stub_pump(void)
+{
+    if (!pthread_equal(pthread_self(), main_thread))
+        return;
+    for (int i = 0; i < MAXM; i++)
+    {
+        Msg *m = &table->msgs[i];
+        lock();
+        int mine = m->state == 1 && wins[m->to].used && wins[m->to].pid == getpid();
+        if (mine)
+            m->state = 2;
+        unlock();
+        if (!mine)
+            continue;
+        COPYDATASTRUCT cds = {m->dwData, m->cb, m->data};
+        m->result = call(&wins[m->to], m->msg, m->wp, m->msg == 0x004A ? (intptr_t)&cds : m->lp);
+        __sync_synchronize();
+        m->state = 3;
+    }
+}
+
+/* SendMessage to another process's window: waits for a free slot, then for the answer, taking the
+ * messages sent to this process meanwhile; 0 when that process ends first. */
+static intptr_t cross(Win *w, unsigned msg, intptr_t wp, intptr_t lp)
+{
+    int pid = w->pid;
+    Msg *m = 0;
+    while (!m)
+    {
+        lock();
+        for (int i = 0; i < MAXM && !m; i++)
+            if (table->msgs[i].state == 0 || !alive(table->msgs[i].from))
+                m = &table->msgs[i];
+        if (m)
+        {
+            m->state = -1;
+            m->to = I(w), m->from = getpid(), m->msg = msg, m->wp = wp, m->lp = lp, m->dwData = 0, m->cb = 0;
+            if (msg == 0x004A && lp) /* WM_COPYDATA */
+            {
+                COPYDATASTRUCT *c = (COPYDATASTRUCT *)lp;
+                m->dwData = c->dwData;
+                m->cb = c->cbData < 0 || c->cbData > (int)sizeof m->data ? (int)sizeof m->data : c->cbData;
+                memcpy(m->data, c->lpData, m->cb);
+            }
+            __sync_synchronize();
+            m->state = 1;
+        }
+        unlock();
+        if (!m)
+        {
+            if (!alive(pid))
+                return 0;
+            stub_pump();
+            usleep(1000);
+        }
+    }
+    while (m->state != 3 && alive(pid))
+    {
+        stub_pump();
+        usleep(1000);
+    }
+    intptr_t r = m->state == 3 ? m->result : 0;
+    m->state = 0;
+    return r;
 }
 
 void *CreateWindowExA(unsigned exstyle, const char *cls, const char *title, unsigned style, int x, int y, int cx, int cy,
@@ -108,7 +242,7 @@ int DestroyWindow(void *h)
     if (!w)
         return 0;
     for (int i = 0; i < MAXW; i++)
-        if (wins[i].used && wins[i].parent == I(w) + 1)
+        if (live(&wins[i]) && wins[i].parent == I(w) + 1)
             DestroyWindow(H(i));
     call(w, 0x0002, 0, 0); /* WM_DESTROY */
     call(w, 0x0082, 0, 0); /* WM_NCDESTROY */
@@ -128,7 +262,7 @@ void *GetParent(void *h)
     return w && w->parent ? H(w->parent - 1) : 0;
 }
 
-static int toplevel(Win *w) { return w->used && !(w->style & WS_CHILD); }
+static int toplevel(Win *w) { return live(w) && !(w->style & WS_CHILD); }
 
 void *FindWindowA(const char *cls, const char *title)
 {
@@ -151,8 +285,27 @@ unsigned GetWindowThreadProcessId(void *h, unsigned *pid)
     if (!W(h))
         return 0;
     if (pid)
-        *pid = (unsigned)getpid();
-    return (unsigned)getpid();
+        *pid = (unsigned)W(h)->pid;
+    return (unsigned)W(h)->pid;
+}
+
+int SetWindowTextA(void *h, const char *text)
+{
+    Win *w = W(h);
+    if (!w)
+        return 0;
+    strncpy(w->title, text ? text : "", sizeof w->title - 1);
+    return 1;
+}
+
+int GetWindowTextA(void *h, char *buf, int max)
+{
+    Win *w = W(h);
+    if (!w || max <= 0)
+        return 0;
+    strncpy(buf, w->title, max - 1);
+    buf[max - 1] = 0;
+    return (int)strlen(buf);
 }
 
 /* Show commands: 0 hide, 1/4/9/10 normal, 2/6/7/11 minimized, 3 maximized, 5/8 show as it was. */
@@ -178,6 +331,7 @@ int ShowWindow(void *h, int cmd)
 
 int ShowWindowAsync(void *h, int cmd) { return W(h) ? (ShowWindow(h, cmd), 1) : 0; }
 int IsIconic(void *h) { return W(h) && W(h)->state == 2; }
+int IsZoomed(void *h) { return W(h) && W(h)->state == 3; }
 
 void *GetForegroundWindow(void) { return fg ? H(fg - 1) : 0; }
 
