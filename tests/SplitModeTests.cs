@@ -1,0 +1,145 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using CdMsg;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Split mode: the view and the menu as two programs that talk through window messages, the window, the pendant window.</summary>
+[Collection("split mode")]
+public class SplitModeTests
+{
+    const string Window = "UI_root/Panel_window";
+    const string Yes = "click UI_root/messageBox_doubleButton/button1";
+
+    /// <summary>Starts the view with its commands, waits until it runs (it writes the camera frame), then runs the menu.</summary>
+    static (Output view, Output menu) RunBoth(GameProcess game, string[] view, string[] menu)
+    {
+        var viewRun = Task.Run(() => new GameProcess(game.DataDir).Send(view).Run(program: AppVar.MainName, timeoutSeconds: 90));
+        string frame = Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0");
+        for (int i = 0; i < 600 && !File.Exists(frame) && !viewRun.IsCompleted; i++)
+            Thread.Sleep(100);
+        var menuOut = game.Send(menu).Run(program: AppVar.UIName, timeoutSeconds: 90);
+        return (viewRun.Result, menuOut);
+    }
+
+    [Fact]
+    public void TheMenuChoosesACharacter_AndTheViewShowsIt()
+    {
+        using (var game = new GameProcess())
+        {
+            var (view, menu) = RunBoth(game, new[] { "frames 30", "dump nvhai", "wait 8", "dump nvhai" },
+                new[] { "frames 30", "click " + Window + "/Panel_left/tg_role", "frames 2",
+                    "click " + Window + "/Panel_display_role/Panel_DefaultRole/ScrollView/Content/CustomToggle[0]", "wait 8", "quit", "frames 2", Yes });
+            Assert.StartsWith("error: no object", view.Of("dump nvhai", 0));
+            Assert.StartsWith("nvhai", view.Of("dump nvhai", 1));
+            Assert.Equal("ok", menu.Of(Yes));
+            Assert.True(menu.Ended && view.Ended);
+            Assert.Contains("\"roleIndex\": \"0\"", File.ReadAllText(Path.Combine(game.UserData, "SceneSet.json")));
+        }
+    }
+
+    [Fact]
+    public void ASecondStartOfTheView_IsRefused()
+    {
+        using (var game = new GameProcess())
+        {
+            var first = Task.Run(() => new GameProcess(game.DataDir).Send("frames 30", "wait 6", "window", "quit").Run(program: AppVar.MainName));
+            Thread.Sleep(3000);
+            var second = game.Send("frames 300", "window").Run(program: AppVar.MainName, timeoutSeconds: 30);
+            Assert.True(second.Ended);
+            Assert.DoesNotContain("ok", second.Stdout);
+            Assert.Contains("Has Instance exist", second.Stderr);
+            Assert.Contains("normal", first.Result.Of("window"));
+        }
+    }
+
+    [Fact]
+    public void TheWindow_MinimisesMaximisesAndRestores_AndQuittingTheViewBringsBackTheMenuToAsk()
+    {
+        using (var game = new GameProcess())
+        {
+            const string bar = "click Canvas_TopBar/TopBar/";
+            var (view, menu) = RunBoth(game,
+                new[] { "frames 30", bar + "btnMaximize", "window", bar + "btnNormal", "window", bar + "btnMinimize", "window", "wait 4", "quit", "window" },
+                new[] { "frames 30", "click " + Window + "/Panel_top/btnMinisize", "window", "wait 6", "window", "dump UI_root/messageBox_doubleButton", Yes });
+            Assert.Contains("1920x1080 maximized", view.Of("window", 0));
+            Assert.Contains("1280x720 normal", view.Of("window", 1));
+            Assert.Contains("minimized", view.Of("window", 2));
+            Assert.Contains("minimized", menu.Of("window", 0));
+            Assert.Contains("430x700 normal foreground", menu.Of("window", 1));
+            Assert.Contains("确认要退出程序？", menu.Of("dump UI_root/messageBox_doubleButton"));
+            Assert.True(menu.Ended && view.Ended);
+        }
+    }
+
+    [DllImport("user32.dll")]
+    static extern IntPtr FindWindow(string cls, string title);
+    [DllImport("user32.dll")]
+    static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint pid);
+    [DllImport("user32.dll")]
+    static extern bool SetWindowTextA(IntPtr hWnd, string text);
+
+    [Fact]
+    public void PendantMode_ShowsTheCharacterInTheSmallWindow_AndClosesIt()
+    {
+        EngineLoop.Reset();
+        var appMain = new GameObject("AppMain");
+        appMain.SetActive(false);
+        appMain.AddComponent<AppMain.AppMain>().IsSplit = true;
+        var pendant = new GameObject("PendantCam");
+        pendant.SetActive(false);
+        pendant.AddComponent<PendantCam>().pendantCam = new GameObject("pendantCamera").AddComponent<Camera>();
+        appMain.SetActive(true);
+        pendant.SetActive(true);
+
+        AppMain.AppMain.GetInstance().SwitchPendantMode(true);
+        EngineLoop.RunFrames(3);
+        IntPtr small = FindWindow(null, "Pendant");
+        GetWindowThreadProcessId(small, out uint owner);
+        Assert.Equal((uint)Process.GetCurrentProcess().Id, owner);
+        Assert.Equal(320, PendantCam.bitmap.Width);
+
+        AppMain.AppMain.GetInstance().SwitchPendantMode(false);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(IntPtr.Zero, FindWindow(null, "Pendant"));
+    }
+
+    [Fact]
+    public void TheSender_FramesTheCall_AndTheReceiver_HandsItOnWhole()
+    {
+        EngineLoop.Reset();
+        string title = "receiver " + Guid.NewGuid();
+        SetWindowTextA(WindowsTools.ThisWnd, title);
+        new GameObject("AppMain").AddComponent<AppMain.AppMain>().IsSplit = true;
+        var sender = new GameObject("ProcessSender").AddComponent<ProcessSender>();
+        sender.receiver = title;
+        var receiverObject = new GameObject("ProcessReceiver");
+        receiverObject.SetActive(false);
+        var receiver = receiverObject.AddComponent<ProcessReceiver>();
+        receiver.OnReceiveMsg = new MsgOperatorEvent();
+        string got = null;
+        receiver.OnReceiveMsg.AddListener(m => got = m);
+        receiverObject.SetActive(true);
+        try
+        {
+            sender.DoProcessCall(new FunCall { Namespace = "AppMain", className = "AppMain", MethodName = "CurRoleType",
+                parameters = new FunParam[] { new FunParam { StringValue = "角色\nVRM" } } });
+            Assert.Equal("CallAppMain\nAppMain\nCurRoleType\n[{\"IntValue\":null,\"FloatValue\":null,\"BoolValue\":null,\"StringValue\":\"角色\\nVRM\","
+                + "\"Vector3Value\":null,\"ColorValue\":null,\"objectValue\":null}]", got);
+            FunCallDispatcher.OnMsg(got);
+            Assert.Equal("角色\nVRM", AppMain.AppMain.GetInstance().roleType);
+
+            got = null;
+            sender.DoProcessCall(new FunCall { Namespace = "", className = "AIHandler", MethodName = "GetCameraData" });
+            Assert.Equal("Call\nAIHandler\nGetCameraData\n", got);
+        }
+        finally
+        {
+            UnityEngine.Object.DestroyImmediate(receiverObject);
+        }
+    }
+}
