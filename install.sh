@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
 # Installs what the program needs on Debian (run as root): Mono and its libraries, gcc for the native
-# stand-ins, libassimp for the model loader, and for the service stand-in a local certificate authority
+# stand-ins (and pkg-config with Mono's embedding library for the split-mode programs), libassimp for the model
+# loader, ffmpeg for the microphone, and for the service stand-in a local certificate authority
 # (trusted by the system and by Mono) and the services' host names mapped to this machine.
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
 need=""
-for p in mono-complete libgdiplus libassimp-dev gcc python3 openssl ca-certificates; do
+for p in mono-complete libgdiplus libassimp-dev gcc pkg-config ffmpeg python3 openssl ca-certificates; do
   dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
