@@ -30,7 +30,7 @@ static class Player
         }) { IsBackground = true };
         reader.Start();
 
-        SceneManager.sceneBuilder = index => { if (index == 1) Scenes.BuildMain(); };
+        SceneManager.sceneBuilder = index => { if (index == 1) { Scenes.BuildMain(); if (args.Contains("debug")) Scenes.BuildDebug(); } };
         if (args.Length > 0 && args[0] == "login")
             Scenes.BuildLogin();
         else if (!Scenes.BuildSplit())

@@ -175,6 +175,17 @@ static class Scenes
             root.SetActive(true);
     }
 
+    /// <summary>The objects of the test scripts (src/Assets/Scripts/Debug, TestHotKey, testAction), added to the main scene.</summary>
+    public static void BuildDebug()
+    {
+        var audio = Root("AudioRecordTest", typeof(Assets.scripts.Debug.AudioRecordTest));
+        var hotkey = Root("TestHotKey", typeof(TestHotKey));
+        var action = Root("testAction", typeof(Animator));
+        action.AddComponent<testAction>().index = 1;
+        foreach (var root in new[] { audio, hotkey, action })
+            root.SetActive(true);
+    }
+
     static GameObject AppManagerRoot()
     {
         var appManager = Root("AppManager");

@@ -209,7 +209,7 @@ namespace UnityEngine
 
     public static class Microphone
     {
-        /// <summary>The machine's sound capture devices (ALSA's list), empty when there are none.</summary>
+        /// <summary>The machine's sound capture devices (ALSA's list); with none, ALSA's "null" device, which captures silence.</summary>
         public static string[] devices
         {
             get
@@ -217,11 +217,12 @@ namespace UnityEngine
                 try
                 {
                     // Lines look like "00-00: ALC892 Analog : ALC892 Analog : playback 1 : capture 1".
-                    return File.ReadAllLines("/proc/asound/pcm").Where(l => l.Contains("capture"))
+                    var cards = File.ReadAllLines("/proc/asound/pcm").Where(l => l.Contains("capture"))
                         .Select(l => l.Split(':')[1].Trim()).ToArray();
+                    return cards.Length > 0 ? cards : new[] { "null" };
                 }
-                catch (IOException) { return new string[0]; }
-                catch (UnauthorizedAccessException) { return new string[0]; }
+                catch (IOException) { return new[] { "null" }; }
+                catch (UnauthorizedAccessException) { return new[] { "null" }; }
             }
         }
     }
