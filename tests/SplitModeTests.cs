@@ -15,13 +15,20 @@ public class SplitModeTests
     const string Window = "UI_root/Panel_window";
     const string Yes = "click UI_root/messageBox_doubleButton/button1";
 
-    /// <summary>Starts the view with its commands, waits until it runs (it writes the camera frame), then runs the menu.</summary>
+    /// <summary>Starts the view with its commands and waits until it runs (it writes the camera frame).</summary>
+    static Task<Output> StartView(GameProcess game, params string[] commands)
+    {
+        var view = Task.Run(() => new GameProcess(game.DataDir).Send(commands).Run(program: AppVar.MainName, timeoutSeconds: 90));
+        string frame = Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0");
+        for (int i = 0; i < 600 && !File.Exists(frame) && !view.IsCompleted; i++)
+            Thread.Sleep(100);
+        return view;
+    }
+
+    /// <summary>The view, then the menu, each with its commands.</summary>
     static (Output view, Output menu) RunBoth(GameProcess game, string[] view, string[] menu)
     {
-        var viewRun = Task.Run(() => new GameProcess(game.DataDir).Send(view).Run(program: AppVar.MainName, timeoutSeconds: 90));
-        string frame = Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0");
-        for (int i = 0; i < 600 && !File.Exists(frame) && !viewRun.IsCompleted; i++)
-            Thread.Sleep(100);
+        var viewRun = StartView(game, view);
         var menuOut = game.Send(menu).Run(program: AppVar.UIName, timeoutSeconds: 90);
         return (viewRun.Result, menuOut);
     }
@@ -31,9 +38,9 @@ public class SplitModeTests
     {
         using (var game = new GameProcess())
         {
-            var (view, menu) = RunBoth(game, new[] { "frames 30", "dump nvhai", "wait 8", "dump nvhai" },
+            var (view, menu) = RunBoth(game, new[] { "frames 30", "dump nvhai", "wait 10", "dump nvhai" },
                 new[] { "frames 30", "click " + Window + "/Panel_left/tg_role", "frames 2",
-                    "click " + Window + "/Panel_display_role/Panel_DefaultRole/ScrollView/Content/CustomToggle[0]", "wait 8", "quit", "frames 2", Yes });
+                    "click " + Window + "/Panel_display_role/Panel_DefaultRole/ScrollView/Content/CustomToggle[0]", "wait 14", "quit", "frames 2", Yes });
             Assert.StartsWith("error: no object", view.Of("dump nvhai", 0));
             Assert.StartsWith("nvhai", view.Of("dump nvhai", 1));
             Assert.Equal("ok", menu.Of(Yes));
@@ -47,8 +54,7 @@ public class SplitModeTests
     {
         using (var game = new GameProcess())
         {
-            var first = Task.Run(() => new GameProcess(game.DataDir).Send("frames 30", "wait 6", "window", "quit").Run(program: AppVar.MainName));
-            Thread.Sleep(3000);
+            var first = StartView(game, "frames 30", "wait 6", "window", "quit");
             var second = game.Send("frames 300", "window").Run(program: AppVar.MainName, timeoutSeconds: 30);
             Assert.True(second.Ended);
             Assert.DoesNotContain("ok", second.Stdout);
@@ -64,8 +70,8 @@ public class SplitModeTests
         {
             const string bar = "click Canvas_TopBar/TopBar/";
             var (view, menu) = RunBoth(game,
-                new[] { "frames 30", bar + "btnMaximize", "window", bar + "btnNormal", "window", bar + "btnMinimize", "window", "wait 4", "quit", "window" },
-                new[] { "frames 30", "click " + Window + "/Panel_top/btnMinisize", "window", "wait 6", "window", "dump UI_root/messageBox_doubleButton", Yes });
+                new[] { "frames 30", bar + "btnMaximize", "window", bar + "btnNormal", "window", bar + "btnMinimize", "window", "wait 8", "quit", "window" },
+                new[] { "frames 30", "click " + Window + "/Panel_top/btnMinisize", "window", "wait 12", "window", "dump UI_root/messageBox_doubleButton", Yes });
             Assert.Contains("1920x1080 maximized", view.Of("window", 0));
             Assert.Contains("1280x720 normal", view.Of("window", 1));
             Assert.Contains("minimized", view.Of("window", 2));
