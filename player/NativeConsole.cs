@@ -17,6 +17,10 @@ static class NativeConsole
     [DllImport("user32.dll")]
     static extern void stub_pump();
     [DllImport("user32.dll")]
+    static extern void stub_size(IntPtr hWnd, int w, int h);
+    [DllImport("user32.dll")]
+    static extern void stub_dpi(int dpi);
+    [DllImport("user32.dll")]
     static extern int GetWindowTextA(IntPtr hWnd, System.Text.StringBuilder text, int max);
     [DllImport("user32.dll")]
     static extern bool GetWindowRect(IntPtr hWnd, out WindowsTools.RECT rect);
@@ -53,10 +57,15 @@ static class NativeConsole
     /// <summary>Hands the messages that wait for this process's windows to their window procedures.</summary>
     public static void Pump() => stub_pump();
 
-    /// <summary>The program's window as the user sees it: title, position and size, show state, whether it is in front.</summary>
-    public static string Window()
+    /// <summary>The program's window as the user sees it: title, position and size, show state, whether it is in front;
+    /// first, with "size W H", the user drags its corner to that size, with "dpi N", the display's scaling becomes N DPI.</summary>
+    public static string Window(string[] words)
     {
         IntPtr h = WindowsTools.ThisWnd;
+        if (words.Length == 4 && words[1] == "size")
+            stub_size(h, int.Parse(words[2]), int.Parse(words[3]));
+        else if (words.Length == 3 && words[1] == "dpi")
+            stub_dpi(int.Parse(words[2]));
         var title = new System.Text.StringBuilder(256);
         GetWindowTextA(h, title, title.Capacity);
         GetWindowRect(h, out WindowsTools.RECT r);

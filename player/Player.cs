@@ -108,7 +108,7 @@ static class Commands
                     Input.SetScroll(float.Parse(words[1], CultureInfo.InvariantCulture));
                     return "ok";
                 case "window":
-                    return NativeConsole.Window();
+                    return NativeConsole.Window(words);
                 case "pick":
                     NativeConsole.Pick(Rest(line, 1));
                     return "ok";

@@ -10,7 +10,9 @@
  * frame, or while it waits on its own SendMessage) and returns its result. The screen is 1920x1080. Errors are left in errno
  * (Mono's GetLastWin32Error). Entries for the player, not part of Windows: stub_key (a key event for
  * the key state, the keyboard hooks and the hotkeys), stub_mouse (a mouse move with the left button
- * down or up), stub_pick and stub_take_pick (the answers for comdlg32's and shell32's dialogs). */
+ * down or up), stub_pick and stub_take_pick (the answers for comdlg32's and shell32's dialogs),
+ * stub_pump (the messages from other processes), stub_size and stub_dpi (a window resized by its
+ * corner, the display's scaling changed). */
 #include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
@@ -572,6 +574,31 @@ void stub_mouse(int dx, int dy, int down)
     if (down)
         drag_dx += dx, drag_dy += dy;
     button = down;
+}
+
+/* The player's window sizing: the user drags window h's bottom-right corner to w x hh. The window
+ * procedure sees the proposed rectangle (WM_SIZING, WMSZ_BOTTOMRIGHT) and may change it; the window takes
+ * what it leaves. */
+void stub_size(void *h, int w, int hh)
+{
+    Win *m = W(h);
+    if (!m)
+        return;
+    RECT r = {m->x, m->y, m->x + w, m->y + hh};
+    call(m, 0x0214, 8, (intptr_t)&r);
+    SetWindowPos(h, 0, r.left, r.top, r.right - r.left, r.bottom - r.top, 4);
+}
+
+/* The player's display scaling: the screen's DPI becomes dpi; the program's top-level windows get
+ * WM_DPICHANGED (the DPI in both halves of wParam, the suggested rectangle in lParam). */
+void stub_dpi(int dpi)
+{
+    for (int i = 0; i < MAXW; i++)
+        if (toplevel(&wins[i]) && wins[i].pid == getpid())
+        {
+            RECT r = {wins[i].x, wins[i].y, wins[i].x + wins[i].w * dpi / 96, wins[i].y + wins[i].h * dpi / 96};
+            call(&wins[i], 0x02E0, dpi | dpi << 16, (intptr_t)&r);
+        }
 }
 
 /* Answers for the next file or folder dialogs, first in first out. An empty queue cancels them. */
