@@ -17,6 +17,8 @@ static class NativeConsole
     [DllImport("user32.dll")]
     static extern void stub_pump();
     [DllImport("user32.dll")]
+    static extern int stub_drag_pending();
+    [DllImport("user32.dll")]
     static extern void stub_size(IntPtr hWnd, int w, int h);
     [DllImport("user32.dll")]
     static extern void stub_dpi(int dpi);
@@ -44,12 +46,16 @@ static class NativeConsole
     }
 
     /// <summary>The OS side of the console's "mouse" command: with BUTTON 0 the left button goes down,
-    /// the cursor moves by (dx, dy) (engine pixels, y up) and the button goes up; otherwise it only moves.</summary>
-    public static void Mouse(int button, float dx, float dy)
+    /// the cursor moves by (dx, dy) (engine pixels, y up) and the button goes up; otherwise it only moves.
+    /// With holding (the button was pressed on an object that may start the window's move loop), the button
+    /// stays down until that loop has taken the move, or half a second.</summary>
+    public static void Mouse(int button, float dx, float dy, bool holding = false)
     {
         if (button == 0)
             stub_mouse(0, 0, 1);
         stub_mouse((int)dx, -(int)dy, button == 0 ? 1 : 0);
+        for (int i = 0; holding && i < 50 && stub_drag_pending() != 0; i++)
+            System.Threading.Thread.Sleep(10);
         if (button == 0)
             stub_mouse(0, 0, 0);
     }

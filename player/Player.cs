@@ -97,9 +97,12 @@ static class Commands
                     NativeConsole.Key(words[1], words.Skip(2).ToArray());
                     return "ok";
                 case "mouse":
+                    float dx = float.Parse(words[2], CultureInfo.InvariantCulture), dy = float.Parse(words[3], CultureInfo.InvariantCulture);
+                    // pressed on an object (the left button): the operating system sees the move while it is held
+                    if (words.Length > 4 && words[1] == "0")
+                        return Done(UserInput.Hold(Find(Rest(line, 4)), () => NativeConsole.Mouse(0, dx, dy, true)));
                     // over the 3D view, off the panels
                     UserInput.Hover(null);
-                    float dx = float.Parse(words[2], CultureInfo.InvariantCulture), dy = float.Parse(words[3], CultureInfo.InvariantCulture);
                     Input.SetMouseMove(int.Parse(words[1]), dx, dy);
                     NativeConsole.Mouse(int.Parse(words[1]), dx, dy);
                     return "ok";

@@ -64,24 +64,27 @@ public class SplitModeTests
     }
 
     [Fact]
-    public void TheWindow_MinimisesMaximisesRestoresAndResizes_AndQuittingTheViewBringsBackTheMenuToAsk()
+    public void TheWindow_DragsMinimisesMaximisesRestoresAndResizes_AndQuittingTheViewBringsBackTheMenuToAsk()
     {
         using (var game = new GameProcess())
         {
             const string bar = "click Canvas_TopBar/TopBar/";
             var (view, menu) = RunBoth(game,
-                new[] { "frames 30", bar + "btnMaximize", "window", bar + "btnNormal", "window", "window size 1000 700", bar + "btnMinimize", "window",
+                new[] { "frames 30", "mouse 0 50 30 Canvas_TopBar/TopBar", "window", bar + "btnMaximize", "window", bar + "btnNormal", "window", "window size 1000 700", bar + "btnMinimize", "window",
                     "wait 8", "quit", "window" },
-                new[] { "frames 30", "window dpi 144", "click " + Window + "/Panel_top/btnMinisize", "window", "wait 12", "window",
+                new[] { "frames 30", "window dpi 144", "mouse 0 20 -10 " + Window + "/Panel_top", "window", "click " + Window + "/Panel_top/btnMinisize", "window", "wait 12", "window",
                     "dump UI_root/messageBox_doubleButton", Yes });
-            Assert.Contains("1920x1080 maximized", view.Of("window", 0));
-            Assert.Contains("1280x720 normal", view.Of("window", 1));
+            // dragged by the title bar, from where it was placed (600,180; the menu at 100,30 once scaled)
+            Assert.Contains("650,150 1280x720 normal", view.Of("window", 0));
+            Assert.Contains("120,40 645x1050 normal", menu.Of("window", 0));
+            Assert.Contains("1920x1080 maximized", view.Of("window", 1));
+            Assert.Contains("650,150 1280x720 normal", view.Of("window", 2));
             // the view keeps its aspect while resized; the menu scales with the display
             Assert.Contains("1000x590 normal", view.Of("window size 1000 700"));
-            Assert.Contains("minimized", view.Of("window", 2));
+            Assert.Contains("minimized", view.Of("window", 3));
             Assert.Contains("645x1050 normal", menu.Of("window dpi 144"));
-            Assert.Contains("minimized", menu.Of("window", 0));
-            Assert.Contains("645x1050 normal foreground", menu.Of("window", 1));
+            Assert.Contains("minimized", menu.Of("window", 1));
+            Assert.Contains("645x1050 normal foreground", menu.Of("window", 2));
             Assert.Contains("确认要退出程序？", menu.Of("dump UI_root/messageBox_doubleButton"));
             Assert.True(menu.Ended && view.Ended);
         }

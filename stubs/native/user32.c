@@ -77,7 +77,7 @@ static pthread_t main_thread;
 static HOOKPROC hooks[16];
 static int hook_ids[16], hook_type[16], nhooks, next_hook_id = 1;
 static unsigned char keys[256];
-static int button, drag_dx, drag_dy;
+static volatile int button, drag_dx, drag_dy;
 static char *picks[32];
 static int pick_head, pick_count;
 
@@ -439,7 +439,7 @@ intptr_t SendMessageA(void *h, unsigned msg, int wp, intptr_t lp)
 
 /* WM_SYSCOMMAND SC_MOVE (0xF010, with HTCAPTION 0xF012) is the move loop: the window follows what
  * the cursor moved with the left button held since the press, then the loop waits a moment, as a
- * modal loop does. */
+ * modal loop does. stub_drag_pending tells whether a move waits for it. */
 intptr_t DefWindowProcA(void *h, unsigned msg, intptr_t wp, intptr_t lp)
 {
     Win *w = W(h);
@@ -451,6 +451,8 @@ intptr_t DefWindowProcA(void *h, unsigned msg, intptr_t wp, intptr_t lp)
     }
     return 0;
 }
+
+int stub_drag_pending(void) { return drag_dx || drag_dy; }
 
 int GetSystemMetrics(int i)
 {

@@ -1,3 +1,4 @@
+using System;
 // Stand-in for the engine's pointer input module (the part that turns a user's mouse into UI events): the player
 // names the object the user points at, and this delivers the events in the order and to the receivers that the
 // engine's event system uses (enter/exit, down, up, click bubbling to the first handler up the parents, potential
@@ -134,6 +135,19 @@ namespace UnityEngine.EventSystems
             bool handled = Handled(press, e) || Handled(click, e);
             Release(hit, e);
             return handled;
+        }
+
+        /// <summary>A left-button press on go, held while whileHeld runs, then released there (down, then up and click,
+        /// as the engine delivers them). False when go is inactive or not hit.</summary>
+        public static bool Hold(GameObject go, Action whileHeld)
+        {
+            if (go == null || !go.activeInHierarchy) return false;
+            var e = Point(go, null, PointerEventData.InputButton.Left, out var hit);
+            if (hit == null) return false;
+            Press(hit, e);
+            whileHeld();
+            Release(hit, e);
+            return true;
         }
 
         /// <summary>A left-button drag from one object onto another: down and potential drag on from, begin drag and drag
