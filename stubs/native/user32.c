@@ -89,6 +89,21 @@ static void *H(int i) { return (void *)(intptr_t)(0x10000 + 2 * i); }
 
 static int alive(int pid) { return pid == getpid() || kill(pid, 0) == 0 || errno != ESRCH; }
 
+/* Still running: neither gone nor ended and not yet reaped by its parent. */
+static int running(int pid)
+{
+    char path[64], buf[512];
+    snprintf(path, sizeof path, "/proc/%d/stat", pid);
+    FILE *f = fopen(path, "r");
+    if (!f)
+        return alive(pid);
+    size_t n = fread(buf, 1, sizeof buf - 1, f);
+    fclose(f);
+    buf[n] = 0;
+    char *p = strrchr(buf, ')');
+    return !(p && p[1] == ' ' && p[2] == 'Z');
+}
+
 static int live(Win *w) { return w->used && alive(w->pid); }
 
 static Win *W(void *h)
@@ -216,13 +231,13 @@ static intptr_t cross(Win *w, unsigned msg, intptr_t wp, intptr_t lp)
         unlock();
         if (!m)
         {
-            if (!alive(pid))
+            if (!running(pid))
                 return 0;
             stub_pump();
             usleep(1000);
         }
     }
-    while (m->state != 3 && alive(pid))
+    while (m->state != 3 && running(pid))
     {
         stub_pump();
         usleep(1000);
