@@ -90,12 +90,31 @@ public class SplitModeTests
         }
     }
 
+    delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
     [DllImport("user32.dll")]
-    static extern IntPtr FindWindow(string cls, string title);
+    static extern bool EnumWindows(EnumWindowsProc proc, IntPtr lParam);
     [DllImport("user32.dll")]
     static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint pid);
     [DllImport("user32.dll")]
+    static extern int GetWindowTextA(IntPtr hWnd, System.Text.StringBuilder text, int max);
+    [DllImport("user32.dll")]
     static extern bool SetWindowTextA(IntPtr hWnd, string text);
+
+    /// <summary>This process's windows titled title (other processes may share the window table).</summary>
+    static int OwnWindows(string title)
+    {
+        int n = 0;
+        EnumWindows((h, l) =>
+        {
+            var text = new System.Text.StringBuilder(256);
+            GetWindowTextA(h, text, text.Capacity);
+            GetWindowThreadProcessId(h, out uint pid);
+            if (text.ToString() == title && pid == (uint)Process.GetCurrentProcess().Id)
+                n++;
+            return true;
+        }, IntPtr.Zero);
+        return n;
+    }
 
     [Fact]
     public void PendantMode_ShowsTheCharacterInTheSmallWindow_AndClosesIt()
@@ -112,14 +131,12 @@ public class SplitModeTests
 
         AppMain.AppMain.GetInstance().SwitchPendantMode(true);
         EngineLoop.RunFrames(3);
-        IntPtr small = FindWindow(null, "Pendant");
-        GetWindowThreadProcessId(small, out uint owner);
-        Assert.Equal((uint)Process.GetCurrentProcess().Id, owner);
+        Assert.Equal(1, OwnWindows("Pendant"));
         Assert.Equal(320, PendantCam.bitmap.Width);
 
         AppMain.AppMain.GetInstance().SwitchPendantMode(false);
         EngineLoop.RunFrames(1);
-        Assert.Equal(IntPtr.Zero, FindWindow(null, "Pendant"));
+        Assert.Equal(0, OwnWindows("Pendant"));
     }
 
     [Fact]

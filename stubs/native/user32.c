@@ -164,6 +164,8 @@ __attribute__((constructor)) static void init(void)
         ftruncate(table_fd, sizeof *table);
     unlock();
     table = mmap(0, sizeof *table, PROT_READ | PROT_WRITE, MAP_SHARED, table_fd, 0);
+    if (table == MAP_FAILED) /* no folder to share it in: this process's own table */
+        table = mmap(0, sizeof *table, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
     main_thread = pthread_self();
     fg = I(W(create("UnityWndClass", "Game", 0x00CF0000 | WS_VISIBLE, 0, 320, 180, 1280, 720, 0))) + 1;
 }
