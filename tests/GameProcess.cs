@@ -34,9 +34,8 @@ public sealed class GameProcess : IDisposable
         return this;
     }
 
-    /// <summary>Starts the program with the commands sent so far as its console input; waits until it ends.
-    /// PROGRAM: one of split mode's programs (out/PROGRAM/PROGRAM.exe) instead of out/Game.exe.</summary>
-    public Output Run(string arg = "true", int timeoutSeconds = 120, string program = null)
+    /// <summary>Starts the program with the commands sent so far as its console input; waits until it ends.</summary>
+    public Output Run(string arg = "true", int timeoutSeconds = 120)
     {
         var psi = new ProcessStartInfo("mono", Path.Combine(Root, "out", "Game.exe") + (arg == null ? "" : " " + arg))
         {
@@ -47,11 +46,6 @@ public sealed class GameProcess : IDisposable
             StandardOutputEncoding = Encoding.UTF8,
             WorkingDirectory = Path.Combine(Root, "out"),
         };
-        if (program != null)
-        {
-            psi.FileName = Path.Combine(Root, "out", program, program + ".exe");
-            psi.Arguments = arg ?? "";
-        }
         psi.EnvironmentVariables["GAME_DATA_DIR"] = DataDir;
         psi.EnvironmentVariables["MONO_IOMAP"] = "all";
         using (var p = Process.Start(psi))

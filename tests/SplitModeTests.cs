@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Threading;
-using System.Threading.Tasks;
 using CdMsg;
 using UnityEngine;
 using Xunit;
@@ -15,22 +13,49 @@ public class SplitModeTests
     const string Window = "UI_root/Panel_window";
     const string Yes = "click UI_root/messageBox_doubleButton/button1";
 
-    /// <summary>Starts the view with its commands and waits until it runs (it writes the camera frame).</summary>
-    static Task<Output> StartView(GameProcess game, params string[] commands)
+    /// <summary>
+    /// Runs split mode's programs (AppVar's names) with their commands, each started once the first runs (it writes
+    /// the camera frame), and waits until all have ended. They run in a process space of their own, as on a machine
+    /// of their own: the programs look each other up by name among all the machine's processes.
+    /// </summary>
+    static Output[] RunTogether(GameProcess game, params (string program, string[] commands)[] runs)
     {
-        var view = Task.Run(() => new GameProcess(game.DataDir).Send(commands).Run(program: AppVar.MainName, timeoutSeconds: 90));
-        string frame = Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0");
-        for (int i = 0; i < 600 && !File.Exists(frame) && !view.IsCompleted; i++)
-            Thread.Sleep(100);
-        return view;
+        string io = Path.Combine(game.DataDir, "io");
+        Directory.CreateDirectory(io);
+        var psi = new ProcessStartInfo("unshare", "--pid --fork --kill-child --mount-proc bash -c "
+            + "'i=0; for p in \"$@\"; do \"$p\" true < \"$IO/in$i\" > \"$IO/out$i\" 2> \"$IO/err$i\" & "
+            + "[ $i = 0 ] && for t in $(seq 600); do [ -f \"$FRAME\" ] && break; sleep 0.1; done; i=$((i+1)); done; wait' bash")
+        {
+            UseShellExecute = false,
+            WorkingDirectory = Path.Combine(GameProcess.Root, "out"),
+        };
+        for (int i = 0; i < runs.Length; i++)
+        {
+            File.WriteAllLines(Path.Combine(io, "in" + i), runs[i].commands);
+            psi.Arguments += " " + Path.Combine(GameProcess.Root, "out", runs[i].program, runs[i].program + ".exe");
+        }
+        psi.EnvironmentVariables["GAME_DATA_DIR"] = game.DataDir;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        psi.EnvironmentVariables["IO"] = io;
+        psi.EnvironmentVariables["FRAME"] = Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0");
+        using (var p = Process.Start(psi))
+        {
+            bool ended = p.WaitForExit(120 * 1000);
+            if (!ended)
+                p.Kill();
+            p.WaitForExit();
+            var outputs = new Output[runs.Length];
+            for (int i = 0; i < runs.Length; i++)
+                outputs[i] = new Output(File.ReadAllText(Path.Combine(io, "out" + i)), File.ReadAllText(Path.Combine(io, "err" + i)), ended);
+            return outputs;
+        }
     }
 
     /// <summary>The view, then the menu, each with its commands.</summary>
     static (Output view, Output menu) RunBoth(GameProcess game, string[] view, string[] menu)
     {
-        var viewRun = StartView(game, view);
-        var menuOut = game.Send(menu).Run(program: AppVar.UIName, timeoutSeconds: 90);
-        return (viewRun.Result, menuOut);
+        var o = RunTogether(game, (AppVar.MainName, view), (AppVar.UIName, menu));
+        return (o[0], o[1]);
     }
 
     [Fact]
@@ -54,12 +79,11 @@ public class SplitModeTests
     {
         using (var game = new GameProcess())
         {
-            var first = StartView(game, "frames 30", "wait 6", "window", "quit");
-            var second = game.Send("frames 300", "window").Run(program: AppVar.MainName, timeoutSeconds: 30);
-            Assert.True(second.Ended);
-            Assert.DoesNotContain("ok", second.Stdout);
-            Assert.Contains("Has Instance exist", second.Stderr);
-            Assert.Contains("normal", first.Result.Of("window"));
+            var o = RunTogether(game, (AppVar.MainName, new[] { "frames 30", "wait 6", "window", "quit" }), (AppVar.MainName, new[] { "frames 300", "window" }));
+            Assert.DoesNotContain("ok", o[1].Stdout);
+            Assert.Contains("Has Instance exist", o[1].Stderr);
+            Assert.Contains("normal", o[0].Of("window"));
+            Assert.True(o[0].Ended);
         }
     }
 
