@@ -179,10 +179,11 @@ static class Scenes
     public static void BuildDebug()
     {
         var audio = Root("AudioRecordTest", typeof(Assets.scripts.Debug.AudioRecordTest));
+        var bundle = Root("BundleLoadTest", typeof(Assets.scripts.Debug.BundleLoadTest));
         var hotkey = Root("TestHotKey", typeof(TestHotKey));
         var action = Root("testAction", typeof(Animator));
         action.AddComponent<testAction>().index = 1;
-        foreach (var root in new[] { audio, hotkey, action })
+        foreach (var root in new[] { audio, bundle, hotkey, action })
             root.SetActive(true);
     }
 
