@@ -114,6 +114,18 @@ public class SplitModeTests
         }
     }
 
+}
+
+/// <summary>Runs alone: its tests use the engine stand-in in this process, which other test classes' in-process tests share.</summary>
+[CollectionDefinition("engine in this process", DisableParallelization = true)]
+public class EngineInThisProcess
+{
+}
+
+/// <summary>The rules under split mode, in this process: the pendant window, the message framing.</summary>
+[Collection("engine in this process")]
+public class SplitModeRuleTests
+{
     delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
     [DllImport("user32.dll")]
     static extern bool EnumWindows(EnumWindowsProc proc, IntPtr lParam);
