@@ -30,10 +30,10 @@ static class Player
         }) { IsBackground = true };
         reader.Start();
 
-        SceneManager.sceneBuilder = index => { if (index == 1) Scenes.BuildMain(); };
+        SceneManager.sceneBuilder = index => { if (index == 1) { Scenes.BuildMain(); if (args.Contains("debug")) Scenes.BuildDebug(); } };
         if (args.Length > 0 && args[0] == "login")
             Scenes.BuildLogin();
-        else
+        else if (!Scenes.BuildSplit())
             Scenes.BuildLoading();
 
         var clock = Stopwatch.StartNew();
@@ -49,6 +49,7 @@ static class Player
                 Console.Out.Flush();
                 continue;
             }
+            NativeConsole.Pump();
             EngineLoop.Step();
             frame++;
             if (framesToRun > 0 && --framesToRun == 0)
@@ -96,9 +97,12 @@ static class Commands
                     NativeConsole.Key(words[1], words.Skip(2).ToArray());
                     return "ok";
                 case "mouse":
+                    float dx = float.Parse(words[2], CultureInfo.InvariantCulture), dy = float.Parse(words[3], CultureInfo.InvariantCulture);
+                    // pressed on an object (the left button): the operating system sees the move while it is held
+                    if (words.Length > 4 && words[1] == "0")
+                        return Done(UserInput.Hold(Find(Rest(line, 4)), () => NativeConsole.Mouse(0, dx, dy, true)));
                     // over the 3D view, off the panels
                     UserInput.Hover(null);
-                    float dx = float.Parse(words[2], CultureInfo.InvariantCulture), dy = float.Parse(words[3], CultureInfo.InvariantCulture);
                     Input.SetMouseMove(int.Parse(words[1]), dx, dy);
                     NativeConsole.Mouse(int.Parse(words[1]), dx, dy);
                     return "ok";
@@ -106,6 +110,8 @@ static class Commands
                     UserInput.Hover(null);
                     Input.SetScroll(float.Parse(words[1], CultureInfo.InvariantCulture));
                     return "ok";
+                case "window":
+                    return NativeConsole.Window(words);
                 case "pick":
                     NativeConsole.Pick(Rest(line, 1));
                     return "ok";
