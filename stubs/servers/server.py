@@ -1,9 +1,12 @@
-# Stand-in for the HTTPS services the scripts call (sign-in, analytics, update checks), served on this
-# machine: install.sh maps their host names to 127.0.0.1 and makes the certificate's authority trusted.
-# The sign-in stand-in accepts any 6-digit code sent to a number it has texted.
+# Stand-in for the HTTPS services the scripts call (sign-in, the PSD service, analytics, update checks), served
+# on this machine: install.sh maps their host names to 127.0.0.1 and makes the certificate's authority trusted.
+# The sign-in stand-in accepts any 6-digit code sent to a number it has texted; the PSD service is in psd.py.
+# A route answers a dict (sent as JSON), a (content type, bytes) pair, or None (404).
 import json, os, random, ssl, sys, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qsl, urlsplit
+
+import psd
 
 texted = set()
 lock = threading.Lock()
@@ -47,6 +50,7 @@ ROUTES = {
     '/rest/wd/common/log/collect/misc2': bi_collect,
     '/rest/zt/appsupport/checkupgrade': check_upgrade,
 }
+ROUTES.update(psd.ROUTES)
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -54,12 +58,15 @@ class Handler(BaseHTTPRequestHandler):
         n = int(self.headers.get('Content-Length') or 0)
         body = self.rfile.read(n) if n else b''
         route = ROUTES.get(urlsplit(self.path).path)
-        if route is None:
+        answer = route(self, body) if route else None
+        if answer is None:
             self.send_error(404)
             return
-        data = json.dumps(route(self, body), ensure_ascii=False).encode('utf-8')
+        if isinstance(answer, dict):
+            answer = 'application/json; charset=utf-8', json.dumps(answer, ensure_ascii=False).encode('utf-8')
+        kind, data = answer
         self.send_response(200)
-        self.send_header('Content-Type', 'application/json; charset=utf-8')
+        self.send_header('Content-Type', kind)
         self.send_header('Content-Length', str(len(data)))
         self.end_headers()
         self.wfile.write(data)
