@@ -265,8 +265,9 @@ public class PanelRoleSettingView : MonoBehaviour
         role.paramName = tgPanel.GetComponentsInChildren<Toggle>().First(f => f.isOn).GetComponentInChildren<Text>().text;
         // Only the currently selected parameter set is copied back; edits to other sets made
         // through curRole are not written here.
-        int destModelParamIndex = role.modelParams.FindIndex(f => f.name == curParam.name);
+        int destModelParamIndex = curRole.modelParams.FindIndex(f => f.name == curParam.name);
         role.modelParams[destModelParamIndex] = curParam.Clone();
+        role.curParam = curParam.name;
 
         if (!string.IsNullOrEmpty(CustomRoleData.cacheModelAdress))
         {
@@ -312,8 +313,9 @@ public class PanelRoleSettingView : MonoBehaviour
         newRole.mouthColor = btnMouthColor.GetComponent<Image>().color;
         newRole.paramName = tgPanel.GetComponentsInChildren<Toggle>().First(f => f.isOn).GetComponentInChildren<Text>().text;
 
-        int destModelParamIndex = newRole.modelParams.FindIndex(f => f.name == curParam.name);
+        int destModelParamIndex = curRole.modelParams.FindIndex(f => f.name == curParam.name);
         newRole.modelParams[destModelParamIndex] = curParam.Clone();
+        newRole.curParam = curParam.name;
 
         //缓存地址
         if (!string.IsNullOrEmpty(CustomRoleData.cacheModelAdress) && Directory.Exists(FilePath.DataPath + "/CustomRole/" + CustomRoleData.cacheModelAdress))
@@ -407,6 +409,10 @@ public class PanelRoleSettingView : MonoBehaviour
             {
                 ChangeParameters(index);
                 ModifyProperty();
+            };
+            EventListener.Get(item).onClick = (e) =>
+            {
+                if (e.button == UnityEngine.EventSystems.PointerEventData.InputButton.Right) ToggleRightClick(index);
             };
 
             if (param.name == curRole.curParam)
