@@ -1,0 +1,217 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using AppMain;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Characters made from a PSD drawing, against the PSD service stand-in: create, edit, replace the drawing.</summary>
+public class PsdCharacterTests
+{
+    const string Window = "UI_root/Panel_window";
+    const string Create1 = Window + "/Panel_display_create/Panel_display_create1";
+    const string Setting = Window + "/Panel_display_create/Panel_display_roleSetting";
+    const string Tiles = Window + "/Panel_display_role/Panel_Custom/ScrollView/Content";
+    static readonly string[] Quit = { "quit", "click UI_root/messageBox_doubleButton/button1" };
+
+    public PsdCharacterTests()
+    {
+        using (var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(GameProcess.Root, "stubs", "servers", "start.sh")) { UseShellExecute = false }))
+            start.WaitForExit();
+    }
+
+    /// <summary>A small valid PSD: header, empty colour-mode, resource and layer sections, raw 4x4 RGB pixels.</summary>
+    static string WritePsd(string dir)
+    {
+        var psd = new byte[] { 0x38, 0x42, 0x50, 0x53, 0, 1, 0, 0, 0, 0, 0, 0, 0, 3, 0, 0, 0, 4, 0, 0, 0, 4, 0, 8, 0, 3 }
+            .Concat(new byte[12]).Concat(new byte[2]).Concat(new byte[48]).ToArray();
+        string path = Path.Combine(dir, "drawing.psd");
+        File.WriteAllBytes(path, psd);
+        return path;
+    }
+
+    static JObject Roles(GameProcess game) => JObject.Parse(File.ReadAllText(Path.Combine(game.UserData, "CustomRoleSet.json")));
+
+    static string[] Faults(Output o) => Regex.Matches(o.Stdout + o.Stderr, @"Exception: [^\n]*\n(\s+at [^\n]*\n)*").Cast<Match>()
+        .Select(m => m.Value).Where(v => !v.Contains("OnApplicationQuit")).ToArray();
+
+    /// <summary>Creates a character from the drawing and saves it; returns its id.</summary>
+    static string CreateRole(GameProcess game)
+    {
+        game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
+            "click " + Create1 + "/btnUpLoad", "frames 200", "click " + Setting + "/btnSave", "frames 2", "click UI_root/messageBox_oneButton/button1")
+            .Send(Quit).Run();
+        return (string)Roles(game)["roles"][0]["id"];
+    }
+
+    static string[] OpenEditor(string id) => new[] { "frames 30", "click " + Window + "/Panel_left/tg_role", "frames 2",
+        "click " + Window + "/Panel_display_role/tabs/tg_custom", "frames 2", "click " + Tiles + "/" + id, "frames 2",
+        "click " + Tiles + "/" + id + "/HoverMask/BotoomLayout/BtnHover[1]", "frames 3" };
+
+    [Fact]
+    public void Create_UploadsThePsd_ShowsTheProgress_ThenDownloadsLoadsAndShowsTheCharacter()
+    {
+        using (var game = new GameProcess())
+        {
+            var o = game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
+                "click " + Create1 + "/btnUpLoad", "frames 3", "dump " + Create1, "frames 200", "dump " + Setting + "/inputName", "dump")
+                .Send(Quit).Run();
+            Assert.Matches("textUpState text=\"drawing.psd 上传进度：[1-9][0-9]*%\"", o.Of("dump " + Create1));
+            Assert.Contains("inputName input=\"未命名\"", o.Of("dump " + Setting + "/inputName"));
+            var role = Roles(game)["roles"].Single();
+            string dir = Path.Combine(game.UserData, "CustomRole", (string)role["modelAddress"]);
+            foreach (var file in new[] { "model.fbx", "face.png", "body.png" })
+                Assert.True(File.Exists(Path.Combine(dir, file)), file);
+            string scene = o.Of("dump");
+            Assert.Contains((string)role["id"] + "\n  newmodel", scene);
+            Assert.Contains("skeleton_root", scene);
+            Assert.Empty(Faults(o));
+        }
+    }
+
+    [Fact]
+    public void Edit_ColoursOutlineAndParameters_ApplyLive_RenameTheSet_AndSave()
+    {
+        using (var game = new GameProcess())
+        {
+            string id = CreateRole(game);
+            var o = game.Send(OpenEditor(id)).Send(
+                "click " + Setting + "/btnSkinColor", "frames 1", "click UI_root/PickerColor/btnDefult1", "click UI_root/PickerColor/btnOK",
+                "click " + Setting + "/btnMouthColor", "frames 1", "click UI_root/PickerColor/btnDefult3", "click UI_root/PickerColor/btnOK",
+                "set " + Setting + "/skinSliderInput/slider 30", "set " + Setting + "/parameterDetail/mouth_1/slider 50", "frames 2", "dump " + id,
+                "rightclick " + Setting + "/tgPanel/推荐", "click UI_root/Panel_MenuBackground/Panel_rightClickMenu/Button",
+                "set UI_root/messageBox_input/InputField 轻快", "click UI_root/messageBox_input/button1", "frames 1",
+                "click " + Setting + "/btnSave", "click UI_root/messageBox_doubleButton/button1", "frames 2", "click UI_root/messageBox_oneButton/button1")
+                .Send(Quit).Run();
+            Assert.Contains("lian dazui=50", o.Of("dump " + id));
+            var role = Roles(game)["roles"].Single();
+            Assert.Equal(0.858824f, (float)role["skinColor"]["g"], 4);
+            Assert.Equal(0.5686275f, (float)role["mouthColor"]["g"], 4);
+            Assert.Equal(0.3f, (float)role["skinWidth"], 4);
+            Assert.Equal("轻快", (string)role["curParam"]);
+            Assert.Equal("轻快", (string)role["modelParams"].Single()["name"]);
+            Assert.Equal(0.5f, (float)role["modelParams"][0]["mouth_1"], 4);
+            Assert.Empty(Faults(o));
+        }
+    }
+
+    [Fact]
+    public void ReplaceTheDrawing_LoadsTheNewModel_AndSaveDropsTheOldOne()
+    {
+        using (var game = new GameProcess())
+        {
+            string id = CreateRole(game);
+            string before = (string)Roles(game)["roles"][0]["modelAddress"];
+            var o = game.Send(OpenEditor(id)).Send("pick " + WritePsd(game.DataDir), "click " + Setting + "/btnChangePsd", "frames 200", "dump " + id,
+                "click " + Setting + "/btnSave", "click UI_root/messageBox_doubleButton/button1", "frames 2", "click UI_root/messageBox_oneButton/button1")
+                .Send(Quit).Run();
+            Assert.Contains("skeleton_root", o.Of("dump " + id));
+            string after = (string)Roles(game)["roles"].Single()["modelAddress"];
+            Assert.NotEqual(before, after);
+            Assert.True(File.Exists(Path.Combine(game.UserData, "CustomRole", after, "model.fbx")));
+            Assert.False(Directory.Exists(Path.Combine(game.UserData, "CustomRole", before)));
+            Assert.Empty(Faults(o));
+        }
+    }
+
+    [Fact]
+    public void AFileThatIsNotAPsd_IsRefused_AndNothingIsAdded()
+    {
+        using (var game = new GameProcess())
+        {
+            string file = Path.Combine(game.DataDir, "notes.psd");
+            File.WriteAllText(file, "not a drawing");
+            var o = game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + file,
+                "click " + Create1 + "/btnUpLoad", "frames 10", "dump UI_root/messageBox_upload").Send(Quit).Run();
+            Assert.Contains("content text=\"文件不是PSD格式\"", o.Of("dump UI_root/messageBox_upload"));
+            Assert.Empty(Roles(game)["roles"]);
+        }
+    }
+}
+
+/// <summary>The rules the PSD character rests on: the loader's naming rules and the parameter set's application.</summary>
+[Collection("engine")]
+public class PsdCharacterRuleTests
+{
+    class Role : CustomRole
+    {
+        readonly string folder;
+        public Role(string folder) : base("r", Path.GetFileName(folder)) { this.folder = folder; }
+        public override string dir => folder;
+    }
+
+    readonly Role role;
+
+    public PsdCharacterRuleTests()
+    {
+        EngineLoop.Reset();
+        role = new Role(Path.Combine(Path.GetTempPath(), "psdrole-" + Guid.NewGuid().ToString("N")));
+        Directory.CreateDirectory(role.dir);
+        // the service stand-in's placeholder character and blank textures
+        string script = Path.Combine(role.dir, "make.py");
+        File.WriteAllText(script, "import sys; sys.path.insert(0, sys.argv[1]); import psd\n" +
+            "open(sys.argv[2] + '/model.fbx', 'w').write(psd.placeholder_fbx())\n" +
+            "open(sys.argv[2] + '/face.png', 'wb').write(psd.blank_png(64, 64))\n" +
+            "open(sys.argv[2] + '/body.png', 'wb').write(psd.blank_png(128, 64))\n");
+        string servers = Path.Combine(GameProcess.Root, "stubs", "servers");
+        using (var p = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" \"{servers}\" \"{role.dir}\"") { UseShellExecute = false }))
+            p.WaitForExit();
+    }
+
+    static Transform Bone(GameObject model, string name) => model.GetComponentsInChildren<Transform>().Single(t => t.name == name);
+
+    [Fact]
+    public void TheLoader_HangsSpringsByBoneNameAndDepth_AndDrawsMeshesByTheirNames()
+    {
+        var model = CustomRoleLoader.loadmodel(role, out string result);
+        Assert.Equal("succeed", result);
+        // hair bones 7 to 9 levels below the first level under skeleton_root swing, stiffer nearer the root
+        Assert.Null(Bone(model, "liuhai_4").GetComponent<SpringBone>());
+        Assert.Equal(new[] { 0.5f, 0.2f, 0.1f }, new[] { "liuhai_5", "liuhai_6", "liuhai_7" }.Select(b => Bone(model, b).GetComponent<SpringBone>().stiffnessForce));
+        Assert.Null(Bone(model, "liuhai_8").GetComponent<SpringBone>());
+        Assert.Equal(Bone(model, "liuhai_6"), Bone(model, "liuhai_5").GetComponent<SpringBone>().child);
+        Assert.Equal(3, Bone(model, "skeleton_root").GetComponent<SpringManager>().springBones.Length);
+        Assert.NotNull(Bone(model, "chest_2").GetComponent<VRM.ChestSpringBone>());
+        Assert.NotNull(Bone(model, "chest_3").GetComponent<VRM.ChestSpringBone>());
+        var handler = model.GetComponent<VirtualArchorHandler>();
+        Assert.Equal(Bone(model, "skeleton_root").GetComponent<SpringManager>(), handler.springManager);
+        // the face takes the face shader, "<name>_<n>" meshes draw in order n, "chest_<n>" take the chest texture
+        Assert.Equal("Characters_AB_Face_Pupil", Bone(model, "lian").GetComponent<SkinnedMeshRenderer>().sharedMaterial.shader.name);
+        Assert.Equal(3001, Bone(model, "shenti_1").GetComponent<Renderer>().sharedMaterial.renderQueue);
+        Assert.Equal(3005, Bone(model, "chest_5").GetComponent<Renderer>().sharedMaterial.renderQueue);
+        Assert.Contains(handler.runtimeConfigInfo.bsInfo, b => b.mesh_name == "lian" && b.bs_name == "dazui");
+
+        // a body mesh without its "_<n>" cannot be drawn in order: the load fails and names it
+        File.WriteAllText(role.fbx, File.ReadAllText(role.fbx).Replace("Model::shenti_1", "Model::shenti"));
+        Assert.Null(CustomRoleLoader.loadmodel(role, out result));
+        Assert.Contains("shenti", result);
+    }
+
+    [Fact]
+    public void TheChosenParameterSet_AndTheColours_GoToTheFaceDriver()
+    {
+        RoleManager.roleCurrent = new GameObject("role");
+        CustomRoleLoader.loadmodel(role, out _).transform.SetParent(RoleManager.roleCurrent.transform);
+        role.skinColor = Color.green;
+        role.skinWidth = 0.4f;
+        role.mouthColor = Color.blue;
+        role.modelParams.Add(new ModelParam("a") { mouth_1 = -0.3f, rotateLR = 7, swingLR = 9, leanForward = 3, leanBack = 4, hair_1 = 0.6f });
+        role.modelParams.Add(new ModelParam("b") { mouth_1 = 0.5f, jawopen = 0.2f });
+        role.curParam = "a";
+        RoleManager.ParamApplyModel(role);
+        var handler = RoleManager.roleCurrent.GetComponentInChildren<VirtualArchorHandler>();
+        Assert.Equal(Color.green, handler.outlineColor);
+        Assert.Equal(0.4f, handler.outlineWidth);
+        Assert.Equal(Color.blue, handler.mouthColor);
+        Assert.Equal((0.3f, 0f), (handler.xiaozui, handler.dazui));
+        Assert.Equal((7f, 7f, 9f, 9f, 3f, 4f, 0.6f), (handler.yaw_zuocelian, handler.yaw_youcelian, handler.roll_zuowaitou, handler.roll_youwaitou,
+            handler.pitch_ditou, handler.picch_yangtou, handler.shape));
+
+        role.curParam = "b";
+        RoleManager.ParamApplyModel(role);
+        Assert.Equal((0f, 0.5f, 0.2f), (handler.xiaozui, handler.dazui, handler.jawopen));
+    }
+}
