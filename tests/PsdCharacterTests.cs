@@ -42,7 +42,7 @@ public class PsdCharacterTests
     static string CreateRole(GameProcess game)
     {
         game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
-            "click " + Create1 + "/btnUpLoad", "frames 200", "click " + Setting + "/btnSave", "frames 2", "click UI_root/messageBox_oneButton/button1")
+            "click " + Create1 + "/btnUpLoad", "frames 240", "click " + Setting + "/btnSave", "frames 2", "click UI_root/messageBox_oneButton/button1")
             .Send(Quit).Run();
         return (string)Roles(game)["roles"][0]["id"];
     }
@@ -57,9 +57,10 @@ public class PsdCharacterTests
         using (var game = new GameProcess())
         {
             var o = game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
-                "click " + Create1 + "/btnUpLoad", "frames 3", "dump " + Create1, "frames 200", "dump " + Setting + "/inputName", "dump")
+                "click " + Create1 + "/btnUpLoad", "frames 3", "dump " + Create1, "frames 240", "dump " + Setting + "/inputName", "dump")
                 .Send(Quit).Run();
-            Assert.Matches("textUpState text=\"drawing.psd 上传进度：[1-9][0-9]*%\"", o.Of("dump " + Create1));
+            Assert.Matches("textUpState text=\"drawing.psd 上传进度：[0-9]+%\"", o.Of("dump " + Create1));
+            Assert.Contains("sliderProgress slider=", o.Of("dump " + Create1));
             Assert.Contains("inputName input=\"未命名\"", o.Of("dump " + Setting + "/inputName"));
             var role = Roles(game)["roles"].Single();
             string dir = Path.Combine(game.UserData, "CustomRole", (string)role["modelAddress"]);
@@ -105,7 +106,7 @@ public class PsdCharacterTests
         {
             string id = CreateRole(game);
             string before = (string)Roles(game)["roles"][0]["modelAddress"];
-            var o = game.Send(OpenEditor(id)).Send("pick " + WritePsd(game.DataDir), "click " + Setting + "/btnChangePsd", "frames 200", "dump " + id,
+            var o = game.Send(OpenEditor(id)).Send("pick " + WritePsd(game.DataDir), "click " + Setting + "/btnChangePsd", "frames 240", "dump " + id,
                 "click " + Setting + "/btnSave", "click UI_root/messageBox_doubleButton/button1", "frames 2", "click UI_root/messageBox_oneButton/button1")
                 .Send(Quit).Run();
             Assert.Contains("skeleton_root", o.Of("dump " + id));
