@@ -1,6 +1,6 @@
 // The console's way into the operating system's stand-ins (stubs/native): key events for the
 // keyboard hooks and key state of user32 (and the engine's Input), the left button's drags for the
-// window moving of user32, and the answers of the file and folder dialogs.
+// window moving of user32, the answers of the file and folder dialogs, and the list of its windows.
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
@@ -39,6 +39,36 @@ static class NativeConsole
 
     /// <summary>Queues the answer of the next file or folder dialog.</summary>
     public static void Pick(string path) => stub_pick(path);
+
+    delegate int EnumProc(IntPtr h, IntPtr lp);
+    [DllImport("user32.dll")]
+    static extern int EnumWindows(EnumProc proc, IntPtr lp);
+    [DllImport("user32.dll")]
+    static extern int GetWindowTextA(IntPtr h, System.Text.StringBuilder buf, int max);
+    [DllImport("user32.dll")]
+    static extern int GetClassNameA(IntPtr h, System.Text.StringBuilder buf, int max);
+    [DllImport("user32.dll")]
+    static extern int IsWindowVisible(IntPtr h);
+    [DllImport("user32.dll")]
+    static extern IntPtr GetForegroundWindow();
+
+    /// <summary>The visible top-level windows, one a line: class, title, and "front" for the one in front.</summary>
+    public static string Windows()
+    {
+        var lines = new System.Collections.Generic.List<string>();
+        IntPtr front = GetForegroundWindow();
+        EnumWindows((h, lp) =>
+        {
+            var title = new System.Text.StringBuilder(256);
+            var cls = new System.Text.StringBuilder(64);
+            GetWindowTextA(h, title, title.Capacity);
+            GetClassNameA(h, cls, cls.Capacity);
+            if (IsWindowVisible(h) != 0)
+                lines.Add(cls + " \"" + title + "\"" + (h == front ? " front" : ""));
+            return 1;
+        }, IntPtr.Zero);
+        return string.Join("\n", lines);
+    }
 
     static void Send(string name, bool down)
     {

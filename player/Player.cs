@@ -109,6 +109,8 @@ static class Commands
                 case "pick":
                     NativeConsole.Pick(Rest(line, 1));
                     return "ok";
+                case "windows":
+                    return NativeConsole.Windows();
                 case "dump":
                     return Dump(words.Length > 1 ? Find(Rest(line, 1)) : null);
                 case "quit":

@@ -146,6 +146,26 @@ int EnumWindows(WNDENUMPROC proc, intptr_t lp)
     return 1;
 }
 
+int GetWindowTextA(void *h, char *buf, int max)
+{
+    if (!W(h) || !buf || max < 1)
+        return 0;
+    strncpy(buf, W(h)->title, max - 1);
+    buf[max - 1] = 0;
+    return (int)strlen(buf);
+}
+
+int GetClassNameA(void *h, char *buf, int max)
+{
+    if (!W(h) || !buf || max < 1)
+        return 0;
+    strncpy(buf, W(h)->cls, max - 1);
+    buf[max - 1] = 0;
+    return (int)strlen(buf);
+}
+
+int IsWindowVisible(void *h) { return W(h) && W(h)->visible; }
+
 unsigned GetWindowThreadProcessId(void *h, unsigned *pid)
 {
     if (!W(h))

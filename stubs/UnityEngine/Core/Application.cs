@@ -59,7 +59,10 @@ namespace UnityEngine
                 n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        // As the Windows player does: the shell opens it (a file:/// URL of a folder opens the folder in Explorer).
+        public static void OpenURL(string url) => ShellExecuteA(IntPtr.Zero, "open", url, null, null, 1);
+        [System.Runtime.InteropServices.DllImport("shell32.dll")]
+        static extern IntPtr ShellExecuteA(IntPtr hwnd, string verb, string file, string parameters, string dir, int show);
 
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
