@@ -7,6 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The rules of the FunCall path: a call sent through ProcessSender runs its target in this process.</summary>
+[Collection("engine")]
 public class FunCallTests
 {
     public FunCallTests()

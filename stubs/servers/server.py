@@ -37,8 +37,29 @@ def bi_collect(h, body):
     return {'result': 1}
 
 
+def version_key(v):
+    parts = [int(x) for x in v.split('.') if x.isdigit()]
+    return parts + [0] * (4 - len(parts))
+
+
 def check_upgrade(h, body):
-    return {'result': 1, 'canUpgrade': False}
+    # The latest version on offer is the one written in the file latest-version beside this script;
+    # without it (the default) nothing newer is offered. It is read at each check.
+    f = form(body)
+    sent = f.get('appver', '')
+    try:
+        with open(os.path.join(os.path.dirname(os.path.abspath(__file__)), 'latest-version')) as fh:
+            latest = fh.read().strip()
+    except OSError:
+        latest = ''
+    if not latest or version_key(latest) <= version_key(sent):
+        return {'result': 1, 'canUpgrade': False}
+    k = version_key(latest)
+    info = {'version': latest, 'versionCode': k[0] * 10000 + k[1] * 100 + k[2],
+            'downloadUrl': 'https://%s/download/%s/%s' % (h.headers.get('Host', ''), f.get('kpn', ''), latest),
+            'title': '发现新版本', 'message': '新版本 V%s 可以更新了' % latest,
+            'useMarket': False, 'forceUpdate': False, 'silentUpdate': False}
+    return {'result': 1, 'canUpgrade': True, 'releaseInfo': info}
 
 
 ROUTES = {

@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Linq;
+using AppMain;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Backgrounds, screenshots, the settings and the update check, driven as a user does.</summary>
+public class BackgroundShotSettingsTests
+{
+    const string Window = "UI_root/Panel_window";
+    const string Quit = "quit", Confirm = "click UI_root/messageBox_doubleButton/button1";
+
+    [Fact]
+    public void ChosenBackground_IsRestoredAtTheNextStart()
+    {
+        using (var game = new GameProcess())
+        {
+            string list = Window + "/Panel_display_scene/ScrollView/Content/";
+            game.Send("frames 10", "click " + Window + "/Panel_left/tg_scene", "frames 2", "click " + list + "SolidColor", "frames 2", Quit, Confirm).Run();
+            Assert.Contains("\"sceneIndex\": 0", File.ReadAllText(Path.Combine(game.UserData, "SceneSet.json")));
+
+            var next = game.Send("frames 10", "click " + Window + "/Panel_left/tg_scene", "frames 2", "dump " + list.TrimEnd('/'), Quit, Confirm).Run();
+            string tiles = next.Of("dump " + list.TrimEnd('/'));
+            Assert.Contains("SolidColor toggle=on", tiles);
+            Assert.Contains("Background toggle=off", tiles);
+        }
+    }
+
+    [Fact]
+    public void Screenshot_IsWrittenIntoThePickedFolder_WhichOpensInExplorer()
+    {
+        using (var game = new GameProcess())
+        {
+            string folder = Path.Combine(game.DataDir, "shots"), panel = Window + "/Panel_display_screenShot/";
+            Directory.CreateDirectory(folder);
+            var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_screenShot", "frames 2", "pick " + folder, "click " + panel + "btnEditShotPath",
+                "click " + panel + "btnShot", "frames 3", "dump UI_root/messageBox_oneButton/content", "click UI_root/messageBox_oneButton/button1",
+                "click " + panel + "btnOpenShotPath", "windows", Quit, Confirm).Run();
+            Assert.Contains("截图成功！", o.Of("dump UI_root/messageBox_oneButton/content"));
+            Assert.Single(Directory.GetFiles(folder, "*.png"));
+            Assert.Contains("CabinetWClass \"shots\" front", o.Of("windows"));
+        }
+    }
+
+    [Fact]
+    public void FrameRate_IsKeptInSettingSet_AndShownAtTheNextStart()
+    {
+        using (var game = new GameProcess())
+        {
+            string fps = Window + "/Panel_Setting/fps";
+            game.Send("frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "set " + fps + " 0", "frames 2", Quit, Confirm).Run();
+            Assert.Contains("\"fpsIndex\": 0", File.ReadAllText(Path.Combine(game.UserData, "SettingSet.json")));
+
+            var next = game.Send("frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "dump " + fps, Quit, Confirm).Run();
+            Assert.StartsWith("fps dropdown=0:60", next.Of("dump " + fps));
+        }
+    }
+
+    /// <summary>Against the service stand-in: first it offers nothing newer, then the version in its file latest-version.</summary>
+    [Fact]
+    public void UpdateCheck_ShowsTheLatestVersion_OrStartsTheUpdater()
+    {
+        using (var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", Path.Combine(GameProcess.Root, "stubs", "servers", "start.sh")) { UseShellExecute = false }))
+            start.WaitForExit();
+        string offer = Path.Combine(GameProcess.Root, "stubs", "servers", "latest-version");
+        // where the code looks for the updater: beside the program's folder
+        string updater = Path.Combine(GameProcess.Root, "update.exe");
+        string settings = Window + "/Panel_Setting";
+        string[] check = { "frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "click " + settings + "/updateBtn", "frames 10", "dump " + settings, Quit, Confirm };
+        using (var game = new GameProcess())
+        {
+            File.Delete(offer);
+            Assert.Contains("latestVersion", game.Send(check).Run().Of("dump " + settings));
+            try
+            {
+                File.WriteAllText(offer, "1.1.0\n");
+                File.WriteAllText(updater, "#!/bin/sh\necho \"$@\" > \"$GAME_DATA_DIR/updater-args\"\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + updater).WaitForExit();
+                Assert.DoesNotContain("latestVersion", game.Send(check).Run().Of("dump " + settings));
+                string args = File.ReadAllText(Path.Combine(game.DataDir, "updater-args"));
+                Assert.Contains("-c 1.0.0.0 -n 1.1.0 -r 新版本 V1.1.0 可以更新了 -a " + game.DataDir + "/DefaultCompany/ForceUpdate -l", args);
+            }
+            finally
+            {
+                File.Delete(offer);
+                File.Delete(updater);
+            }
+        }
+    }
+}
+
+/// <summary>The rules the background list and the settings rest on, on the scripts' data classes.</summary>
+[Collection("engine")]
+public class SceneAndSettingDataTests
+{
+    public SceneAndSettingDataTests()
+    {
+        if (Environment.GetEnvironmentVariable("GAME_DATA_DIR") == null)
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-data"));
+        // FilePath finds the assets through the main scene's AppMain
+        if (AppMain.AppMain.GetInstance() == null)
+            new GameObject("AppMain").AddComponent<AppMain.AppMain>();
+        Directory.CreateDirectory(FilePath.DataPath);
+    }
+
+    static Scene Bg(string name) => new Scene(name, name);
+
+    [Fact]
+    public void AVersion0List_GetsTheTwoAddedBackgrounds_AndKeepsTheSelection()
+    {
+        var old = new SceneSet { version = 0, cache = new SceneCache { sceneIndex = 5 },
+            scenes = new[] { "SolidColor", "Background", "b2", "b3", "b4", "b5" }.Select(Bg).ToList() };
+        File.WriteAllText(FilePath.DataPath + "/SceneSet.json", JsonUtility.ToJson(old));
+        SceneData.Json2Instance();
+        Assert.Equal(new[] { "SolidColor", "Background", "b2", "b3", "b4", "Acfun04", "Acfun05", "b5" }, SceneData.data.scenes.Select(s => s.name));
+        Assert.Equal("b5", SceneData.data.scenes[SceneData.data.cache.sceneIndex].name);
+        Assert.Equal(2, SceneData.data.version);
+        Assert.True(File.Exists(FilePath.DataPath + "/scenes/Acfun05/back.png"));
+        Assert.Equal(1, JsonUtility.FromJson<SceneSet>(File.ReadAllText(FilePath.DataPath + "/SceneSet.json")).version);
+
+        // a version-0 list too short to take them is given up for an empty set
+        old.scenes.RemoveRange(3, 3);
+        File.WriteAllText(FilePath.DataPath + "/SceneSet.json", JsonUtility.ToJson(old));
+        SceneData.Json2Instance();
+        Assert.Null(SceneData.data.scenes);
+    }
+
+    [Fact]
+    public void RemovingBackgrounds_ByIndexOrName_AndResetBringsBackTheDefaults()
+    {
+        var set = new SceneSet { scenes = new[] { "SolidColor", "Background", "mine" }.Select(Bg).ToList() };
+        set.RemoveItem(1);
+        Assert.Equal(new[] { "SolidColor", "mine" }, set.scenes.Select(s => s.name));
+        set.RemoveItem("mine");
+        Assert.Throws<ArgumentOutOfRangeException>(() => set.RemoveItem("mine"));
+
+        Directory.CreateDirectory(FilePath.DataPath + "/scenes/mine");
+        SceneData.Reset();
+        Assert.False(Directory.Exists(FilePath.DataPath + "/scenes/mine"));
+        SceneData.Json2Instance();
+        Assert.Equal(new[] { "SolidColor", "Background" }, SceneData.data.scenes.Select(s => s.name));
+        Assert.Equal(1, SceneData.data.cache.sceneIndex);
+    }
+
+    [Fact]
+    public void Settings_StartFromTheDefaults_AndEachChangeIsSavedAtOnce()
+    {
+        string file = FilePath.DataPath + "/SettingSet.json";
+        File.Delete(file);
+        SettingData.Json2Instance();
+        Assert.Equal(2, SettingData.AAIndex);
+        Assert.Equal(1, SettingData.FPSIndex);
+        Assert.Equal(0, SettingData.ResolutoinIndex);
+        Assert.Equal(1, SettingData.EyeLevelIndex);
+        Assert.True(SettingData.CameraShowEnable);
+        Assert.EndsWith("\\", SettingData.ScreenShotPath);
+        Assert.False(File.Exists(file));
+
+        SettingData.AAIndex = 0;
+        Assert.Contains("\"aaIndex\": 0", File.ReadAllText(file));
+        SettingData.Json2Instance();
+        Assert.Equal(0, SettingData.AAIndex);
+        Assert.Equal(1, SettingData.FPSIndex);
+    }
+}
