@@ -39,7 +39,9 @@ public sealed class GameProcess : IDisposable
     /// <summary>Starts the program with the commands sent so far as its console input; waits until it ends.</summary>
     public Output Run(string arg = "true", int timeoutSeconds = 120)
     {
-        var psi = new ProcessStartInfo("mono", Path.Combine(Root, "out", "Game.exe") + (arg == null ? "" : " " + arg))
+        string exe = Path.Combine(Root, "out", "Game.exe") + (arg == null ? "" : " " + arg);
+        // the login launcher starts split mode's programs: they run in a process space of the launcher's own and end with it
+        var psi = new ProcessStartInfo(arg == "login" ? "unshare" : "mono", arg == "login" ? "--pid --fork --kill-child --mount-proc mono " + exe : exe)
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,

@@ -33,7 +33,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void SignInByQrCode_ShowsTheSplash_WhichStartsTheProgram_AndTheNextStartSignsInAlone()
+    public void SignInByQrCode_ShowsTheSplash_WhichStartsTheViewAndTheMenu_AndTheNextStartSignsInAlone()
     {
         StartServer();
         using (var game = new GameProcess())
@@ -44,8 +44,11 @@ public class LoginTests
             Assert.Contains("imgQR image=120x120", o.Of("dump Login/objQRCode"));
             Assert.Contains("ObjQRMask", o.Of("dump Login/objQRCode", 1));
             Assert.Contains("textUserName text=\"qruser\"", o.Of("dump Login"));
-            Assert.Contains("textLoading text=\"启动遇到错误！\"", o.Of("dump Login"));
+            Assert.Contains("textLoading text=\"\"", o.Of("dump Login"));
             Assert.True(o.Ended);
+            // the view wrote its camera frame for the menu, and the menu called the view back
+            Assert.True(File.Exists(Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0")));
+            Assert.Contains("GetCheckFaceFromMenu", o.Stderr);
             o = game.Send("frames 2", "dump Login").Run("login");
             Assert.Contains("textUserName text=\"qruser\"", o.Of("dump Login"));
         }
@@ -55,8 +58,8 @@ public class LoginTests
     public void AnExpiredQrCode_ShowsTheRetry_WhichAsksForANewCode()
     {
         StartServer();
-        string settings = Path.Combine(Servers, "settings.json");
-        File.WriteAllText(settings, "{\"qr\": \"expire\"}");
+        string settings = Path.Combine(Servers, "qr-expire");
+        File.WriteAllText(settings, "");
         try
         {
             using (var game = new GameProcess())

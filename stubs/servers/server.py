@@ -3,8 +3,7 @@
 # The sign-in stand-in accepts any 6-digit code sent to a number it has texted; for the QR sign-in it serves a
 # blank code image and reports the scan, then the phone's confirmation, a moment later each. The PSD service is
 # in psd.py. Analytics events are kept, one JSON line a request ({"common": ..., "logs": ...}), in bi.log beside
-# this file. Settings: settings.json beside this file, read on each request, e.g. {"qr": "expire"} (every QR code
-# expires instead of being scanned).
+# this file. While a file qr-expire is beside this file, every QR code expires instead of being scanned.
 # A route answers a dict (sent as JSON), a (content type, bytes) pair, or None (404).
 import base64, json, os, random, ssl, struct, sys, threading, time, zlib
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -16,14 +15,6 @@ texted = set()
 qr_codes = {}  # token -> the signature the next poll must carry
 here = os.path.dirname(os.path.abspath(__file__))
 lock = threading.Lock()
-
-
-def setting(name):
-    try:
-        with open(os.path.join(here, 'settings.json'), encoding='utf-8') as f:
-            return json.load(f).get(name)
-    except (OSError, ValueError):
-        return None
 
 
 def form(body):
@@ -73,7 +64,7 @@ def qr_poll(body, reply):
     with lock:
         if qr_codes.get(f.get('qrLoginToken')) != f.get('qrLoginSignature'):
             return {'result': 1, 'error_msg': '二维码无效'}
-        if setting('qr') == 'expire':
+        if os.path.exists(os.path.join(here, 'qr-expire')):
             del qr_codes[f['qrLoginToken']]
             return {'result': 1, 'error_msg': '二维码已过期'}
         sig = qr_codes[f['qrLoginToken']] = '%016x' % random.getrandbits(64)
@@ -100,8 +91,29 @@ def bi_collect(h, body):
     return {'result': 1}
 
 
+def version_key(v):
+    parts = [int(x) for x in v.split('.') if x.isdigit()]
+    return parts + [0] * (4 - len(parts))
+
+
 def check_upgrade(h, body):
-    return {'result': 1, 'canUpgrade': False}
+    # The latest version on offer is the one written in the file latest-version beside this script;
+    # without it (the default) nothing newer is offered. It is read at each check.
+    f = form(body)
+    sent = f.get('appver', '')
+    try:
+        with open(os.path.join(here, 'latest-version')) as fh:
+            latest = fh.read().strip()
+    except OSError:
+        latest = ''
+    if not latest or version_key(latest) <= version_key(sent):
+        return {'result': 1, 'canUpgrade': False}
+    k = version_key(latest)
+    info = {'version': latest, 'versionCode': k[0] * 10000 + k[1] * 100 + k[2],
+            'downloadUrl': 'https://%s/download/%s/%s' % (h.headers.get('Host', ''), f.get('kpn', ''), latest),
+            'title': '发现新版本', 'message': '新版本 V%s 可以更新了' % latest,
+            'useMarket': False, 'forceUpdate': False, 'silentUpdate': False}
+    return {'result': 1, 'canUpgrade': True, 'releaseInfo': info}
 
 
 ROUTES = {
