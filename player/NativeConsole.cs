@@ -87,13 +87,9 @@ static class NativeConsole
     [DllImport("user32.dll")]
     static extern int EnumWindows(EnumProc proc, IntPtr lp);
     [DllImport("user32.dll")]
-    static extern int GetWindowTextA(IntPtr h, System.Text.StringBuilder buf, int max);
-    [DllImport("user32.dll")]
     static extern int GetClassNameA(IntPtr h, System.Text.StringBuilder buf, int max);
     [DllImport("user32.dll")]
     static extern int IsWindowVisible(IntPtr h);
-    [DllImport("user32.dll")]
-    static extern IntPtr GetForegroundWindow();
 
     /// <summary>The visible top-level windows, one a line: class, title, and "front" for the one in front.</summary>
     public static string Windows()

@@ -337,16 +337,6 @@ int SetWindowTextA(void *h, const char *text)
     return 1;
 }
 
-int GetWindowTextA(void *h, char *buf, int max)
-{
-    Win *w = W(h);
-    if (!w || max <= 0)
-        return 0;
-    strncpy(buf, w->title, max - 1);
-    buf[max - 1] = 0;
-    return (int)strlen(buf);
-}
-
 /* Show commands: 0 hide, 1/4/9/10 normal, 2/6/7/11 minimized, 3 maximized, 5/8 show as it was. */
 int ShowWindow(void *h, int cmd)
 {
