@@ -199,7 +199,10 @@ static class Commands
                 case Toggle x: sb.Append(" toggle=").Append(x.isOn ? "on" : "off"); break;
                 case Slider x: sb.Append(" slider=").Append(x.value.ToString(CultureInfo.InvariantCulture)); break;
                 case Dropdown x: sb.Append(" dropdown=").Append(x.value).Append(x.options.Count > x.value && x.value >= 0 ? ":" + x.options[x.value].text : ""); break;
-                case Image x when x.sprite != null: sb.Append(" image=").Append(x.sprite.texture != null ? x.sprite.texture.width + "x" + x.sprite.texture.height : "sprite"); break;
+                case Image x when x.sprite != null:
+                    sb.Append(" image=").Append(x.sprite.texture != null ? x.sprite.texture.width + "x" + x.sprite.texture.height : "sprite");
+                    if (x.color != Color.white) sb.Append(" color=").Append(Num(x.color.r)).Append(',').Append(Num(x.color.g)).Append(',').Append(Num(x.color.b));
+                    break;
                 case RawImage x when x.texture != null: sb.Append(" rawimage=").Append(x.texture.width).Append('x').Append(x.texture.height); break;
                 case Selectable x when !x.interactable: sb.Append(" disabled"); break;
                 case SkinnedMeshRenderer x when x.sharedMesh != null:

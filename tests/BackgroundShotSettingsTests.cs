@@ -28,6 +28,20 @@ public class BackgroundShotSettingsTests
     }
 
     [Fact]
+    public void SolidColour_PickedInTheMenu_IsKept_AndRestoredAtTheNextStart()
+    {
+        using (var game = new GameProcess())
+        {
+            string tile = Window + "/Panel_display_scene/ScrollView/Content/SolidColor";
+            SplitModeTests.RunBoth(game, new[] { "frames 30", "wait 20" }, new[] { "frames 30", "click " + Window + "/Panel_left/tg_scene", "frames 2",
+                "click " + tile, "frames 2", "click " + tile + "/HoverMask/BotoomLayout/BtnHover[0]", "frames 2",
+                "click UI_root/PickerColor/btnDefult5", "click UI_root/PickerColor/btnOK", "frames 5", Quit, "frames 3", Confirm });
+            var next = game.Send("frames 30", "dump BackgroundCanvas", Quit, Confirm).Run();
+            Assert.Contains("Image image=16x9 color=1,0.3,0.3", next.Of("dump BackgroundCanvas"));
+        }
+    }
+
+    [Fact]
     public void Screenshot_IsWrittenIntoThePickedFolder_WhichOpensInExplorer()
     {
         using (var game = new GameProcess())

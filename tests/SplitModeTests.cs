@@ -52,7 +52,7 @@ public class SplitModeTests
     }
 
     /// <summary>The view, then the menu, each with its commands.</summary>
-    static (Output view, Output menu) RunBoth(GameProcess game, string[] view, string[] menu)
+    internal static (Output view, Output menu) RunBoth(GameProcess game, string[] view, string[] menu)
     {
         var o = RunTogether(game, (AppVar.MainName, view), (AppVar.UIName, menu));
         return (o[0], o[1]);
