@@ -52,10 +52,13 @@ public class PsdCharacterTests
         "click " + Tiles + "/" + id + "/HoverMask/BotoomLayout/BtnHover[1]", "frames 3" };
 
     [Fact]
-    public void Create_UploadsThePsd_ShowsTheProgress_ThenDownloadsLoadsAndShowsTheCharacter()
+    public void Create_UploadsThePsd_ShowsTheProgress_ThenDownloadsLoadsAndShowsTheCharacter_WhichFollowsTheFeed()
     {
         using (var game = new GameProcess())
         {
+            // the tracker's feed: the mouth open (expression 25)
+            game.Env["KSAVATAR_FEED"] = Path.Combine(game.DataDir, "feed.txt");
+            File.WriteAllText(game.Env["KSAVATAR_FEED"], string.Join(" ", Enumerable.Range(0, 55).Select(i => i == 27 ? "0.8" : "0")) + "\n");
             var o = game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
                 "click " + Create1 + "/btnUpLoad", "frames 3", "dump " + Create1, "frames 240", "dump " + Setting + "/inputName", "dump")
                 .Send(Quit).Run();
@@ -69,6 +72,7 @@ public class PsdCharacterTests
             string scene = o.Of("dump");
             Assert.Contains((string)role["id"] + "\n  newmodel", scene);
             Assert.Contains("skeleton_root", scene);
+            Assert.Contains("lian A25_zhangzui=80", scene);
             Assert.Empty(Faults(o));
         }
     }

@@ -113,9 +113,9 @@ BONES = [('skeleton_root', None), ('skeleton_body_0', 'skeleton_root'), ('skelet
          ('skeleton_body_2', 'skeleton_body_1'), ('skeleton_body_5', 'skeleton_body_2'),
          ('chest_1', 'skeleton_body_0'), ('chest_2', 'chest_1'), ('chest_3', 'chest_2')] \
     + [(name, HAIR[i - 1] if i else 'skeleton_body_5') for i, name in enumerate(HAIR)]
-# Meshes: the face (with the mouth shapes the face driver sets), lashes and brows take the face texture,
-# "chest_<n>" the chest texture, any other "<name>_<n>" the body texture drawn in order n.
-MESHES = [('lian', ['dazui', 'xiaozui', 'jawopen']), ('jiemao', []), ('meimao', []), ('shenti_1', []),
+# Meshes: the face (with the mouth shapes the face driver sets, and the tracked mouth-open A25), lashes and
+# brows take the face texture, "chest_<n>" the chest texture, any other "<name>_<n>" the body texture drawn in order n.
+MESHES = [('lian', ['dazui', 'xiaozui', 'jawopen', 'A25_zhangzui']), ('jiemao', []), ('meimao', []), ('shenti_1', []),
           ('toufa_2', []), ('chest_5', [])]
 
 
