@@ -27,10 +27,7 @@ static class Scenes
         var appMain = Root("AppMain");
         appMain.AddComponent<AppMain.AppMain>().IsSplit = false;
 
-        var appManager = Root("AppManager");
-        Child(appManager, "AppVersionManager").AddComponent<ObsaTo.AppVersionManager>();
-        Child(appManager, "BIManager").AddComponent<BIManager>();
-        appManager.AddComponent<AppManager>();
+        var appManager = AppManagerRoot();
 
         var sender = Root("ProcessSender").AddComponent<CdMsg.ProcessSender>();
         if (sender.OnSendMsg == null)
@@ -39,14 +36,9 @@ static class Scenes
 
         var ui = Root("UIProcess", typeof(UIProcess));
         var hotkeys = Root("HotKeyManager", typeof(AppMain.HotKeyManager));
-        var shots = Root("ScreenShotManager");
-        shots.AddComponent<AppMain.ScreenShotManager>().videoCapture = shots.AddComponent<Evereal.VideoCapture.VideoCapture>();
-        shots.AddComponent<ScreenRecordHelper>();
+        var shots = Shots();
 
-        var camera = Root("Main Camera", typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.AddComponent<AppMain.ViewInteractive>();
-        camera.AddComponent<Evereal.VideoCapture.FFmpegEncoder>();
+        var camera = MainCamera();
 
         var events = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
         events.AddComponent<AppMain.UIExpansion.WindowsInput>();
@@ -103,14 +95,9 @@ static class Scenes
         var main = Root("MainProcess", typeof(MainProcess));
         var ai = Root("AIHandler", typeof(AIHandler));
         var hotkeys = Root("HotKeyManager", typeof(AppMain.HotKeyManager));
-        var shots = Root("ScreenShotManager");
-        shots.AddComponent<AppMain.ScreenShotManager>().videoCapture = shots.AddComponent<Evereal.VideoCapture.VideoCapture>();
-        shots.AddComponent<ScreenRecordHelper>();
+        var shots = Shots();
 
-        var camera = Root("Main Camera", typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.AddComponent<AppMain.ViewInteractive>();
-        camera.AddComponent<Evereal.VideoCapture.FFmpegEncoder>();
+        var camera = MainCamera();
         var pendant = Root("PendantCam");
         var pendantCamera = Child(pendant, "pendantCamera").AddComponent<Camera>();
         pendantCamera.enabled = false;
@@ -194,6 +181,25 @@ static class Scenes
         Child(appManager, "BIManager").AddComponent<BIManager>();
         appManager.AddComponent<AppManager>();
         return appManager;
+    }
+
+    /// <summary>Screenshots and recording.</summary>
+    static GameObject Shots()
+    {
+        var shots = Root("ScreenShotManager");
+        shots.AddComponent<AppMain.ScreenShotManager>().videoCapture = shots.AddComponent<Evereal.VideoCapture.VideoCapture>();
+        shots.AddComponent<ScreenRecordHelper>();
+        return shots;
+    }
+
+    /// <summary>The camera of the 3D view, with its mouse control and the recorder's encoder.</summary>
+    static GameObject MainCamera()
+    {
+        var camera = Root("Main Camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.AddComponent<AppMain.ViewInteractive>();
+        camera.AddComponent<Evereal.VideoCapture.FFmpegEncoder>();
+        return camera;
     }
 
     /// <summary>The sender of calls to the window titled receiver.</summary>

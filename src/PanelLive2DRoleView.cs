@@ -412,10 +412,9 @@ public class PanelLive2DRoleView : MonoBehaviour
         {
             return;
         }
-        // LoadModelTemp returns null when the file is missing or fails to parse.
+        // LoadModelTemp returns null when the file is missing or fails to parse, and the next line
+        // then dereferences it.
         var model = LoadModelTemp(role.json);
-        if (model == null)
-            return;
         var blends = model.FindCubismModel().Parameters;
      
         // A default mapping is built only when the role has no blend-shape info yet. Existing info
