@@ -75,8 +75,7 @@ public class BackgroundShotSettingsTests
     [Fact]
     public void UpdateCheck_ShowsTheLatestVersion_OrStartsTheUpdater()
     {
-        using (var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", Path.Combine(GameProcess.Root, "stubs", "servers", "start.sh")) { UseShellExecute = false }))
-            start.WaitForExit();
+        GameProcess.StartServices();
         string offer = Path.Combine(GameProcess.Root, "stubs", "servers", "latest-version");
         // where the code looks for the updater: beside the program's folder
         string updater = Path.Combine(GameProcess.Root, "update.exe");

@@ -22,6 +22,13 @@ public sealed class GameProcess : IDisposable
         Directory.CreateDirectory(DataDir);
     }
 
+    /// <summary>Starts the service stand-in (stubs/servers/start.sh returns once it listens, or at once when it already does).</summary>
+    public static void StartServices()
+    {
+        using (var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "stubs", "servers", "start.sh")) { UseShellExecute = false }))
+            start.WaitForExit();
+    }
+
     static string FindRoot()
     {
         var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -8,16 +7,10 @@ public class LoginTests
 {
     static readonly string Servers = Path.Combine(GameProcess.Root, "stubs", "servers");
 
-    static void StartServer()
-    {
-        using (var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(Servers, "start.sh")) { UseShellExecute = false }))
-            start.WaitForExit();
-    }
-
     [Fact]
     public void SignInWithAnSmsCode_ShowsTheStartUpSplash_ThenQuits()
     {
-        StartServer();
+        GameProcess.StartServices();
         using (var game = new GameProcess())
         {
             // the user data folder is made by the main program's first start (the launcher saves into it)
@@ -35,7 +28,7 @@ public class LoginTests
     [Fact]
     public void SignInByQrCode_ShowsTheSplash_WhichStartsTheViewAndTheMenu_AndTheNextStartSignsInAlone()
     {
-        StartServer();
+        GameProcess.StartServices();
         using (var game = new GameProcess())
         {
             Directory.CreateDirectory(game.UserData);
@@ -57,7 +50,7 @@ public class LoginTests
     [Fact]
     public void AnExpiredQrCode_ShowsTheRetry_WhichAsksForANewCode()
     {
-        StartServer();
+        GameProcess.StartServices();
         string settings = Path.Combine(Servers, "qr-expire");
         File.WriteAllText(settings, "");
         try
@@ -80,7 +73,7 @@ public class LoginTests
     [Fact]
     public void APageSwitch_ReachesTheAnalyticsStandIn()
     {
-        StartServer();
+        GameProcess.StartServices();
         string log = Path.Combine(Servers, "bi.log");
         long before = File.Exists(log) ? new FileInfo(log).Length : 0;
         using (var game = new GameProcess())

@@ -19,8 +19,7 @@ public class PsdCharacterTests
 
     public PsdCharacterTests()
     {
-        using (var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(GameProcess.Root, "stubs", "servers", "start.sh")) { UseShellExecute = false }))
-            start.WaitForExit();
+        GameProcess.StartServices();
     }
 
     /// <summary>A small valid PSD: header, empty colour-mode, resource and layer sections, raw 4x4 RGB pixels.</summary>
