@@ -7,7 +7,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
 need=""
-for p in mono-complete libgdiplus libassimp-dev gcc pkg-config ffmpeg python3 openssl ca-certificates; do
+for p in mono-complete libgdiplus libassimp-dev gcc pkg-config ffmpeg python3 openssl ca-certificates procps; do
   dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then

@@ -138,8 +138,7 @@ public class ActionsExpressionsRules
 {
     public ActionsExpressionsRules()
     {
-        // (FilePath keeps the data folder of the first test in this process that asks for it)
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-actions"));
+        GameProcess.UseInProcessData();
         EngineLoop.Reset();
         new GameObject("AppMain").AddComponent<AppMain.AppMain>();
         Directory.CreateDirectory(FilePath.DataPath);

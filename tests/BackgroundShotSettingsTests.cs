@@ -109,8 +109,7 @@ public class SceneAndSettingDataTests
 {
     public SceneAndSettingDataTests()
     {
-        if (Environment.GetEnvironmentVariable("GAME_DATA_DIR") == null)
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-data"));
+        GameProcess.UseInProcessData();
         // FilePath finds the assets through the main scene's AppMain
         if (AppMain.AppMain.GetInstance() == null)
             new GameObject("AppMain").AddComponent<AppMain.AppMain>();

@@ -12,7 +12,7 @@ public class FunCallTests
 {
     public FunCallTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-funcall"));
+        GameProcess.UseInProcessData();
         EngineLoop.Reset();
         // wired as the main scene wires it
         var sender = new GameObject("ProcessSender").AddComponent<ProcessSender>();

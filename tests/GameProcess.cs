@@ -16,6 +16,26 @@ public sealed class GameProcess : IDisposable
     /// <summary>Environment variables of the program (the device stand-in's settings, e.g. KSAVATAR_FEED).</summary>
     public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
 
+    static readonly string inProcessDataDir = Path.Combine(Path.GetTempPath(), "gametest-run" + Process.GetCurrentProcess().Id + "-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>Points the scripts that tests run in this process at this test run's own user data folder (FilePath
+    /// keeps the first folder it reads); returns it. The test host is ended without an exit event, so the folders of
+    /// earlier runs whose process has ended are removed here.</summary>
+    public static string UseInProcessData()
+    {
+        if (Environment.GetEnvironmentVariable("GAME_DATA_DIR") != inProcessDataDir)
+        {
+            foreach (var dir in Directory.GetDirectories(Path.GetTempPath(), "gametest-run*-*"))
+            {
+                int pid = int.Parse(Path.GetFileName(dir).Substring("gametest-run".Length).Split('-')[0]);
+                try { Process.GetProcessById(pid).Dispose(); }
+                catch (ArgumentException) { try { Directory.Delete(dir, true); } catch (IOException) { } }
+            }
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", inProcessDataDir);
+        }
+        return inProcessDataDir;
+    }
+
     public GameProcess(string dataDir = null)
     {
         DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
@@ -101,11 +121,20 @@ public sealed class Output
     /// <summary>What the program printed in answer to the n-th (from 0) time it was given the command.</summary>
     public string Of(string command, int n = 0)
     {
-        var blocks = Stdout.Split(new[] { "\n> " }, StringSplitOptions.None).Select(b => b.TrimStart('>', ' '));
-        var hit = blocks.Where(b => b.Split('\n')[0].TrimEnd() == command).Skip(n).FirstOrDefault();
+        var hit = All(command).Skip(n).FirstOrDefault();
         if (hit == null)
             throw new InvalidOperationException("no answer to '" + command + "' in:\n" + Stdout + "\nstderr:\n" + Stderr);
-        int nl = hit.IndexOf('\n');
-        return nl < 0 ? "" : hit.Substring(nl + 1).TrimEnd();
+        return hit;
+    }
+
+    /// <summary>What the program printed in answer to each time it was given the command, in order.</summary>
+    public IEnumerable<string> All(string command)
+    {
+        var blocks = Stdout.Split(new[] { "\n> " }, StringSplitOptions.None).Select(b => b.TrimStart('>', ' '));
+        foreach (var hit in blocks.Where(b => b.Split('\n')[0].TrimEnd() == command))
+        {
+            int nl = hit.IndexOf('\n');
+            yield return nl < 0 ? "" : hit.Substring(nl + 1).TrimEnd();
+        }
     }
 }

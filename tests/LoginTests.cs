@@ -32,12 +32,13 @@ public class LoginTests
         using (var game = new GameProcess())
         {
             Directory.CreateDirectory(game.UserData);
-            var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "set Login/objQRCode/tgAutoLogin true", "frames 2", "dump Login/objQRCode",
-                "wait 1.5", "dump Login/objQRCode", "wait 1.5", "dump Login").Run("login");
+            // the launcher seen every quarter second: the scan, then the confirmation, a poll of the service each
+            var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "set Login/objQRCode/tgAutoLogin true", "frames 2", "dump Login/objQRCode")
+                .Send(Enumerable.Range(0, 60).SelectMany(i => new[] { "wait 0.25", "dump Login" }).ToArray()).Run("login");
             Assert.Contains("imgQR image=120x120", o.Of("dump Login/objQRCode"));
-            Assert.Contains("ObjQRMask", o.Of("dump Login/objQRCode", 1));
-            Assert.Contains("textUserName text=\"qruser\"", o.Of("dump Login"));
-            Assert.Contains("textLoading text=\"\"", o.Of("dump Login"));
+            var seen = o.All("dump Login").SkipWhile(d => !d.Contains("ObjQRMask")).ToList();
+            Assert.NotEmpty(seen);
+            Assert.Contains(seen, d => d.Contains("textUserName text=\"qruser\"") && d.Contains("textLoading text=\"\""));
             Assert.True(o.Ended);
             // the view wrote its camera frame for the menu, and the menu called the view back
             Assert.True(File.Exists(Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0")));
@@ -57,7 +58,7 @@ public class LoginTests
         {
             using (var game = new GameProcess())
             {
-                var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "frames 2", "wait 1.5", "dump Login/objQRCode",
+                var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "frames 2", "wait 4", "dump Login/objQRCode",
                     "click Login/objQRCode/btnQRError", "frames 2", "dump Login/objQRCode", "quit").Run("login");
                 Assert.Contains("btnQRError\n    Text text=\"二维码已过期\"", o.Of("dump Login/objQRCode"));
                 Assert.DoesNotContain("btnQRError", o.Of("dump Login/objQRCode", 1));

@@ -152,7 +152,7 @@ public class PsdCharacterRuleTests
     public PsdCharacterRuleTests()
     {
         EngineLoop.Reset();
-        role = new Role(Path.Combine(Path.GetTempPath(), "psdrole-" + Guid.NewGuid().ToString("N")));
+        role = new Role(Path.Combine(GameProcess.UseInProcessData(), "psdrole-" + Guid.NewGuid().ToString("N")));
         Directory.CreateDirectory(role.dir);
         // the service stand-in's placeholder character and blank textures
         string script = Path.Combine(role.dir, "make.py");
