@@ -23,21 +23,23 @@ for h in $HOSTS; do
   grep -qE "^127\.0\.0\.1[[:space:]]+$h\$" /etc/hosts || echo "127.0.0.1 $h" >> /etc/hosts
 done
 
-# Local certificate authority and the stand-in's certificate for those names.
+# The machine's local certificate authority (one for every checkout, kept outside them, so that each checkout's
+# stand-in is trusted) and this checkout's certificate for those names, made anew when that authority did not sign it.
+ca=/usr/local/share/game-standin-ca
 certs=stubs/servers/certs
-mkdir -p "$certs"
-if [ ! -f "$certs/ca.pem" ]; then
+mkdir -p "$ca" "$certs"
+if [ ! -f "$ca/ca.pem" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Local stand-in CA" \
-    -keyout "$certs/ca.key" -out "$certs/ca.pem" 2>/dev/null
+    -keyout "$ca/ca.key" -out "$ca/ca.pem" 2>/dev/null
 fi
-if [ ! -f "$certs/server.pem" ]; then
+if ! openssl verify -CAfile "$ca/ca.pem" "$certs/server.pem" >/dev/null 2>&1; then
   san=$(for h in $HOSTS; do printf 'DNS:%s,' "$h"; done)
   openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$certs/server.key" -out "$certs/server.csr" 2>/dev/null
   printf 'subjectAltName=%sDNS:localhost,IP:127.0.0.1\n' "$san" > "$certs/ext.cnf"
-  openssl x509 -req -in "$certs/server.csr" -CA "$certs/ca.pem" -CAkey "$certs/ca.key" -CAcreateserial \
+  openssl x509 -req -in "$certs/server.csr" -CA "$ca/ca.pem" -CAkey "$ca/ca.key" -CAcreateserial -CAserial "$ca/ca.srl" \
     -days 3650 -extfile "$certs/ext.cnf" -out "$certs/server.pem" 2>/dev/null
 fi
-cp "$certs/ca.pem" /usr/local/share/ca-certificates/game-standin-ca.crt
+cp "$ca/ca.pem" /usr/local/share/ca-certificates/game-standin-ca.crt
 update-ca-certificates >/dev/null 2>&1
 cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1 || true
 echo "install: done"

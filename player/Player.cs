@@ -1,6 +1,7 @@
 // The start: does the engine player's part. It builds the root objects that the program's scenes held
-// (the scenes themselves are not part of the scripts), runs the frame loop at 30 frames a second and feeds
-// the user's input from the console, one command a line (see README.md).
+// (the scenes themselves are not part of the scripts), runs the frame loop at 30 frames a second, or at the
+// Application.targetFrameRate that the program sets, and feeds the user's input from the console, one command
+// a line (see README.md).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -37,7 +38,7 @@ static class Player
             Scenes.BuildLoading();
 
         var clock = Stopwatch.StartNew();
-        long frame = 0;
+        double due = 0;
         while (!EngineLoop.HasQuit)
         {
             if (framesToRun == 0 && commands.TryTake(out string command))
@@ -51,17 +52,17 @@ static class Player
             }
             NativeConsole.Pump();
             EngineLoop.Step();
-            frame++;
+            due += EngineLoop.FrameStep * 1000;
             if (framesToRun > 0 && --framesToRun == 0)
             {
                 Console.WriteLine("ok");
                 Console.Out.Flush();
             }
-            long wait = frame * 1000 / 30 - clock.ElapsedMilliseconds;
+            long wait = (long)due - clock.ElapsedMilliseconds;
             if (wait > 0)
                 Thread.Sleep((int)wait);
             else if (wait < -1000)
-                frame = clock.ElapsedMilliseconds * 30 / 1000;
+                due = clock.ElapsedMilliseconds;
         }
         Console.Out.Flush();
         return 0;
@@ -84,7 +85,7 @@ static class Commands
                     framesToRun = Math.Max(1, int.Parse(words[1]));
                     return null;
                 case "wait":
-                    framesToRun = Math.Max(1, (int)(float.Parse(words[1], CultureInfo.InvariantCulture) * 30));
+                    framesToRun = Math.Max(1, (int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineLoop.FrameStep));
                     return null;
                 case "click":
                 case "rightclick":

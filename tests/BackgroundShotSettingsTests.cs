@@ -58,12 +58,17 @@ public class BackgroundShotSettingsTests
     }
 
     [Fact]
-    public void FrameRate_IsKeptInSettingSet_AndShownAtTheNextStart()
+    public void FrameRate_DrivesTheFrameLoop_IsKeptInSettingSet_AndShownAtTheNextStart()
     {
         using (var game = new GameProcess())
         {
             string fps = Window + "/Panel_Setting/fps";
-            game.Send("frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "set " + fps + " 0", "frames 2", Quit, Confirm).Run();
+            var o = game.Send("frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "set " + Window + "/Panel_Setting/tgShowFps true",
+                "wait 1", "dump ShowFPS", "set " + fps + " 0", "wait 1", "dump ShowFPS", "set " + fps + " 2", "wait 1", "dump ShowFPS", "set " + fps + " 0", "frames 2", Quit, Confirm).Run();
+            // the overlay counts the frames of each half second
+            Assert.Contains("FPS: 30.0", o.Of("dump ShowFPS"));
+            Assert.Contains("FPS: 60.0", o.Of("dump ShowFPS", 1));
+            Assert.Contains("FPS: 20.0", o.Of("dump ShowFPS", 2));
             Assert.Contains("\"fpsIndex\": 0", File.ReadAllText(Path.Combine(game.UserData, "SettingSet.json")));
 
             var next = game.Send("frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "dump " + fps, Quit, Confirm).Run();

@@ -37,12 +37,14 @@ public class PsdCharacterTests
     static string[] Faults(Output o) => Regex.Matches(o.Stdout + o.Stderr, @"Exception: [^\n]*\n(\s+at [^\n]*\n)*").Cast<Match>()
         .Select(m => m.Value).Where(v => !v.Contains("OnApplicationQuit")).ToArray();
 
-    /// <summary>Creates a character from the drawing and saves it; returns its id.</summary>
+    /// <summary>Creates a character from the drawing and saves it.</summary>
+    static string[] Create(GameProcess game) => new[] { "frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
+        "click " + Create1 + "/btnUpLoad", "frames 240", "click " + Setting + "/btnSave", "frames 2", "click UI_root/messageBox_oneButton/button1" };
+
+    /// <summary>Creates a character in a run of its own; returns its id.</summary>
     static string CreateRole(GameProcess game)
     {
-        game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
-            "click " + Create1 + "/btnUpLoad", "frames 240", "click " + Setting + "/btnSave", "frames 2", "click UI_root/messageBox_oneButton/button1")
-            .Send(Quit).Run();
+        game.Send(Create(game)).Send(Quit).Run();
         return (string)Roles(game)["roles"][0]["id"];
     }
 
@@ -77,12 +79,13 @@ public class PsdCharacterTests
     }
 
     [Fact]
-    public void Edit_ColoursOutlineAndParameters_ApplyLive_RenameTheSet_AndSave()
+    public void Edit_ColoursOutlineAndParameters_ApplyLive_RenameTheSet_AndSave_OnThePageOpenedASecondTime()
     {
         using (var game = new GameProcess())
         {
             string id = CreateRole(game);
-            var o = game.Send(OpenEditor(id)).Send(
+            // the page is opened a second time in this run: first for a second character, then to edit the first
+            var o = game.Send(Create(game)).Send(OpenEditor(id)).Send("dump " + Setting + "/tgPanel",
                 "click " + Setting + "/btnSkinColor", "frames 1", "click UI_root/PickerColor/btnDefult1", "click UI_root/PickerColor/btnOK",
                 "click " + Setting + "/btnMouthColor", "frames 1", "click UI_root/PickerColor/btnDefult3", "click UI_root/PickerColor/btnOK",
                 "set " + Setting + "/skinSliderInput/slider 30", "set " + Setting + "/parameterDetail/mouth_1/slider 50", "frames 2", "dump " + id,
@@ -90,8 +93,9 @@ public class PsdCharacterTests
                 "set UI_root/messageBox_input/InputField 轻快", "click UI_root/messageBox_input/button1", "frames 1",
                 "click " + Setting + "/btnSave", "click UI_root/messageBox_doubleButton/button1", "frames 2", "click UI_root/messageBox_oneButton/button1")
                 .Send(Quit).Run();
+            Assert.Contains("推荐 toggle=on", o.Of("dump " + Setting + "/tgPanel"));
             Assert.Contains("lian dazui=50", o.Of("dump " + id));
-            var role = Roles(game)["roles"].Single();
+            var role = Roles(game)["roles"].Single(r => (string)r["id"] == id);
             Assert.Equal(0.858824f, (float)role["skinColor"]["g"], 4);
             Assert.Equal(0.5686275f, (float)role["mouthColor"]["g"], 4);
             Assert.Equal(0.3f, (float)role["skinWidth"], 4);

@@ -4,11 +4,11 @@ cd "$(dirname "$0")"
 [ -f certs/server.pem ] || { echo "run ./install.sh first" >&2; exit 1; }
 listens() { (exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null; }
 if listens; then
-  for pid in $(pgrep -x -f 'python3 server.py'); do
+  for pid in $(pgrep -f 'python3 server\.py$'); do
     [ "$(readlink /proc/$pid/cwd)" = "$(pwd -P)" ] && { echo "service stand-in already listening"; exit 0; }
   done
   # the stand-in of another checkout keeps its settings and logs in its own folder: this folder's takes its place
-  pkill -x -f 'python3 server.py'
+  pkill -f 'python3 server\.py$'
   for i in $(seq 1 50); do listens || break; sleep 0.1; done
 fi
 python3 server.py > server.log 2>&1 &

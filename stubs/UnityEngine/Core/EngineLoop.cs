@@ -13,7 +13,8 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        public const float FrameStep = 1f / 30f;
+        /// <summary>A frame's time: 1/30 s, or one over Application.targetFrameRate when the program sets one.</summary>
+        public static float FrameStep => Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : 1f / 30f;
         public static bool HasQuit { get; internal set; }
         public static event Action EndOfFrame;
         internal static bool s_InStep;

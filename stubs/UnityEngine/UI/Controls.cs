@@ -125,15 +125,17 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        // leaves the old group, joins the new one while active; an "on" toggle that joins turns the others off
+        // leaves the old group, joins the new one while active; an "on" toggle that joins a group it was not in turns
+        // the others off (one enabled again in its own group does not)
         void SetToggleGroup(ToggleGroup newGroup, bool setMember)
         {
+            ToggleGroup oldGroup = m_Group;
             if (m_Group != null) m_Group.UnregisterToggle(this);
             if (setMember) m_Group = newGroup;
             if (newGroup != null && IsActive())
             {
                 newGroup.RegisterToggle(this);
-                if (m_IsOn) newGroup.NotifyToggleOn(this);
+                if (m_IsOn && newGroup != oldGroup) newGroup.NotifyToggleOn(this);
             }
         }
 

@@ -57,7 +57,8 @@ namespace VRM
         public List<BlendShapeClip> Clips = new List<BlendShapeClip>();
     }
 
-    /// <summary>Holds a value (0..1) per clip; each bound morph target gets the sum of value x binding weight.</summary>
+    /// <summary>Holds a value (0..1) per clip; SetValues writes the morph targets bound to the clips it is given, each the
+    /// sum of value x binding weight over those clips, and leaves the others as they are.</summary>
     public class VRMBlendShapeProxy : MonoBehaviour
     {
         public BlendShapeAvatar BlendShapeAvatar;
@@ -77,9 +78,10 @@ namespace VRM
 
         public void SetValues(IEnumerable<KeyValuePair<BlendShapeKey, float>> newValues)
         {
-            foreach (var kv in newValues) values[kv.Key] = kv.Value;
+            var given = new HashSet<BlendShapeKey>();
+            foreach (var kv in newValues) { values[kv.Key] = kv.Value; given.Add(kv.Key); }
             var weights = new Dictionary<(string, int), float>();
-            foreach (BlendShapeClip clip in Clips)
+            foreach (BlendShapeClip clip in Clips.Where(c => given.Contains(c.Key)))
             {
                 float v = GetValue(clip.Key);
                 if (clip.IsBinary) v = v > 0.5f ? 1 : 0;
