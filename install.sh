@@ -15,6 +15,10 @@ if [ -n "$need" ]; then
   apt-get install -y -qq $need >/dev/null
 fi
 
+# The ffmpeg stand-in where the program runs it for a recording: Program Files\ffmpeg\ffmpeg.exe (ScreenShotManager;
+# this runtime's Program Files folder is empty, so /ffmpeg). The program copies it there itself only after a screenshot.
+install -D -m 755 stubs/lib/VideoCapture/ffmpeg.exe /ffmpeg/ffmpeg.exe
+
 # Host names of the services the scripts call; the service stand-in answers them on this machine.
 HOSTS="ai-api.example staging-api.example api.update.example test.update.example log.example
  component.example id-app.staging.portal.example id.app.portal.example scan.portal.example

@@ -58,6 +58,24 @@ public class BackgroundShotSettingsTests
     }
 
     [Fact]
+    public void Recording_DeliversItsVideoIntoThePickedFolder_AndTheNextRecordingCanStart()
+    {
+        using (var game = new GameProcess())
+        {
+            string folder = Path.Combine(game.DataDir, "videos"), panel = Window + "/Panel_display_screenShot/";
+            Directory.CreateDirectory(folder);
+            // a second of recording; the toggle stays locked until the video is finished
+            string[] record = { "set " + panel + "tgRecord true", "wait 1", "set " + panel + "tgRecord false", "wait 3",
+                "dump UI_root/messageBox_oneButton/content", "click UI_root/messageBox_oneButton/button1" };
+            var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_screenShot", "frames 2", "pick " + folder, "click " + panel + "btnEditRecordPath")
+                .Send(record).Send(record).Send(Quit, Confirm).Run();
+            Assert.Contains("视频录制成功！", o.Of("dump UI_root/messageBox_oneButton/content", 1));
+            Assert.Equal(2, Directory.GetFiles(folder, "*.mp4").Length);
+            Assert.All(Directory.GetFiles(folder, "*.mp4"), f => Assert.True(new FileInfo(f).Length > 0));
+        }
+    }
+
+    [Fact]
     public void FrameRate_DrivesTheFrameLoop_IsKeptInSettingSet_AndShownAtTheNextStart()
     {
         using (var game = new GameProcess())
@@ -82,8 +100,6 @@ public class BackgroundShotSettingsTests
     {
         GameProcess.StartServices();
         string offer = Path.Combine(GameProcess.Root, "stubs", "servers", "latest-version");
-        // where the code looks for the updater: beside the program's folder
-        string updater = Path.Combine(GameProcess.Root, "update.exe");
         string settings = Window + "/Panel_Setting";
         string[] check = { "frames 10", "click " + Window + "/Panel_left/btnSetting", "frames 2", "click " + settings + "/updateBtn", "frames 10", "dump " + settings, Quit, Confirm };
         using (var game = new GameProcess())
@@ -93,16 +109,15 @@ public class BackgroundShotSettingsTests
             try
             {
                 File.WriteAllText(offer, "1.1.0\n");
-                File.WriteAllText(updater, "#!/bin/sh\necho \"$@\" > \"$GAME_DATA_DIR/updater-args\"\n");
-                System.Diagnostics.Process.Start("chmod", "+x " + updater).WaitForExit();
                 Assert.DoesNotContain("latestVersion", game.Send(check).Run().Of("dump " + settings));
-                string args = File.ReadAllText(Path.Combine(game.DataDir, "updater-args"));
-                Assert.Contains("-c 1.0.0.0 -n 1.1.0 -r 新版本 V1.1.0 可以更新了 -a " + game.DataDir + "/DefaultCompany/ForceUpdate -l", args);
+                // the updater (its stand-in) keeps its arguments in its -a folder
+                string folder = game.DataDir + "/DefaultCompany/ForceUpdate";
+                string args = File.ReadAllText(Path.Combine(folder, "update-args"));
+                Assert.Contains("-c 1.0.0.0 -n 1.1.0 -r 新版本 V1.1.0 可以更新了 -a " + folder + " -l", args);
             }
             finally
             {
                 File.Delete(offer);
-                File.Delete(updater);
             }
         }
     }

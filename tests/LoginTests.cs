@@ -13,8 +13,6 @@ public class LoginTests
         GameProcess.StartServices();
         using (var game = new GameProcess())
         {
-            // the user data folder is made by the main program's first start (the launcher saves into it)
-            Directory.CreateDirectory(game.UserData);
             const string panel = "Login/objVerCode/";
             var o = game.Send("frames 5", "set " + panel + "inputAccount 13800000000", "click " + panel + "btnGetVerCode", "frames 2",
                 "dump " + panel + "btnGetVerCode", "set " + panel + "inputVer1 123456", "click " + panel + "btnLogin", "frames 2", "dump Login").Run("login");
@@ -31,7 +29,7 @@ public class LoginTests
         GameProcess.StartServices();
         using (var game = new GameProcess())
         {
-            Directory.CreateDirectory(game.UserData);
+            // a first sign-in: no user data folder yet
             // the launcher seen every quarter second: the scan, then the confirmation, a poll of the service each
             var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "set Login/objQRCode/tgAutoLogin true", "frames 2", "dump Login/objQRCode")
                 .Send(Enumerable.Range(0, 60).SelectMany(i => new[] { "wait 0.25", "dump Login" }).ToArray()).Run("login");

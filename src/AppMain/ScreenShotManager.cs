@@ -40,6 +40,17 @@ namespace AppMain
                 Directory.Delete(tempPath, true);
             }
             FFmpeg.folder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\ffmpeg\\";
+            videoCapture.OnComplete += OnCaptureComplete;
+        }
+
+        /// <summary>
+        /// The finished video goes into the user's record folder (destDir), and the menu lets the user
+        /// record again.
+        /// </summary>
+        void OnCaptureComplete(string file)
+        {
+            File.Move(file, destDir + Path.GetFileName(file));
+            CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall { Namespace = "AppMain", className = "AppMain", MethodName = "EnableScreenRecord" });
         }
 
         public static void ScreenShot(string path)
@@ -61,8 +72,8 @@ namespace AppMain
             exeFilePath = FilePath.AssetsPath + "RockVR/FFmpeg/Windows/ffmpeg.exe";
         }
         /// <summary>
-        /// Video is written to the temporary cache folder first; destDir only remembers the user's
-        /// chosen target.
+        /// Video is written to the temporary cache folder first; destDir remembers the user's chosen
+        /// target, where OnCaptureComplete moves the finished file.
         /// </summary>
         public void ScreenRecordStart(string path)
         {
@@ -71,6 +82,7 @@ namespace AppMain
             isRecording = true;
             videoCapture.saveFolder = Application.temporaryCachePath + "/";
             destDir = path;
+            CheckExe();
             videoCapture.StartCapture();
         }
 

@@ -17,6 +17,7 @@ namespace Login
             {
                 string dataStr = JsonUtility.ToJson(data, true);
                 string dataStrBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(dataStr));
+                Directory.CreateDirectory(FilePath.DataPath);
                 File.WriteAllText(FilePath.DataPath + "/User.json", dataStrBase64, Encoding.UTF8);
             }
             catch (Exception e)

@@ -47,7 +47,9 @@ namespace UnityEngine
         {
             get
             {
-                var dir = Path.Combine(Path.GetTempPath(), companyName, productName);
+                // the user's temporary folder; under GAME_DATA_DIR when it is set, as the user's data is
+                var env = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+                var dir = Path.Combine(!string.IsNullOrEmpty(env) ? Path.Combine(Path.GetFullPath(env), "Temp") : Path.GetTempPath(), companyName, productName);
                 Directory.CreateDirectory(dir);
                 return dir;
             }

@@ -1,14 +1,16 @@
 // Stand-in for the video capture library (namespaces Evereal.VideoCapture and, from its older RockVR release,
-// RockVR.Video): only the members the scripts call. The encoder is not rebuilt: a capture records its state and
-// target file path and writes no video.
+// RockVR.Video): only the members the scripts call. A capture hands the frames that the engine renders (the
+// screen) to ffmpeg at FFmpeg.path, as the library runs it, which writes the video into saveFolder; when the file is
+// finished, the capture reports its path.
 using System;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Evereal.VideoCapture
 {
-    public enum CaptureStatus { READY, STARTED, STOPPED }
-
     public static class FFmpeg
     {
         private static string m_folder;
@@ -32,30 +34,59 @@ namespace Evereal.VideoCapture
     public class VideoCapture : MonoBehaviour
     {
         public string saveFolder = "";
-        public CaptureStatus status { get; private set; } = CaptureStatus.READY;
-        public string filePath { get; private set; }
-        public float captureStartTime { get; private set; }
-        public float captureDuration { get; private set; }
+        /// <summary>The path of the finished video, reported on the main thread.</summary>
+        public event Action<string> OnComplete;
+        private Process encoder;
+        private string filePath;
+        private bool capturing;
 
-        /// <summary>Starts a capture into saveFolder; false when one is already running.</summary>
+        /// <summary>Starts a capture into saveFolder; false while the last capture's file is not finished, or when
+        /// ffmpeg cannot be started.</summary>
         public bool StartCapture()
         {
-            if (status == CaptureStatus.STARTED) return false;
-            if (!string.IsNullOrEmpty(saveFolder)) Directory.CreateDirectory(saveFolder);
-            filePath = Path.Combine(saveFolder ?? "", "capture_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".mp4");
-            captureStartTime = Time.time;
-            captureDuration = 0;
-            status = CaptureStatus.STARTED;
+            if (encoder != null) return false;
+            Directory.CreateDirectory(saveFolder);
+            filePath = Path.Combine(saveFolder, "capture_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".mp4");
+            // the frames as the engine keeps them (RGBA, bottom row first), at the frame rate
+            string args = string.Format(CultureInfo.InvariantCulture, "-y -loglevel error -f rawvideo -pix_fmt rgba -s {0}x{1} -r {2} -i - " +
+                "-vf vflip -pix_fmt yuv420p \"{3}\"", Screen.width, Screen.height, Mathf.RoundToInt(1 / Time.unscaledDeltaTime), filePath);
+            try
+            {
+                encoder = Process.Start(new ProcessStartInfo(FFmpeg.path.Replace('\\', '/'), args) { UseShellExecute = false, RedirectStandardInput = true });
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("VideoCapture: cannot start " + FFmpeg.path + ": " + e.Message);
+                return false;
+            }
+            capturing = true;
             return true;
         }
 
-        /// <summary>Stops the running capture; false when none runs.</summary>
+        /// <summary>Stops the running capture (its file is finished later); false when none runs.</summary>
         public bool StopCapture()
         {
-            if (status != CaptureStatus.STARTED) return false;
-            captureDuration = Time.time - captureStartTime;
-            status = CaptureStatus.STOPPED;
+            if (!capturing) return false;
+            capturing = false;
+            encoder.StandardInput.Close();
             return true;
+        }
+
+        private void LateUpdate()
+        {
+            if (capturing)
+            {
+                byte[] frame = ScreenCapture.CaptureScreenshotAsTexture().GetRawTextureData();
+                encoder.StandardInput.BaseStream.Write(frame, 0, frame.Length);
+            }
+            else if (encoder != null && encoder.HasExited)
+            {
+                bool finished = encoder.ExitCode == 0;
+                encoder.Dispose();
+                encoder = null;
+                if (finished) OnComplete?.Invoke(filePath);
+                else Debug.LogError("VideoCapture: ffmpeg could not write " + filePath);
+            }
         }
     }
 }
