@@ -59,7 +59,7 @@ public class PsdCharacterTests
         {
             // the tracker's feed: the mouth open (expression 25)
             game.Env["KSAVATAR_FEED"] = Path.Combine(game.DataDir, "feed.txt");
-            File.WriteAllText(game.Env["KSAVATAR_FEED"], string.Join(" ", Enumerable.Range(0, 55).Select(i => i == 27 ? "0.8" : "0")) + "\n");
+            File.WriteAllText(game.Env["KSAVATAR_FEED"], FaceCaptureTests.Line(0, 0, 0.8f) + "\n");
             var o = game.Send("frames 30", "click " + Window + "/Panel_left/tg_create", "frames 2", "pick " + WritePsd(game.DataDir),
                 "click " + Create1 + "/btnUpLoad", "frames 3", "dump " + Create1, "frames 240", "dump " + Setting + "/inputName", "dump")
                 .Send(Quit).Run();
