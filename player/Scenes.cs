@@ -157,8 +157,9 @@ static class Scenes
         cursor.AddComponent<UIRootCursor>().hoverCursorTexture = new Texture2D(32, 32);
         var appMain = Root("AppMain");
         appMain.AddComponent<AppMain.AppMain>().IsSplit = true;
+        var recordTimer = Root("ScreenRecordHelper", typeof(ScreenRecordHelper));
 
-        foreach (var root in new[] { appManager, ui, sender, receiver, events, cursor, appMain })
+        foreach (var root in new[] { appManager, ui, sender, receiver, events, cursor, appMain, recordTimer })
             root.SetActive(true);
     }
 

@@ -60,16 +60,19 @@ public class BackgroundShotSettingsTests
     [Fact]
     public void Recording_DeliversItsVideoIntoThePickedFolder_AndTheNextRecordingCanStart()
     {
+        GameProcess.StartServices();
         using (var game = new GameProcess())
         {
             string folder = Path.Combine(game.DataDir, "videos"), panel = Window + "/Panel_display_screenShot/";
             Directory.CreateDirectory(folder);
-            // a second of recording; the toggle stays locked until the video is finished
-            string[] record = { "set " + panel + "tgRecord true", "wait 1", "set " + panel + "tgRecord false", "wait 3",
+            // in split mode: the menu's page times two seconds of recording, the view records; the toggle stays locked until the video is finished
+            string[] record = { "set " + panel + "tgRecord true", "wait 1.5", "dump " + panel + "recordToast/textSign", "wait 0.5", "set " + panel + "tgRecord false", "wait 3",
                 "dump UI_root/messageBox_oneButton/content", "click UI_root/messageBox_oneButton/button1" };
-            var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_screenShot", "frames 2", "pick " + folder, "click " + panel + "btnEditRecordPath")
-                .Send(record).Send(record).Send(Quit, Confirm).Run();
-            Assert.Contains("视频录制成功！", o.Of("dump UI_root/messageBox_oneButton/content", 1));
+            var (view, menu) = SplitModeTests.RunBoth(game, new[] { "frames 30", "wait 20" }, new[] { "frames 30", "click " + Window + "/Panel_left/tg_screenShot", "frames 2",
+                "pick " + folder, "click " + panel + "btnEditRecordPath" }.Concat(record).Concat(record).Concat(new[] { Quit, "frames 3", Confirm }).ToArray());
+            Assert.Contains("正在录制…  00:00:01", menu.Of("dump " + panel + "recordToast/textSign", 1));
+            Assert.Contains("视频录制成功！", menu.Of("dump UI_root/messageBox_oneButton/content", 1));
+            Assert.DoesNotContain("Exception", view.Stderr + menu.Stderr);
             Assert.Equal(2, Directory.GetFiles(folder, "*.mp4").Length);
             Assert.All(Directory.GetFiles(folder, "*.mp4"), f => Assert.True(new FileInfo(f).Length > 0));
         }
