@@ -12,9 +12,14 @@ public class FunCallTests
 {
     public FunCallTests()
     {
+        WireMainScene();
+    }
+
+    /// <summary>A fresh in-process scene whose ProcessSender and AppMain are wired as the main scene wires them.</summary>
+    internal static void WireMainScene()
+    {
         GameProcess.UseInProcessData();
         EngineLoop.Reset();
-        // wired as the main scene wires it
         var sender = new GameObject("ProcessSender").AddComponent<ProcessSender>();
         sender.OnSendMsg = new MsgOperatorEvent();
         sender.OnSendMsg.AddListener(FunCallDispatcher.OnMsg);
