@@ -56,8 +56,8 @@ public class LoadUtils
             if (pFilterMode == ImageFilterMode.Nearest)
             {
                 //*** Nearest neighbour (testing)
-                vCenter.x = Mathf.Round(vCenter.x);
-                vCenter.y = Mathf.Round(vCenter.y);
+                vCenter.x = Mathf.Min(Mathf.Round(vCenter.x), vSourceSize.x - 1);
+                vCenter.y = Mathf.Min(Mathf.Round(vCenter.y), vSourceSize.y - 1);
 
                 //*** Calculate source index
                 int xSourceIndex = (int)((vCenter.y * vSourceSize.x) + vCenter.x);
@@ -74,9 +74,9 @@ public class LoadUtils
 
                 //*** Get Pixel index's
                 int xIndexTL = Mathf.Min((int)(Mathf.Floor(vCenter.y) * vSourceSize.x + Mathf.Floor(vCenter.x)), aSourceColor.Length - 1);
-                int xIndexTR = Mathf.Min((int)(Mathf.Floor(vCenter.y) * vSourceSize.x + Mathf.Ceil(vCenter.x)), aSourceColor.Length - 1);
-                int xIndexBL = Mathf.Min((int)(Mathf.Ceil(vCenter.y) * vSourceSize.x + Mathf.Floor(vCenter.x)), aSourceColor.Length - 1);
-                int xIndexBR = Mathf.Min((int)(Mathf.Ceil(vCenter.y) * vSourceSize.x + Mathf.Ceil(vCenter.x)), aSourceColor.Length - 1);
+                int xIndexTR = Mathf.Min((int)(Mathf.Floor(vCenter.y) * vSourceSize.x + Mathf.Min(Mathf.Ceil(vCenter.x), vSourceSize.x - 1)), aSourceColor.Length - 1);
+                int xIndexBL = Mathf.Min((int)(Mathf.Min(Mathf.Ceil(vCenter.y), vSourceSize.y - 1) * vSourceSize.x + Mathf.Floor(vCenter.x)), aSourceColor.Length - 1);
+                int xIndexBR = Mathf.Min((int)(Mathf.Min(Mathf.Ceil(vCenter.y), vSourceSize.y - 1) * vSourceSize.x + Mathf.Min(Mathf.Ceil(vCenter.x), vSourceSize.x - 1)), aSourceColor.Length - 1);
 
                 //*** Calculate Color
                 aColor[i] = Color.Lerp(
@@ -122,8 +122,8 @@ public class LoadUtils
     }
 
     /// <summary>
-    /// GPU stretch of tex over the whole target, with no aspect correction. It leaves rt as the
-    /// active render target. Shader.Find only finds shaders included in the build.
+    /// GPU stretch of tex over the whole target, with no aspect correction. It leaves no render
+    /// target active. Shader.Find only finds shaders included in the build.
     /// </summary>
     public static Texture2D ReSetTextureSize(Texture2D tex, int width, int height)
     {
@@ -166,6 +166,9 @@ public class LoadUtils
 
         ret.Apply();
 
+        RenderTexture.active = null;
+        GameObject.Destroy(rt);
+        GameObject.Destroy(renderMat);
         return ret;
     }
 
@@ -226,7 +229,7 @@ public class LoadUtils
             GL.End();
             GL.PopMatrix();
 
-            ret = new Texture2D(rt.width, rt.height, tex.format, false);
+            ret = new Texture2D(rt.width, rt.height, TextureFormat.ARGB32, false);
 
             RenderTexture.active = rt;
             ret.ReadPixels(new Rect(0, 0, ret.width, ret.height), 0, 0);
@@ -235,6 +238,7 @@ public class LoadUtils
 
             RenderTexture.active = null;
             GameObject.Destroy(rt);
+            GameObject.Destroy(renderMat);
         }
         catch (System.Exception e)
         {
@@ -265,7 +269,7 @@ public class LoadUtils
         RenderTexture rt = new RenderTexture(scaleWidth, scaleHeight, 24, frameRenderTexture.format);
         Graphics.Blit(tex, rt);
 
-        Texture2D ret = new Texture2D(frameWidth, frameHeight, tex.format, false);
+        Texture2D ret = new Texture2D(frameWidth, frameHeight, TextureFormat.ARGB32, false);
         ret.wrapMode = TextureWrapMode.Repeat;
 
         RenderTexture.active = rt;
@@ -277,10 +281,12 @@ public class LoadUtils
         int retX = (int)((ret.width - readWidth) / 2);
         int retY = (int)((ret.height - readHeight) / 2);
 
-        // The copy spans the full rt width and readHeight rows; readWidth only shifts retX.
-        ret.ReadPixels(new Rect(0, 0, rt.width, readHeight), retX, retY);
+        // The copy spans readWidth columns and readHeight rows, centred in ret.
+        ret.ReadPixels(new Rect(0, 0, readWidth, readHeight), retX, retY);
         ret.Apply();
 
+        RenderTexture.active = null;
+        GameObject.Destroy(rt);
         return ret;
     }
 
@@ -340,7 +346,7 @@ public class LoadUtils
     public static void saveTexture(Texture2D png, string strSaveFile)
     {
         byte[] bytes = png.EncodeToPNG();
-        Stream sw = File.Open(strSaveFile, FileMode.OpenOrCreate);
+        Stream sw = File.Open(strSaveFile, FileMode.Create);
         sw.Write(bytes, 0, bytes.Length);
         sw.Flush();
         sw.Close();
@@ -355,7 +361,7 @@ public class LoadUtils
         Texture2D test = new Texture2D(rt.width, rt.height, TextureFormat.ARGB32, false);
         test.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
         byte[] bytes = test.EncodeToPNG();
-        Stream sw = File.Open(strSaveFile, FileMode.OpenOrCreate);
+        Stream sw = File.Open(strSaveFile, FileMode.Create);
         sw.Write(bytes, 0, bytes.Length);
         sw.Flush();
         sw.Close();

@@ -126,7 +126,7 @@ public class BackgroundShotSettingsTests
     }
 }
 
-/// <summary>The rules the background list and the settings rest on, on the scripts' data classes.</summary>
+/// <summary>The rules the background list and the settings rest on, on the scripts' data classes and image helpers.</summary>
 [Collection("engine")]
 public class SceneAndSettingDataTests
 {
@@ -176,6 +176,54 @@ public class SceneAndSettingDataTests
         SceneData.Json2Instance();
         Assert.Equal(new[] { "SolidColor", "Background" }, SceneData.data.scenes.Select(s => s.name));
         Assert.Equal(1, SceneData.data.cache.sceneIndex);
+    }
+
+    [Fact]
+    public void ImagesSavedOverALargerFile_AreWhole_AndAnUpscaledPictureKeepsItsEdgePixels()
+    {
+        var pic = new Texture2D(2, 2);
+        pic.SetPixels(new[] { Color.red, Color.green, Color.blue, Color.white });
+        foreach (Action<string> save in new Action<string>[] { f => LoadUtils.saveTexture(pic, f), f => LoadUtils.OutputRt(new RenderTexture(4, 4, 0), f) })
+        {
+            string fresh = FilePath.DataPath + "/fresh.png", over = FilePath.DataPath + "/over.png";
+            File.Delete(fresh);
+            File.WriteAllBytes(over, new byte[10000]);
+            save(fresh);
+            save(over);
+            Assert.Equal(File.ReadAllBytes(fresh), File.ReadAllBytes(over));
+        }
+
+        // a background's icon is its picture scaled to 256x256; scaled up, the right column and top row keep the picture's edge
+        foreach (var mode in new[] { LoadUtils.ImageFilterMode.Nearest, LoadUtils.ImageFilterMode.Biliner })
+        {
+            var big = LoadUtils.ResizeTexture(pic, mode, 8, 8);
+            Assert.Equal(Color.green, big.GetPixel(7, 0));
+            Assert.Equal(Color.white, big.GetPixel(7, 7));
+        }
+    }
+
+    [Fact]
+    public void GpuResizes_ReadACompressedPictureAndAFrameLargerThanTheTarget_AndLetTheirTargetsGo()
+    {
+        var frame = new RenderTexture(16, 9, 0);
+        // a compressed picture, a frame twice the target's size; no engine error, and no render target left active
+        var pic = new Texture2D(8, 8, TextureFormat.DXT5, false);
+        var log = new StringWriter();
+        var stderr = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            Assert.Equal(32, LoadUtils.ReSetTextureSize(frame, pic, 32, 18).width);
+            LoadUtils.ReSetTextureSize(pic, 32, 18);
+            Assert.Null(RenderTexture.active);
+            Assert.Equal(32, LoadUtils.ReSetTextureSize2(frame, pic, 32, 18).width);
+            Assert.Null(RenderTexture.active);
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.Equal("", log.ToString());
     }
 
     [Fact]
