@@ -67,7 +67,7 @@ public class AssetsManager : MonoBehaviour
         AssetBundle bundle = LoadBundle(bundleName);
         if (bundle != null)
         {
-            return bundle.LoadAllAssets().Select((Object f) => f as T).ToArray();
+            return bundle.LoadAllAssets<T>();
         }
         return null;
     }
