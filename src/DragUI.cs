@@ -72,7 +72,7 @@ public class DragUI : MonoBehaviour, IDragHandler, IEventSystemHandler, IPointer
             return;
         }
 
-        Vector3 scale = Vector3.one;
+        Vector3 scale = eventRect.lossyScale;
         // These bounds keep the whole rect on screen. With width 200, pivot x 0.5 and screen width
         // 1920, x ranges from 100 to 1820.
         minWidth = eventRect.rect.width * eventRect.pivot.x * scale.x;
@@ -94,10 +94,10 @@ public class DragUI : MonoBehaviour, IDragHandler, IEventSystemHandler, IPointer
             && Input.mousePosition.x <= Screen.width && Input.mousePosition.y <= Screen.height)
         {
             rt.position = worldPos;
-            float minX = rt.rect.width * rt.pivot.x;
-            float maxX = Screen.width - rt.rect.width * (1f - rt.pivot.x);
-            float minY = rt.rect.height * rt.pivot.y;
-            float maxY = Screen.height - rt.rect.height * (1f - rt.pivot.y);
+            float minX = rt.rect.width * rt.pivot.x * rt.lossyScale.x;
+            float maxX = Screen.width - rt.rect.width * (1f - rt.pivot.x) * rt.lossyScale.x;
+            float minY = rt.rect.height * rt.pivot.y * rt.lossyScale.y;
+            float maxY = Screen.height - rt.rect.height * (1f - rt.pivot.y) * rt.lossyScale.y;
             float x = Mathf.Clamp(rt.position.x, minX, maxX);
             float y = Mathf.Clamp(rt.position.y, minY, maxY);
             rt.position = new Vector3(x, y, rt.position.z);

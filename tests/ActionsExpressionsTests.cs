@@ -185,6 +185,28 @@ public class ActionsExpressionsRules
     }
 
     [Fact]
+    public void ADraggedPanel_StaysWhollyOnScreen_OnACanvasScaledTwice()
+    {
+        // the engine gives a screen canvas its scale factor as its scale; the panel is 400x200 on screen
+        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.transform.localScale = new Vector3(2, 2, 1);
+        var panel = new GameObject("Panel", typeof(RectTransform));
+        panel.transform.SetParent(canvas.transform, false);
+        var rt = (RectTransform)panel.transform;
+        rt.sizeDelta = new Vector2(200, 100);
+        var e = new UnityEngine.EventSystems.PointerEventData(null) { position = Vector2.zero };
+        var drag = panel.AddComponent<DragUI>();
+        drag.OnPointerDown(e);
+        e.position = new Vector2(Screen.width - 10, 10);
+        drag.OnDrag(e);
+        Assert.Equal(new Vector3(Screen.width - 200, 100, 0), rt.position);
+
+        rt.position = Vector3.zero;
+        DragUI.ModifyDragPosition(rt, e);
+        Assert.Equal(new Vector3(Screen.width - 200, 100, 0), rt.position);
+    }
+
+    [Fact]
     public void ExpressionSet_StartsWithThePresets_KeepsAnAddedExpression_AndRemovesItWithItsFolder()
     {
         ExpressionData.Reset();
