@@ -198,7 +198,7 @@ public class SceneAndSettingDataTests
         {
             var big = LoadUtils.ResizeTexture(pic, mode, 8, 8);
             Assert.Equal(Color.green, big.GetPixel(7, 0));
-            Assert.Equal(Color.white, big.GetPixel(7, 7));
+            Assert.Equal(Color.blue, big.GetPixel(0, 7));
         }
     }
 
