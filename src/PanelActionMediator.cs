@@ -105,9 +105,8 @@ public class PanelActionMediator : Mediator
                     Sprite sp = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
                     toggle.transform.Find("front").GetComponent<Image>().sprite = sp;
                 }
-                // The name lookup reads tex.name outside the null check, so every 3D clip needs an
-                // icon whose name is a key of clipTransName.
-                string name = ActionManager.clipTransName[tex.name];
+                // A clip without an icon takes the placeholder name that init gives an unknown icon.
+                string name = tex ? ActionManager.clipTransName[tex.name] : "未定义";
                 toggle.GetComponentInChildren<InputField>().text = name;
                 toggle.GetComponentInChildren<InputField>().interactable = false;
                 toggle.GetComponent<AppMain.UIExpansion.PropogateDrag>().scrollView = View.scrollView;

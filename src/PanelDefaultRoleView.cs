@@ -53,7 +53,8 @@ public class PanelDefaultRoleView : MonoBehaviour
             Texture2D icontex = AssetsManager.LoadAsset<Texture2D>(RoleManager.roleIconPaths[i, 0], RoleManager.roleIconPaths[i, 1]);
             InitRole(i, i == selectId , RoleManager.roleNames[i], icontex);
         }
-        // Bundled custom roles are ticked by id when the cache holds a custom choice (roleType 1).
+        // Bundled custom roles are ticked by id when the cache holds a custom choice (roleType 1),
+        // or by the global index that a click on their tile stores as a built-in choice.
         var customId = GetCustomSelected();
         for (int i = 0; i < RoleManager.defaultCustomRoles.roles.Count; i++)
         {
@@ -63,7 +64,7 @@ public class PanelDefaultRoleView : MonoBehaviour
             var role = RoleManager.defaultCustomRoles.roles[i];
             var icontex = LoadUtils.loadTexture(role.icon);
            
-            InitRole(globalIndex, !string.IsNullOrEmpty(customId) && role.id == customId, role.name, icontex);
+            InitRole(globalIndex, globalIndex == selectId || (!string.IsNullOrEmpty(customId) && role.id == customId), role.name, icontex);
         }
        
     }

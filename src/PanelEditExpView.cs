@@ -354,8 +354,11 @@ public class PanelEditExpView : MonoBehaviour
         curExp.transTime = float.TryParse(inputTime.text, out timeValue) ? timeValue : 0;
         for (int i = 0; i < sliderInputs.Count; i++)
         {
-            // Assumes the stored channel list has at least as many entries as there are sliders.
-            curExp.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            // A stored channel list shorter than the sliders, as Init allows, is filled up.
+            if (curExp.expbs[0].bss.Count > i)
+                curExp.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            else
+                curExp.expbs[0].bss.Add(new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue()));
         }
         //创建表情：保存
         if (ExpressionData.editingIndex == -1)
@@ -440,7 +443,10 @@ public class PanelEditExpView : MonoBehaviour
         expE.transTime = float.TryParse(inputTime.text, out timeValue) ? timeValue : 0;
         for (int i = 0; i < sliderInputs.Count; i++)
         {
-            expE.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            if (expE.expbs[0].bss.Count > i)
+                expE.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            else
+                expE.expbs[0].bss.Add(new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue()));
         }
         ExpressionData.editingIndex = -1;
         // "(1)" is appended to the id so the copy's id differs from the original.

@@ -52,10 +52,13 @@ public class PanelLive2DRoleView : MonoBehaviour
     }
     public void RemoveToggle()
     {
+        // The role named in the dialog is deleted, though the pointer touches other tiles meanwhile.
+        int index = index_RightClick;
         messageBox_manager.getDoubleButton("确认删除",
             "删除【"+Live2DRoleData.data.roles[index_RightClick].name+"】" +
             " 角色将无法恢复", "删除", "取消", () =>
             {
+                index_RightClick = index;
                 DeleteToggle();
                 messageBox_manager.Close();
             }, () =>
@@ -359,7 +362,8 @@ public class PanelLive2DRoleView : MonoBehaviour
                     string sn = Path.GetFileName(openFileName.file);
                     LoadUtils.CopyFolder(assetsDir,dir);
                     //沙盒下统一加载main.model3.json
-                    File.Copy(dir+"/"+sn,dir+"/main.model3.json");
+                    if (!sn.Equals("main.model3.json", StringComparison.OrdinalIgnoreCase))
+                        File.Copy(dir+"/"+sn,dir+"/main.model3.json",true);
                     //如果同时删除多个角色，会导致index选中角色错误，表情编辑器错位
                     index_RightClick = 0;
                     InitBlendShape(role);
@@ -412,9 +416,10 @@ public class PanelLive2DRoleView : MonoBehaviour
         {
             return;
         }
-        // LoadModelTemp returns null when the file is missing or fails to parse, and the next line
-        // then dereferences it.
+        // LoadModelTemp returns null when the file is missing or fails to parse.
         var model = LoadModelTemp(role.json);
+        if (model == null)
+            return;
         var blends = model.FindCubismModel().Parameters;
      
         // A default mapping is built only when the role has no blend-shape info yet. Existing info

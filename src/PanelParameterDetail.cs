@@ -63,6 +63,8 @@ public class PanelParameterDetail : MonoBehaviour
         sliderInputs[3].SetValue(param.mouth_1); 
         sliderInputs[4].SetValue(param.jawopen);
         sliderInputs[5].SetValue(param.mouth_2);
+        tgMoxing.isOn = param.mouth_3 == 1;
+        objMoXing.SetActive(tgMoxing.isOn);
         sliderInputs[6].SetValue(param.mouth_4);
 
         sliderInputs[7].SetValue(param.rotateLR); 

@@ -56,7 +56,8 @@ public class PanelRoleSettingMediator :Mediator {
     {
         var noti = new List<string>
         {
-            "show_roleSetting"
+            "show_roleSetting",
+            "reset_roleSetting"
         };
 
         return noti;

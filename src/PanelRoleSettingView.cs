@@ -263,10 +263,8 @@ public class PanelRoleSettingView : MonoBehaviour
         role.mouthColor = btnMouthColor.GetComponent<Image>().color;
         // Assumes one toggle in the group is on; First throws if none is.
         role.paramName = tgPanel.GetComponentsInChildren<Toggle>().First(f => f.isOn).GetComponentInChildren<Text>().text;
-        // Only the currently selected parameter set is copied back; edits to other sets made
-        // through curRole are not written here.
-        int destModelParamIndex = curRole.modelParams.FindIndex(f => f.name == curParam.name);
-        role.modelParams[destModelParamIndex] = curParam.Clone();
+        // Every parameter set of the edited copy is copied back: edits, renames and deletions.
+        role.modelParams = curRole.modelParams.Select(f => f.Clone()).ToList();
         role.curParam = curParam.name;
 
         if (!string.IsNullOrEmpty(CustomRoleData.cacheModelAdress))
@@ -313,8 +311,7 @@ public class PanelRoleSettingView : MonoBehaviour
         newRole.mouthColor = btnMouthColor.GetComponent<Image>().color;
         newRole.paramName = tgPanel.GetComponentsInChildren<Toggle>().First(f => f.isOn).GetComponentInChildren<Text>().text;
 
-        int destModelParamIndex = curRole.modelParams.FindIndex(f => f.name == curParam.name);
-        newRole.modelParams[destModelParamIndex] = curParam.Clone();
+        newRole.modelParams = curRole.modelParams.Select(f => f.Clone()).ToList();
         newRole.curParam = curParam.name;
 
         //缓存地址
@@ -476,8 +473,8 @@ public class PanelRoleSettingView : MonoBehaviour
     {
         messageBox_manager.Close();
         ModelParam param = ParamData.Json2Instance_default();
-        // Unused; also indexes ParamData.data.models rather than curRole.modelParams.
-        string name = ParamData.data.models[index_RightClick].name;
+        // Unused.
+        string name = curRole.modelParams[index_RightClick].name;
         if (param != null)
         {
             // If no default parameter set is returned, the current set is left unchanged and the
@@ -491,11 +488,11 @@ public class PanelRoleSettingView : MonoBehaviour
     public void OnClick_Rename_Save()
     {
         string name = messageBox_manager.cur.GetComponentsInChildren<UnityEngine.UI.InputField>()[0].text;
-        // Finds the set by its old name before renaming, so the lookup still matches.
-        int val = curRole.modelParams.FindIndex(f => f.name == curParam.name);
-        curParam.name = name;
-        curRole.modelParams[val] = curParam.Clone();
-        curRole.curParam = name;
+        // The right-clicked set is renamed; the selection follows it when it is the selected set.
+        ModelParam param = curRole.modelParams[index_RightClick];
+        if (param == curParam)
+            curRole.curParam = name;
+        param.name = name;
         CustomRoleData.Instance2Json();
         LoadToggles();
         messageBox_manager.Close();
@@ -527,13 +524,13 @@ public class PanelRoleSettingView : MonoBehaviour
     public void RemoveToggle()
     {
         //至少保留一个
-        if (ParamData.data.models.Count == 1)
+        if (curRole.modelParams.Count == 1)
         {
             messageBox_manager.getOneButton("至少保留一项", "我知道了", OnClick_Cancel);
             return;
         }
         messageBox_manager.Close();
-        messageBox_manager.getDoubleButton("确认删除", "删除【" + ParamData.data.models[index_RightClick].name + "】参数组将无法恢复", "删除", "取消", Onclick_Delete, OnClick_Cancel);
+        messageBox_manager.getDoubleButton("确认删除", "删除【" + curRole.modelParams[index_RightClick].name + "】参数组将无法恢复", "删除", "取消", Onclick_Delete, OnClick_Cancel);
     }
 
     //右键菜单

@@ -43,13 +43,15 @@ public class PanelVRMRoleView : MonoBehaviour {
     }
 
     /// <summary>
-    /// Uses index_RightClick as it is when the dialog opens. Hovering over another tile before
-    /// confirming changes which role gets deleted.
+    /// Deletes the role index_RightClick names when the dialog opens, though hovering over another
+    /// tile before confirming changes index_RightClick.
     /// </summary>
     public void RemoveToggle()
     {
+        int index = index_RightClick;
         messageBox_manager.getDoubleButton("确认删除", "删除【"+ VRMRoleData.data.roles[index_RightClick].name + "】 角色将无法恢复", "删除", "取消", () =>
         {
+            this.index_RightClick = index;
             this.DeleteToggle();
             messageBox_manager.Close();
         }, () =>

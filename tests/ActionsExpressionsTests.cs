@@ -91,6 +91,30 @@ public class ActionsExpressionsTests
     }
 
     [Fact]
+    public void MadeExpressionWithFewerChannelsThanSliders_IsSavedAs_AndSaved()
+    {
+        using (var game = WithLive2DCharacter())
+        {
+            var set = JObject.Parse(File.ReadAllText(Path.Combine(GameProcess.Root, "Assets", "StreamingAssets", "defaultRes", "ExpressionSet.json")));
+            ((JArray)set["createsExps"]).Add(JObject.Parse("{\"id\": \"short\", \"name\": \"短\", \"type\": \"Create\", \"expbs\": [{\"bss\": [{\"name\": \"BrowDownLeft\", \"value\": 0.2}]}]}"));
+            File.WriteAllText(Path.Combine(game.UserData, "ExpressionSet.json"), set.ToString());
+            string item = Made + "/ScrollView/Content/short", edit = item + "/HoverMask/BotoomLayout/BtnHover[1]";
+            game.Send("frames 30", "click " + Window + "/Panel_left/tg_expression", "frames 2", "set " + Window + "/Panel_display_expression/tabs/tg_create on",
+                "click " + item, "click " + edit, "frames 2", "set " + Editor + "/ScrollView/Content/MouthSmileLeft/input 50", "click " + Editor + "/btnSaveAs", "frames 2",
+                "click " + item, "click " + edit, "frames 2", "set " + Editor + "/ScrollView/Content/MouthSmileLeft/input 30", "click " + Editor + "/btnSave",
+                "click UI_root/messageBox_doubleButton/button1", "frames 2").Send(Quit).Run();
+            var made = JObject.Parse(File.ReadAllText(Path.Combine(game.UserData, "ExpressionSet.json")))["createsExps"].Skip(1).ToDictionary(e => (string)e["id"]);
+            Assert.Equal(new[] { "short(1)", "short" }, made.Keys);
+            foreach (var (id, smile) in new[] { ("short(1)", 0.5f), ("short", 0.3f) })
+            {
+                var bss = made[id]["expbs"][0]["bss"];
+                Assert.Equal(52, bss.Count());
+                Assert.Equal(smile, (float)bss.Single(b => (string)b["name"] == "MouthSmileLeft")["value"], 4);
+            }
+        }
+    }
+
+    [Fact]
     public void HotKeysBoundByDrag_FireByKey()
     {
         using (var game = WithLive2DCharacter())

@@ -107,6 +107,54 @@ public class PsdCharacterTests
     }
 
     [Fact]
+    public void SeveralParameterSets_RenameTheRightClickedOne_EachKeepsItsEdits_RollBackAndDeleteKeepOne()
+    {
+        using (var game = new GameProcess())
+        {
+            string id = CreateRole(game);
+            // a second set "b" with the mouth shape on
+            var roles = Roles(game);
+            var sets = (JArray)roles["roles"][0]["modelParams"];
+            var b = (JObject)sets[0].DeepClone();
+            b["name"] = "b";
+            b["mouth_3"] = 1;
+            b["mouth_4"] = 0.5f;
+            sets.Add(b);
+            File.WriteAllText(Path.Combine(game.UserData, "CustomRoleSet.json"), roles.ToString());
+            string sliders = Setting + "/parameterDetail/", sets0 = Setting + "/tgPanel/", menu = "UI_root/Panel_MenuBackground/Panel_rightClickMenu/";
+
+            var o = game.Send(OpenEditor(id)).Send("rightclick " + sets0 + "b", "click " + menu + "Button",
+                "set UI_root/messageBox_input/InputField c", "click UI_root/messageBox_input/button1", "frames 1",
+                "click " + sets0 + "c", "dump " + sliders + "tgMoxing", "set " + sliders + "mouth_1/slider 30",
+                "click " + sets0 + "推荐", "set " + sliders + "mouth_1/slider 50",
+                "click " + Setting + "/btnSave", "click UI_root/messageBox_doubleButton/button1", "frames 2", "click UI_root/messageBox_oneButton/button1")
+                .Send(Quit).Run();
+            Assert.Equal("tgMoxing toggle=on", o.Of("dump " + sliders + "tgMoxing"));
+            var role = Roles(game)["roles"].Single();
+            Assert.Equal(new[] { "推荐", "c" }, role["modelParams"].Select(p => (string)p["name"]));
+            Assert.Equal("推荐", (string)role["curParam"]);
+            Assert.Equal(0.5f, (float)role["modelParams"][0]["mouth_1"], 4);
+            Assert.Equal((0.3f, 1, 0.5f), ((float)role["modelParams"][1]["mouth_1"], (int)role["modelParams"][1]["mouth_3"], (float)role["modelParams"][1]["mouth_4"]));
+
+            // the default list holds one set: the second set goes back to it
+            o = game.Send(OpenEditor(id)).Send("click " + sets0 + "c", "click " + Setting + "/btnRollBack", "click UI_root/messageBox_doubleButton/button1",
+                "frames 1", "dump " + Setting + "/tgPanel", "click " + Setting + "/btnExit", "click UI_root/messageBox_doubleButton/button1", "frames 2").Send(Quit).Run();
+            Assert.DoesNotContain("\n  c", o.Of("dump " + Setting + "/tgPanel"));
+            Assert.Empty(Faults(o));
+
+            // the default list holds two sets, the role's last set stays
+            File.WriteAllText(Path.Combine(game.UserData, "ParamSet.json"), "{\"version\": 0, \"models\": [{\"name\": \"x\"}, {\"name\": \"y\"}, {\"name\": \"z\"}]}");
+            o = game.Send(OpenEditor(id)).Send("rightclick " + sets0 + "c", "click " + menu + "Button1", "dump UI_root/messageBox_doubleButton/content",
+                "click UI_root/messageBox_doubleButton/button1", "frames 1", "rightclick " + sets0 + "推荐", "click " + menu + "Button1",
+                "dump UI_root/messageBox_oneButton/content", "click UI_root/messageBox_oneButton/button1",
+                "click " + Setting + "/btnSave", "click UI_root/messageBox_doubleButton/button1", "frames 2", "click UI_root/messageBox_oneButton/button1").Send(Quit).Run();
+            Assert.Contains("删除【c】", o.Of("dump UI_root/messageBox_doubleButton/content"));
+            Assert.Contains("至少保留一项", o.Of("dump UI_root/messageBox_oneButton/content"));
+            Assert.Equal(new[] { "推荐" }, Roles(game)["roles"].Single()["modelParams"].Select(p => (string)p["name"]));
+        }
+    }
+
+    [Fact]
     public void ReplaceTheDrawing_LoadsTheNewModel_AndSaveDropsTheOldOne()
     {
         using (var game = new GameProcess())
