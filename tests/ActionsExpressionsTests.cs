@@ -163,7 +163,7 @@ public class ActionsExpressionsRules
             },
         };
         var manager = new GameObject("HotKeyManager").AddComponent<HotKeyManager>();
-        const int Alt = 0x12, Q = 0x51, W = 0x57;
+        const int Alt = 0x12, Q = 0x51, W = 0x57, E = 0x45;
         void Key(int vk, bool down) { stub_key(vk, down ? 1 : 0); manager.OnKeyPress(default(KeyboardHook.HookStruct), out _); }
 
         AIHandler.driveExp = true;
@@ -181,7 +181,23 @@ public class ActionsExpressionsRules
         Key(Q, false);
         Key(W, true); Key(W, false);
         Assert.True(AIHandler.driveExp);
+        // a listened key past the models fires nothing, also on the empty set of a hotkey file that does not load
+        Key(E, true); Key(E, false);
+        HotKeyData.data = new ModelHotKeySet();
+        Key(Q, true); Key(Q, false);
+        Assert.True(AIHandler.driveExp);
         Key(Alt, false);
+    }
+
+    /// <summary>A quit releases the actions twice (AppQuit, then OnApplicationQuit); the next init makes the graph again.</summary>
+    [Fact]
+    public void Action3D_PlaysAgainAfterTheReleaseAndTheNextInit()
+    {
+        ActionManager.init();
+        ActionManager.Release();
+        ActionManager.Release();
+        ActionManager.init();
+        ActionManager.playAction(new GameObject("role").AddComponent<Animator>(), 1);
     }
 
     [Fact]

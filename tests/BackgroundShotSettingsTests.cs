@@ -79,6 +79,20 @@ public class BackgroundShotSettingsTests
     }
 
     [Fact]
+    public void Recording_StillRunningAtTheQuit_IsDelivered()
+    {
+        using (var game = new GameProcess())
+        {
+            string folder = Path.Combine(game.DataDir, "videos"), panel = Window + "/Panel_display_screenShot/";
+            Directory.CreateDirectory(folder);
+            var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_screenShot", "frames 2", "pick " + folder,
+                "click " + panel + "btnEditRecordPath", "set " + panel + "tgRecord true", "wait 1", Quit, Confirm).Run();
+            Assert.True(o.Ended);
+            Assert.Single(Directory.GetFiles(folder, "*.mp4"));
+        }
+    }
+
+    [Fact]
     public void FrameRate_DrivesTheFrameLoop_IsKeptInSettingSet_AndShownAtTheNextStart()
     {
         using (var game = new GameProcess())
@@ -154,11 +168,20 @@ public class SceneAndSettingDataTests
         Assert.True(File.Exists(FilePath.DataPath + "/scenes/Acfun05/back.png"));
         Assert.Equal(1, JsonUtility.FromJson<SceneSet>(File.ReadAllText(FilePath.DataPath + "/SceneSet.json")).version);
 
-        // a version-0 list too short to take them is given up for an empty set
+        // a version-0 list too short to take them at 5 gets them at its end
         old.scenes.RemoveRange(3, 3);
+        old.cache.sceneIndex = 2;
         File.WriteAllText(FilePath.DataPath + "/SceneSet.json", JsonUtility.ToJson(old));
         SceneData.Json2Instance();
-        Assert.Null(SceneData.data.scenes);
+        Assert.Equal(new[] { "SolidColor", "Background", "b2", "Acfun04", "Acfun05" }, SceneData.data.scenes.Select(s => s.name));
+        Assert.Equal("b2", SceneData.data.scenes[SceneData.data.cache.sceneIndex].name);
+
+        // a list that does not parse gives an empty set that takes a background, selecting the first one
+        File.WriteAllText(FilePath.DataPath + "/SceneSet.json", "{\"scenes\": [");
+        SceneData.Json2Instance();
+        Assert.Null(SceneData.FindScene("SolidColor"));
+        SceneData.data.AddItem("SolidColor", "SolidColor");
+        Assert.Equal(0, SceneData.data.cache.sceneIndex);
     }
 
     [Fact]
@@ -189,7 +212,7 @@ public class SceneAndSettingDataTests
         Assert.Equal(0, SettingData.ResolutoinIndex);
         Assert.Equal(1, SettingData.EyeLevelIndex);
         Assert.True(SettingData.CameraShowEnable);
-        Assert.EndsWith("\\", SettingData.ScreenShotPath);
+        Assert.EndsWith(Path.DirectorySeparatorChar.ToString(), SettingData.ScreenShotPath);
         Assert.False(File.Exists(file));
 
         SettingData.AAIndex = 0;

@@ -20,11 +20,10 @@ public class StartTests
             Assert.Contains("Panel_display_faceCapture", page);
             Assert.Contains("dropdown_camera dropdown=0:", page);
             Assert.DoesNotContain("Panel_display_role", page);
-            // Every mediator registers without a fault, and each data set is copied from the defaults.
-            // (the first commit's quit runs AppQuit twice, and the second release of the actions faults;
-            // the analytics posts fail when the service stand-in is not running)
+            // Every mediator registers without a fault, the quit (AppQuit, then OnApplicationQuit's) too, and each
+            // data set is copied from the defaults. (the analytics posts fail when the service stand-in is not running)
             var faults = Regex.Matches(o.Stderr, @"Exception: [^\n]*\n(\s+at [^\n]*\n)*").Cast<Match>()
-                .Where(m => !m.Value.Contains("OnApplicationQuit") && !m.Value.Contains("ConnectFailure"));
+                .Where(m => !m.Value.Contains("ConnectFailure"));
             Assert.Empty(faults.Select(m => m.Value));
             foreach (var file in new[] { "SceneSet.json", "ParamSet.json", "HotKeySet.json", "ExpressionSet.json", "CustomRoleSet.json" })
                 Assert.True(File.Exists(Path.Combine(game.UserData, file)), file);

@@ -89,7 +89,10 @@ namespace AppMain
                         clipTransName.Add(item.name, "未定义");
                     }
                 }
-
+            }
+            // Made again after Release, while the clips stay loaded.
+            if (!m_graph.IsValid())
+            {
                 m_graph = PlayableGraph.Create();
             }
         }
@@ -99,7 +102,9 @@ namespace AppMain
         /// </summary> 
         public static void playAction(Animator anim, int index)
         {
-            // Each call adds a new output to the same graph, and older outputs stay in it.
+            // Each call starts a new graph, so the last action's output and clip go with the old one.
+            m_graph.Destroy();
+            m_graph = PlayableGraph.Create();
             AnimationPlayableOutput playableOutput = AnimationPlayableOutput.Create(m_graph, "AnimationOutput", anim);
             AnimationClipPlayable clipPlayable = AnimationClipPlayable.Create(m_graph, clips3d[index]);
             playableOutput.SetSourcePlayable(clipPlayable);
@@ -149,8 +154,11 @@ namespace AppMain
         /// </summary>
         public static void Release()
         {
-            // Destroying the graph needs init to have created it.
-            m_graph.Destroy();
+            // Runs again at a quit after AppQuit's call, when the graph is already gone.
+            if (m_graph.IsValid())
+            {
+                m_graph.Destroy();
+            }
         }
     }
 }

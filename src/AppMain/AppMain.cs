@@ -152,10 +152,12 @@ namespace AppMain
             //清理动作数据
             ActionManager.Release();
             // Waits 3 s after ending a recording so it can finish writing before the process is
-            // killed.
+            // killed. Quitting is refused meanwhile, since a coroutine no longer runs once the
+            // application quits.
             if (ScreenShotManager.GetInstance().isRecording)
             {
                 ScreenShotManager.GetInstance().ScreenRecordEnd();
+                GameUtils.SetWantToQuit(true);
                 StartCoroutine(Close(3));
             }
             else

@@ -64,8 +64,7 @@ namespace AppMain
                 {
                     data = JsonUtility.FromJson<CustomRoleSet>(File.ReadAllText(path));
                 }
-                // When the JSON holds no content, an empty set is used. Its roles list is still
-                // null, so AddItem would throw on it.
+                // When the JSON holds no content, an empty set is used.
                 if (data == null)
                 {
                     data = new CustomRoleSet();

@@ -9,7 +9,7 @@ namespace AppMain
     {
         public int version;
         //角色集
-        public List<CustomRole> roles;
+        public List<CustomRole> roles = new List<CustomRole>();
 
         /// <summary>
         /// New roles go to the front, so index 0 is always the newest.

@@ -36,9 +36,9 @@ namespace AppMain
                 string path = FilePath.DataPath + "/ExpressionSet.json";
                 if (!File.Exists(path))
                 {
-                    // On first run, copies the bundled JSON and the expression folders. A missing
-                    // source throws and falls back to an empty set.
-                    File.Copy(FilePath.AssetsPath + "defaultRes/ExpressionSet.json", FilePath.DataPath + "/ExpressionSet.json");
+                    // On first run, copies the expression folders and then the bundled JSON, so a
+                    // failed folder copy is tried again. A missing source throws and falls back to
+                    // an empty set.
                     string originalFiles = FilePath.AssetsPath + "defaultRes/Expression";
                     string destDir = FilePath.DataPath + "/Expression";
                     if (!Directory.Exists(destDir))
@@ -46,6 +46,7 @@ namespace AppMain
                         Directory.CreateDirectory(destDir);
                     }
                     LoadUtils.CopyFolder(originalFiles, destDir);
+                    File.Copy(FilePath.AssetsPath + "defaultRes/ExpressionSet.json", FilePath.DataPath + "/ExpressionSet.json");
                 }
                 if (File.Exists(path))
                 {

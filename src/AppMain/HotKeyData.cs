@@ -99,10 +99,10 @@ namespace AppMain
     {
         public int version;
         /// <summary>
-        /// Gets no initial value, so a set built with new ModelHotKeySet() in the fallback paths
-        /// has models null, and AddItem or FindItem would throw on it.
+        /// Starts empty, so a set built with new ModelHotKeySet() in the fallback paths takes
+        /// AddItem and FindItem.
         /// </summary>
-        public List<ModelHotKey> models;
+        public List<ModelHotKey> models = new List<ModelHotKey>();
         public string mainKey = MainKeyType.Alt.ToString();
         public List<string> keysListener = new List<string>
         {

@@ -115,6 +115,11 @@ namespace AppMain
 
         public void ActiveHotKey(int index)
         {
+            // The listener list may hold more keys than models.
+            if (index >= HotKeyData.data.models.Count)
+            {
+                return;
+            }
             ModelHotKey hotKey = HotKeyData.data.models[index];
             if (string.IsNullOrEmpty(hotKey.mapId))
             {

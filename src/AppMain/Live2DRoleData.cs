@@ -48,11 +48,10 @@ namespace AppMain
                     {
                         Directory.CreateDirectory(localConfigDir);
                     }
-                    // The list is copied before the model folders. If copying the folders fails,
-                    // the list file already exists, so the next start does not copy the folders
-                    // again.
-                    File.Copy(FilePath.AssetsPath + "defaultRes/Live2DRoleSet.json", FilePath.DataPath + "/Live2DRoleSet.json");
+                    // The list is copied after the model folders, so a failed folder copy is tried
+                    // again at the next start.
                     LoadUtils.CopyFolder(defaultConfigDir, localConfigDir);
+                    File.Copy(FilePath.AssetsPath + "defaultRes/Live2DRoleSet.json", FilePath.DataPath + "/Live2DRoleSet.json");
                 }
                 if (File.Exists(file_path))
                 {
@@ -100,10 +99,10 @@ namespace AppMain
     {
         public int version;
         /// <summary>
-        /// Has no initial value, so after the fallback in Json2Instance this is null and backItem
-        /// and AddItem would throw.
+        /// Starts empty, so the set made by the fallback in Json2Instance takes backItem and
+        /// AddItem.
         /// </summary>
-        public List<Live2DRole> roles;
+        public List<Live2DRole> roles = new List<Live2DRole>();
         /// <summary>
         /// Returns the last entry. New items are put at the front, so this is the oldest entry in
         /// the list.

@@ -87,10 +87,9 @@ namespace AppMain
     {
         public int version;
         /// <summary>
-        /// Has no initial value, so on the fallback path this is null and AddItem or FindItem would
-        /// throw.
+        /// Starts empty, so the set made on the fallback path takes AddItem and FindItem.
         /// </summary>
-        public List<ModelParam> models;
+        public List<ModelParam> models = new List<ModelParam>();
         public void AddItem(string name)
         {
             models.Add(new ModelParam(name));

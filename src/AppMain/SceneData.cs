@@ -68,8 +68,8 @@ namespace AppMain
             {
                 Debug.LogError(ex.ToString());
                 
-            // The error path skips CheckVersion. The new SceneSet starts at version 2, while its
-            // scenes list and cache are null.
+            // The error path skips CheckVersion. The new SceneSet starts at version 2, with an
+            // empty scenes list and a default cache.
             data = new SceneSet();
             }
         }
@@ -98,8 +98,8 @@ namespace AppMain
         //版本检测
         static private void CheckVersion()
         {
-            // Version 0 to 1: adds two bundled backgrounds at list positions 5 and 6, copies their
-            // folders and saves the result.
+            // Version 0 to 1: adds two bundled backgrounds at list positions 5 and 6 (at the end of
+            // a shorter list), copies their folders and saves the result.
             if(data.version == 0)
             {
                 var ob = new Scene("Acfun04","Acfun04")
@@ -114,10 +114,9 @@ namespace AppMain
                     color = Color.white,
                     is3D = false,
                 };
-                // Inserting at 5 throws if the list holds fewer than five scenes; the exception is
-                // caught in Json2Instance, which then replaces the data with an empty set.
-                data.scenes.Insert(5,ob);
-                data.scenes.Insert(6, ob2);
+                int at = Math.Min(5, data.scenes.Count);
+                data.scenes.Insert(at,ob);
+                data.scenes.Insert(at + 1, ob2);
                 {
                     string defaultConfigDir = FilePath.AssetsPath + "defaultRes/scenes/"+ob.modelAddress;
                     string localConfigDir = ob.dir;
@@ -172,8 +171,12 @@ namespace AppMain
         /// them.
         /// </summary>
         public int version = 2;
-        public SceneCache cache;
-        public List<Scene> scenes;
+        /// <summary>
+        /// A set made without a file selects index 0, where ScenesManager puts SolidColor into an
+        /// empty list.
+        /// </summary>
+        public SceneCache cache = new SceneCache { sceneIndex = 0 };
+        public List<Scene> scenes = new List<Scene>();
         /// <summary>
         /// Does nothing when an entry with the same modelAddress exists. Otherwise it adds the new
         /// scene at the end, so existing indexes, including cache.sceneIndex, stay valid.
@@ -251,9 +254,9 @@ namespace AppMain
         public bool camIsOrt = true;//视角是否正视
         public Vector3 camPos = new Vector3(0f, 0.91f, -14.27f);
         /// <summary>
-        /// Starts as an all-zero quaternion, not the identity.
+        /// Starts as the identity, as in the bundled SceneSet.json.
         /// </summary>
-        public Quaternion camRot = new Quaternion(0, 0, 0, 0);
+        public Quaternion camRot = new Quaternion(0, 0, 0, 1);
         public float camSize = 4;
         /// <summary>
         /// Position in scenes, which is why CheckVersion moves it when it inserts entries.

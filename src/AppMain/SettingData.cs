@@ -240,10 +240,10 @@ namespace AppMain
         public bool cameraShowEnable;
         public Setting()
         {
-            // Defaults to the user's Pictures and Videos folders, with a Windows-style backslash
+            // Defaults to the user's Pictures and Videos folders, with the platform's separator
             // at the end.
-            screenShotPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "\\";
-            recordPath = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + "\\";
+            screenShotPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + Path.DirectorySeparatorChar;
+            recordPath = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + Path.DirectorySeparatorChar;
             aaIndex = 2;
             fpsIndex = 1;
             cameraIndex = 0;

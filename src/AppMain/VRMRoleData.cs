@@ -45,10 +45,10 @@ namespace AppMain
                     {
                         Directory.CreateDirectory(localConfigDir);
                     }
-                    // This runs only when VRMRoleSet.json is missing. If the folder copy after it
-                    // fails, the next start does not copy the folders again.
-                    File.Copy(FilePath.AssetsPath + "defaultRes/VRMRoleSet.json", FilePath.DataPath + "/VRMRoleSet.json");
+                    // This runs only when VRMRoleSet.json is missing. It is copied after the
+                    // folders, so a failed folder copy is tried again at the next start.
                     LoadUtils.CopyFolder(defaultConfigDir, localConfigDir);
+                    File.Copy(FilePath.AssetsPath + "defaultRes/VRMRoleSet.json", FilePath.DataPath + "/VRMRoleSet.json");
                 }
                 if (File.Exists(file_path))
                 {
@@ -96,10 +96,9 @@ namespace AppMain
     {
         public int version;
         /// <summary>
-        /// Has no initial value, so after a fallback this is null and backItem and AddItem would
-        /// throw.
+        /// Starts empty, so the set made after a fallback takes backItem and AddItem.
         /// </summary>
-        public List<VRMRole> roles;
+        public List<VRMRole> roles = new List<VRMRole>();
         /// <summary>
         /// Returns the last entry. New roles go to the front, so this is the oldest one.
         /// </summary>
