@@ -86,7 +86,7 @@ public class EventInvokeHelper
                 object obj;
                 if (getInstanceMethod == null)
                 {
-                    obj = assemb.CreateInstance(className);
+                    obj = assemb.CreateInstance(type.FullName);
                 }
                 else
                 {

@@ -57,6 +57,7 @@ public class HttpHelper
                     byte[] data = Encoding.ASCII.GetBytes(buffer.ToString());
                     reqStream.Write(data, 0, data.Length);
                 }
+                reqStream.Close();
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 return response;
             }
@@ -109,6 +110,7 @@ public class HttpHelper
                 byte[] data = Encoding.ASCII.GetBytes(buffer.ToString());
                 reqStream.Write(data, 0, data.Length);
             }
+            reqStream.Close();
             HttpWebResponse response = request.GetResponse() as HttpWebResponse;
             return response;
         }
@@ -266,7 +268,7 @@ public class HttpHelper
                 }
             }
         }
-        catch (WebException wex)
+        catch (Exception wex)
         {
             OnDownLoadCompleted?.Invoke(null, wex.Message);
             Debug.LogError("网络错误：" + wex.ToString());
@@ -325,6 +327,7 @@ public class HttpHelper
                     byte[] data = Encoding.ASCII.GetBytes(buffer.ToString());
                     reqStream.Write(data, 0, data.Length);
                 }
+                reqStream.Close();
 
                 string res = "";
                 bool isfinish = false;
@@ -347,13 +350,13 @@ public class HttpHelper
                     {
                         Debug.LogError(ex.ToString());
                     }
-                    isfinish = true;
+                    System.Threading.Volatile.Write(ref isfinish, true);
                 }),request);
 
                 // Busy-wait with no sleep or timeout: if the callback never runs, this loop never
                 // ends.
                 do {
-                }while(!isfinish);
+                }while(!System.Threading.Volatile.Read(ref isfinish));
                  
                 return res;
             }

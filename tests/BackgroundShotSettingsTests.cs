@@ -109,6 +109,10 @@ public class BackgroundShotSettingsTests
         {
             File.Delete(offer);
             Assert.Contains("latestVersion", game.Send(check).Run().Of("dump " + settings));
+            // the marker file Update.txt in the data folder sends the check to the test server
+            File.WriteAllText(Path.Combine(game.UserData, "Update.txt"), "");
+            Assert.Contains("request url:https://test.update.example/", game.Send(check).Run().Stderr);
+            File.Delete(Path.Combine(game.UserData, "Update.txt"));
             try
             {
                 File.WriteAllText(offer, "1.1.0\n");

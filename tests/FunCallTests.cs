@@ -72,4 +72,10 @@ public class FunCallTests
         Call("AppMain", "AppMain", "FpsSetting", new FunParam { StringValue = "10" });
         Assert.Equal(30, Application.targetFrameRate);
     }
+
+    [Fact]
+    public void AnInstanceMethod_OfANamespacedClassWithoutGetInstance_RunsOnANewObject()
+    {
+        Assert.Equal(false, EventInvokeHelper.Instance.ExecuteMethod("ForceUpdate", "ForceUpdateInfo", "IsCanUpdate"));
+    }
 }

@@ -80,14 +80,57 @@ public class LoginTests
             game.Send("frames 30", "click UI_root/Panel_window/Panel_left/tg_role", "frames 2",
                 "click UI_root/Panel_window/Panel_display_role/tabs/tg_VRM", "frames 2", "quit", "click UI_root/messageBox_doubleButton/button1").Run();
         }
-        string received;
-        using (var f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            f.Position = before;
-            received = new StreamReader(f).ReadToEnd();
-        }
+        string received = Received(log, before);
         // one event a request, its "params" named as the service reads them, beside the common package
         Assert.Contains("\"action\": \"ROLE_TAB_SWITH\", \"params\": {\"from\": \"预设\", \"to\": \"VRM\"}", received);
         Assert.Contains("\"version_name\": \"1.0.0.0\"", received);
+    }
+
+    /// <summary>What the analytics stand-in kept in its log after the first before bytes.</summary>
+    internal static string Received(string log, long before)
+    {
+        using (var f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            f.Position = before;
+            return new StreamReader(f).ReadToEnd();
+        }
+    }
+}
+
+/// <summary>The rules of the analytics events, in this process against the service stand-in.</summary>
+[Collection("engine")]
+public class AnalyticsRuleTests
+{
+    [Fact]
+    public void TheEventsAfterALogIn_CarryTheUsersId()
+    {
+        GameProcess.StartServices();
+        FunCallTests.WireMainScene();
+        var manager = new UnityEngine.GameObject("AppManager");
+        new UnityEngine.GameObject("AppVersionManager", typeof(ObsaTo.AppVersionManager)).transform.SetParent(manager.transform);
+        new UnityEngine.GameObject("BIManager", typeof(BIManager)).transform.SetParent(manager.transform);
+        manager.AddComponent<AppManager>();
+        string log = Path.Combine(GameProcess.Root, "stubs", "servers", "bi.log");
+        long before = File.Exists(log) ? new FileInfo(log).Length : 0;
+        var user = Login.UserData.data;
+        try
+        {
+            // a user not logged in yet, then logged in
+            Login.UserData.data = new Login.UserSet { user = new Login.User { id = "" } };
+            BI.BILog.Instance().LogEvent_CheckFace_HeartBeatEvent(0);
+            Login.UserData.data.user.id = "20000002";
+            BI.BILog.Instance().LogEvent_CheckFace_HeartBeatEvent(0);
+            string received = "";
+            for (int i = 0; i < 50 && !received.Contains("\"user_id\": \"20000002\""); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                received = File.Exists(log) ? LoginTests.Received(log, before) : "";
+            }
+            Assert.Contains("\"user_id\": \"20000002\"", received);
+        }
+        finally
+        {
+            Login.UserData.data = user;
+        }
     }
 }

@@ -222,4 +222,25 @@ public class PsdCharacterRuleTests
         RoleManager.ParamApplyModel(role);
         Assert.Equal((0f, 0.5f, 0.2f), (handler.xiaozui, handler.dazui, handler.jawopen));
     }
+
+    [Fact]
+    public void AnUploadAnsweredWithSomethingElseThanItsJson_IsReportedAsAFailure()
+    {
+        GameProcess.StartServices();
+        FunCallTests.WireMainScene();
+        var reported = new System.Threading.ManualResetEventSlim();
+        string message = null;
+        HttpHelper.OnDownLoadCompleted = (psd, msg) => { message = msg; reported.Set(); };
+        try
+        {
+            // the register route answers "key:secret", not JSON
+            HttpHelper.AsyncPostJson("https://ai-api.example/belridex/api/register", role.fbx, null);
+            Assert.True(reported.Wait(10000));
+            Assert.NotEqual("succeed", message);
+        }
+        finally
+        {
+            HttpHelper.OnDownLoadCompleted = null;
+        }
+    }
 }

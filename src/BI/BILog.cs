@@ -535,8 +535,8 @@ namespace BI
                 return;
             }
             // The package is cached with whatever user id existed when it was built; it is patched
-            // once when a login id later appears.
-            if (string.IsNullOrEmpty(commonPackage.identity_package.user_id) && !string.IsNullOrEmpty(UserId))
+            // when a different id later appears, e.g. the login id after "UnLoginUser".
+            if (commonPackage.identity_package.user_id != UserId && !string.IsNullOrEmpty(UserId))
             {
                 commonPackage.identity_package.user_id = UserId;
                 commonJsonData = JsonMapper.ToObject(JsonMapper.ToJson(commonPackage));
@@ -589,15 +589,18 @@ namespace BI
                     Stream requestStream = request.GetRequestStream();
                     byte[] bytes = Encoding.UTF8.GetBytes(jsonData);
                     requestStream.Write(bytes, 0, bytes.Length);
+                    requestStream.Close();
                     request.BeginGetResponse(responseResult =>
                     {
                         try
                         {
                             // The callback runs on a thread-pool thread; only Debug logging
                             // happens there.
-                            HttpWebResponse response = ((WebRequest)responseResult.AsyncState).EndGetResponse(responseResult) as HttpWebResponse;
-                            StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-                            Debug.Log("SendMessage response:" + reader.ReadToEnd());
+                            using (HttpWebResponse response = ((WebRequest)responseResult.AsyncState).EndGetResponse(responseResult) as HttpWebResponse)
+                            using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                            {
+                                Debug.Log("SendMessage response:" + reader.ReadToEnd());
+                            }
                         }
                         catch (Exception e)
                         {

@@ -56,7 +56,7 @@ namespace ForceUpdate
     public class ForceUpdateManager{
 
         private bool IsTestMode(){
-            return File.Exists(FilePath.DataPath + "Update.txt");
+            return File.Exists(FilePath.DataPath + "/Update.txt");
         }
 
         private string GetRequestUrl(){
@@ -203,6 +203,7 @@ namespace ForceUpdate
                         requestStream.Write(data, 0, data.Length);
                         Debug.Log("ForceUpdateManager SendMessage request url:" + url + ",params:" + buffer.ToString());
                     }
+                    requestStream.Close();
                 
                     using (HttpWebResponse response =(HttpWebResponse)request.GetResponse())
                     {

@@ -140,6 +140,7 @@ namespace ObsaTo
             SecondaryVersion = secondary;
             PatchVersion = patch;
             AppVersionInt = appVersionInt;
+            AppVersionExceptPatchVersion = ChiefVersionMod * ChiefVersion + SecondaryVersionMod * SecondaryVersion;
             AppVersionStr = string.Format("{0}.{1}.{2}", ChiefVersion, SecondaryVersion, PatchVersion);
         }
 

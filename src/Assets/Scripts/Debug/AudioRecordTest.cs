@@ -55,9 +55,14 @@ namespace Assets.scripts.Debug
 
         public void StopRecord()//停止
         {
+            if (!AudioRecorderProcess.StartInfo.RedirectStandardInput)
+            {
+                return;
+            }
             AudioRecorderProcess.StandardInput.WriteLine("q");
             AudioRecorderProcess.Close();
             AudioRecorderProcess.Dispose();
+            AudioRecorderProcess = new Process();
         }
 
         /// <summary>
