@@ -202,7 +202,7 @@ namespace AppMain{
                 float val = zoomSpeed * sens * Input.mouseScrollDelta.y*defalutSize2D;
                 if (Input.mouseScrollDelta.y < 0)
                 {
-                    if (dis + val < 60)
+                    if (dis - val < 60)
                     {
                         transform.Translate(0, 0, val, Space.Self);
                     }
