@@ -179,6 +179,17 @@ public class SceneAndSettingDataTests
     }
 
     [Fact]
+    public void ABackgroundChosenByName_TakesThePlaceOfThe3DStage()
+    {
+        SceneData.Reset();
+        SceneData.Json2Instance();
+        ScenesManager.curIndex = SceneData.data.scenes.Count;
+        ScenesManager.ActiveScene("Background");
+        Assert.Equal(1, ScenesManager.curIndex);
+        Assert.False(ScenesManager.is3dScene());
+    }
+
+    [Fact]
     public void Settings_StartFromTheDefaults_AndEachChangeIsSavedAtOnce()
     {
         string file = FilePath.DataPath + "/SettingSet.json";

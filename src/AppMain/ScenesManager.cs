@@ -16,8 +16,9 @@ namespace AppMain
         {
             SceneData.Json2Instance();
             CheckPrefabScene();
-            // init runs on every ActiveScene call, so this handler is subscribed again each time
-            // and fires once per earlier call.
+            // init runs on every ActiveScene call, so the handler is taken off before it is
+            // subscribed again and fires once per role change.
+            RoleManager.OnRoleTypeChanged -= OnRoleTypeChanged;
             RoleManager.OnRoleTypeChanged += OnRoleTypeChanged;
         }
 
@@ -108,8 +109,11 @@ namespace AppMain
         {
             curName = name;
             init();
-            // The name itself is never used to choose the 3D stage. That branch depends only on
-            // the curIndex left by an earlier ActiveScene(int) call.
+            // A known name becomes the current index, so the 3D stage is left for it. An unknown
+            // name keeps the index, and with it the 3D stage when that is showing.
+            int found = SceneData.data.scenes.FindIndex(f => f.name == name);
+            if (found != -1)
+                curIndex = found;
             if (is3dScene())
             {
                 foreach (var g in curScenes)
