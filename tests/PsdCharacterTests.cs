@@ -144,10 +144,11 @@ public class PsdCharacterTests
 [Collection("engine")]
 public class PsdCharacterRuleTests
 {
-    class Role : CustomRole
+    /// <summary>A PSD character in a folder of the test's own, typed as a bundled one so that the bundled set can hold it.</summary>
+    class Role : BundleCustomRole
     {
         readonly string folder;
-        public Role(string folder) : base("r", Path.GetFileName(folder)) { this.folder = folder; }
+        public Role(string folder) : base("r", Path.GetFileName(folder)) { this.folder = folder; id = modelAddress; }
         public override string dir => folder;
     }
 
@@ -221,5 +222,19 @@ public class PsdCharacterRuleTests
         role.curParam = "b";
         RoleManager.ParamApplyModel(role);
         Assert.Equal((0f, 0.5f, 0.2f), (handler.xiaozui, handler.dazui, handler.jawopen));
+    }
+
+    [Fact]
+    public void LeavingTheExpressionEditor_BringsBackTheBundledCharacterShownBefore()
+    {
+        FunCallTests.WireMainScene();
+        RoleManager.InitRoles();
+        RoleManager.defaultCustomRoles.roles.Add(role);
+        RoleManager.ActiveCustomDefault(role.id);
+        RoleManager.ActiveEditRole();
+        RoleManager.Clear();
+        Assert.Equal(role.id, RoleManager.GetRoleInfo(out int type));
+        Assert.Equal(RoleType.Custom, (RoleType)type);
+        Assert.Equal(role.id, RoleManager.roleCurrent.name);
     }
 }

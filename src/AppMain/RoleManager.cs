@@ -283,10 +283,14 @@ namespace AppMain
                 string jsontext;
                 GameObject model = CustomRoleLoader.loadmodel(role, out jsontext);
                 // The loader's JSON is sent out even when the load fails. If model is null the
-                // method returns with the old role already destroyed and the type unchanged.
+                // method returns with the old role already destroyed and no role set.
                 MemoryMapper.WriteString(jsontext);
                 if (model == null)
+                {
+                    curIndex = "";
+                    roleTypeCurrent = RoleType.Null;
                     return;
+                }
                 // The loaded model is put under a new root named by the role id, so the root's
                 // transform stays separate from the model's own.
                 roleCurrent = new GameObject(role.id);
@@ -317,7 +321,11 @@ namespace AppMain
                 GameObject model = CustomRoleLoader.loadmodel(role, out jsontext);
                 MemoryMapper.WriteString(jsontext);
                 if (model == null)
+                {
+                    curIndex = "";
+                    roleTypeCurrent = RoleType.Null;
                     return;
+                }
                 roleCurrent = new GameObject(role.id);
                 model.transform.SetParent(roleCurrent.transform);
                 ParamApplyModel(role);
@@ -360,9 +368,13 @@ namespace AppMain
                 }
                 else if (tempType == RoleType.Custom)
                 {
-                    // FindIndex returns -1 for an unknown id. The Active* methods treat -1 as "no
-                    // role" and end with type Null.
-                    ActiveCustom(CustomRoleData.data.roles.FindIndex((CustomRole f) => { return f.id == tempIndex; }));
+                    // A bundled custom role is restored from the bundled set. Otherwise FindIndex
+                    // returns -1 for an unknown id, and the Active* methods treat -1 as "no role"
+                    // and end with type Null.
+                    if (IsDefaultCustom(tempIndex))
+                        ActiveCustomDefault(tempIndex);
+                    else
+                        ActiveCustom(CustomRoleData.data.roles.FindIndex((CustomRole f) => { return f.id == tempIndex; }));
                 }
                 else if (tempType == RoleType.Live2D)
                 {
@@ -393,7 +405,11 @@ namespace AppMain
                 GameObject model = CustomRoleLoader.loadmodel(role, out jsontext);
                 MemoryMapper.WriteString(jsontext);
                 if (model == null)
+                {
+                    curIndex = "";
+                    roleTypeCurrent = RoleType.Null;
                     return;
+                }
                 roleCurrent = new GameObject(role.id);
                 model.transform.SetParent(roleCurrent.transform);
                 ParamApplyModel(role);
@@ -422,7 +438,11 @@ namespace AppMain
                 GameObject model = CustomRoleLoader.loadmodel(role, out jsontext);
                 MemoryMapper.WriteString(jsontext);
                 if (model == null)
+                {
+                    curIndex = "";
+                    roleTypeCurrent = RoleType.Null;
                     return;
+                }
                 roleCurrent = new GameObject(role.id);
                 model.transform.SetParent(roleCurrent.transform);
                 ParamApplyModel(role);
@@ -693,7 +713,7 @@ namespace AppMain
             target.rect = new UnityEngine.Rect(0, 0, 1, 1);
 
             // The texture is 512x512 with a default depth buffer. It is taken from Unity's
-            // temporary pool and is not released here.
+            // temporary pool and given back once the icon is written.
             var temprt = UnityEngine.RenderTexture.GetTemporary(512, 512);
             target.targetTexture = temprt;
             // The camera renders twice before the texture is read out.
@@ -702,6 +722,7 @@ namespace AppMain
             target.targetTexture = null;
 
             LoadUtils.OutputRt(temprt, path);
+            UnityEngine.RenderTexture.ReleaseTemporary(temprt);
             UnityEngine.Object.DestroyImmediate(cameraobj);
         }
 
