@@ -200,6 +200,14 @@ public class PsdCharacterRuleTests
     }
 
     [Fact]
+    public void ACharacterWithoutItsBodyTexture_IsRefusedWithTheTextureMessage()
+    {
+        File.Delete(role.bodytex);
+        Assert.Null(CustomRoleLoader.loadmodel(role, out string result));
+        Assert.Equal("表情贴图错误", result);
+    }
+
+    [Fact]
     public void TheChosenParameterSet_AndTheColours_GoToTheFaceDriver()
     {
         RoleManager.roleCurrent = new GameObject("role");

@@ -40,9 +40,9 @@ namespace AppMain
             {
                 face = role.LoadTexture(role.facetex);
                 body = role.LoadTexture(role.bodytex);
-                chest = LoadUtils.getChestTexture(body);
-                // All three textures are required; a partial load is reported as failure. The
-                // textures that did load are not released.
+                chest = body != null ? LoadUtils.getChestTexture(body) : null;
+                // All three textures are required; a partial load is reported as failure, and the
+                // caller then releases the textures that did load.
                 return face != null && body != null && chest != null;
             }
 
@@ -144,6 +144,7 @@ namespace AppMain
                 }
                 else
                 {
+                    info.release();
                     // The message reads "expression texture error".
                     result = "表情贴图错误";
                     return null;
@@ -155,6 +156,7 @@ namespace AppMain
 
             using (var assetLoader = new AssetLoader())
             {
+                GameObject mGameObject = null;
                 try
                 {
                     AssetLoaderOptions assetLoaderOptions = AssetLoaderOptions.CreateInstance();
@@ -165,7 +167,7 @@ namespace AppMain
                     assetLoaderOptions.UseOriginalPositionRotationAndScale = true;
                     string fbx = role.fbx;
                     var bytes = role.LoadGameObject(fbx);
-                    var mGameObject = assetLoader.LoadFromMemory(bytes, fbx, assetLoaderOptions);
+                    mGameObject = assetLoader.LoadFromMemory(bytes, fbx, assetLoaderOptions);
 
                     meshs = assetLoader.MeshData;
                     mGameObject.name = "newmodel";
@@ -678,10 +680,14 @@ namespace AppMain
                 }
                 catch (System.Exception ex)
                 {
-                    // The message reads "model load failed". The partly built model is not
+                    // The message reads "model load failed". The partly built model is
                     // destroyed here.
                     result = "模型加载失败：" + ex.Message;
                     Debug.LogError($"模型加载失败：{ex.ToString()}");
+                    if (mGameObject != null)
+                    {
+                        UnityEngine.Object.Destroy(mGameObject);
+                    }
                 }
             }
             return null;
