@@ -192,10 +192,11 @@ public class PsdCharacterTests
 [Collection("engine")]
 public class PsdCharacterRuleTests
 {
-    class Role : CustomRole
+    /// <summary>A PSD character in a folder of the test's own, typed as a bundled one so that the bundled set can hold it.</summary>
+    class Role : BundleCustomRole
     {
         readonly string folder;
-        public Role(string folder) : base("r", Path.GetFileName(folder)) { this.folder = folder; }
+        public Role(string folder) : base("r", Path.GetFileName(folder)) { this.folder = folder; id = modelAddress; }
         public override string dir => folder;
     }
 
@@ -247,6 +248,14 @@ public class PsdCharacterRuleTests
     }
 
     [Fact]
+    public void ACharacterWithoutItsBodyTexture_IsRefusedWithTheTextureMessage()
+    {
+        File.Delete(role.bodytex);
+        Assert.Null(CustomRoleLoader.loadmodel(role, out string result));
+        Assert.Equal("表情贴图错误", result);
+    }
+
+    [Fact]
     public void TheChosenParameterSet_AndTheColours_GoToTheFaceDriver()
     {
         RoleManager.roleCurrent = new GameObject("role");
@@ -290,5 +299,19 @@ public class PsdCharacterRuleTests
         {
             HttpHelper.OnDownLoadCompleted = null;
         }
+    }
+
+    [Fact]
+    public void LeavingTheExpressionEditor_BringsBackTheBundledCharacterShownBefore()
+    {
+        FunCallTests.WireMainScene();
+        RoleManager.InitRoles();
+        RoleManager.defaultCustomRoles.roles.Add(role);
+        RoleManager.ActiveCustomDefault(role.id);
+        RoleManager.ActiveEditRole();
+        RoleManager.Clear();
+        Assert.Equal(role.id, RoleManager.GetRoleInfo(out int type));
+        Assert.Equal(RoleType.Custom, (RoleType)type);
+        Assert.Equal(role.id, RoleManager.roleCurrent.name);
     }
 }
