@@ -588,8 +588,8 @@ public class AIHandler : MonoBehaviour
     void KsAvatarInfo_C_to_KsFaceInfo(KsAvatarInfo_C cur_info_C, ref KsFaceInfo cur_info) {
         cur_info.track_id = cur_info_C.face.track_id;
         // When driveExp is off, expressions is never written here, so the block below reads
-        // whatever array the previous call or a script left; on the very first frame it is still
-        // null and indexing it throws.
+        // whatever array the previous call or a script left; on the very first frame it starts
+        // as a neutral face (all 0).
         if (driveExp) {
             cur_info.expressions = new float[ksface_expressions_options.Length];
             // Only the 52 native values are copied; slot 52 is the extra "无" entry and is zeroed
@@ -620,6 +620,8 @@ public class AIHandler : MonoBehaviour
             cur_info.expressions[11] *= 0.5f;
             cur_info.expressions[16] *= 0.5f;
             cur_info.expressions[17] *= 0.5f;
+        } else if (cur_info.expressions == null) {
+            cur_info.expressions = new float[ksface_expressions_options.Length];
         }
 
         // Head angles are split into one-sided 0..1 amounts, one per direction; a given angle
@@ -767,13 +769,15 @@ public class AIHandler : MonoBehaviour
             double rotY = cur_info_C.body.pose_rotvec[(i * 3) + 1];
             double rotZ = cur_info_C.body.pose_rotvec[(i * 3) + 2];
 
-            // A zero vector makes magnitude 0 and the divisions below give NaN, so a joint with no
-            // rotation turns into a NaN quaternion instead of identity.
+            // A zero vector (no rotation) has no axis and is left as it is, which gives identity.
             double magnitude = Math.Sqrt((rotX * rotX) + (rotY * rotY) + (rotZ * rotZ));
             // compute axis and normalize
-            rotX = rotX / magnitude;
-            rotY = rotY / magnitude;
-            rotZ = rotZ / magnitude;
+            if (magnitude > 0)
+            {
+                rotX = rotX / magnitude;
+                rotY = rotY / magnitude;
+                rotZ = rotZ / magnitude;
+            }
             // construct new quaternion
 
             double w = Math.Cos(magnitude / 2.0);
@@ -992,13 +996,13 @@ public class AIHandler : MonoBehaviour
 
     public static bool body = false;
     public static bool hand = false;
+    float[] detected_rect = null;
     void Update()
     {
         if (!inited) {
             init();
         }
 
-        float[] detected_rect = null;
         // frameSkip N runs the tracker on one frame of every N+1 frames; start makes the first
         // Update run it whatever the count.
         if (start || ++frameCount > frameSkip)
@@ -1023,8 +1027,8 @@ public class AIHandler : MonoBehaviour
                 cur_hand_info[i] = KsAvatarInfo_C_to_KsHandInfo(cur_info_C);
 
                 SetCheckFace(cur_info_C.face);
-                // Only set on frames where the tracker ran; on skipped frames it stays null, so
-                // CheckFaceFull reports false and can send a face-not-full message.
+                // Only set on frames where the tracker ran; skipped frames keep the last rect, so
+                // CheckFaceFull repeats the last result.
                 detected_rect = cur_info_C.face.rect;
             }
             frameCount = 0;
