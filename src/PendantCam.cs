@@ -111,6 +111,7 @@ public class PendantCam : MonoBehaviour
     {
         var screenshotWidth = pendantCam.targetTexture.width;
         var screenshotHeight = pendantCam.targetTexture.height;
+        bitmap?.Dispose();
         bitmap = new System.Drawing.Bitmap(screenshotWidth, screenshotHeight);
 
         //Bitmap 	
@@ -151,6 +152,7 @@ public class PendantCam : MonoBehaviour
     {
         var screenshotWidth = pendantCam.targetTexture.width;
         var screenshotHeight = pendantCam.targetTexture.height;
+        bitmap?.Dispose();
         bitmap = new System.Drawing.Bitmap(screenshotWidth, screenshotHeight);                     
 
         //将bitmap设置为锁定状态，以便直接写入像素数据

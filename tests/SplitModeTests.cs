@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using CdMsg;
 using UnityEngine;
@@ -169,6 +170,14 @@ public class SplitModeRuleTests
         EngineLoop.RunFrames(3);
         Assert.Equal(1, OwnWindows("Pendant"));
         Assert.Equal(320, PendantCam.bitmap.Width);
+        // each snapshot's bitmap is freed when the next one replaces it
+        var shown = PendantCam.bitmap;
+        var tex = new Texture2D(shown.Width, shown.Height);
+        typeof(PendantCam).GetMethod("ParseBitmap", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pendant.GetComponent<PendantCam>(), new object[] { tex });
+        var parsed = PendantCam.bitmap;
+        pendant.GetComponent<PendantCam>().Tex2D2Bitmap(tex);
+        Assert.Throws<ArgumentException>(() => shown.Width);
+        Assert.Throws<ArgumentException>(() => parsed.Width);
 
         AppMain.AppMain.GetInstance().SwitchPendantMode(false);
         EngineLoop.RunFrames(1);
