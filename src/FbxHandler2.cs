@@ -64,7 +64,7 @@ public static class FbxHandler2
     [DllImport(DllPath, CharSet = CharSet.Ansi)]
     public static extern int aiFace_GetNumIndices(IntPtr face_);
     [DllImport(DllPath, CharSet = CharSet.Ansi)]
-    public static extern bool aiFace_GetIndex(IntPtr face_, int i);
+    public static extern int aiFace_GetIndex(IntPtr face_, int i);
 
 
     [DllImport(DllPath, CharSet = CharSet.Ansi)]

@@ -1006,8 +1006,9 @@ public class VirtualArchorHandler : MonoBehaviour
     {
         float _time = Time.time;
         // Rebuilds the key pose rotations on the shared skeleton_body entries from the current
-        // inspector angles, using the same layout as in Start.
-        for (int animIdx = 0; animIdx < 6; ++animIdx)
+        // inspector angles, using the same layout as in Start. Key poses taken from clips leave
+        // these entries unset and are kept as sampled.
+        for (int animIdx = 0; option == "anim direct calc" && animIdx < 6; ++animIdx)
         {
             Quaternion rot = Quaternion.identity;
             switch (animIdx)
@@ -1120,7 +1121,7 @@ public class VirtualArchorHandler : MonoBehaviour
                     for (int i = 0; i < ts.Length; ++i)
                     {
 
-                        t_mid[i] = BoneTransform.add(BoneTransform.add(BoneTransform.sub(trans[i], t_base[i]), BoneTransform.mul(BoneTransform.sub(t_mid[i], t_base[i]), 1 - ratio)), t_base[i]);
+                        t_mid[i] = BoneTransform.add(BoneTransform.sub(trans[i], t_base[i]), BoneTransform.add(BoneTransform.mul(BoneTransform.sub(t_mid[i], t_base[i]), 1 - ratio), t_base[i]));
                     }
                     break;
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using AppMain;
 using Newtonsoft.Json.Linq;
@@ -191,11 +192,32 @@ public class PsdCharacterRuleTests
         Assert.Equal(3001, Bone(model, "shenti_1").GetComponent<Renderer>().sharedMaterial.renderQueue);
         Assert.Equal(3005, Bone(model, "chest_5").GetComponent<Renderer>().sharedMaterial.renderQueue);
         Assert.Contains(handler.runtimeConfigInfo.bsInfo, b => b.mesh_name == "lian" && b.bs_name == "dazui");
+        // the importer's bindings read a face's vertex indices as the loader does
+        using (var loader = new TriLib.AssetLoader())
+        {
+            loader.LoadFromMemory(File.ReadAllBytes(role.fbx), "model.fbx");
+            var face = FbxHandler2.aiMesh_GetFace(FbxHandler2.aiScene_GetMesh((IntPtr)typeof(TriLib.AssetLoader).GetField("scene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(loader), 0), 0);
+            Assert.Equal(loader.MeshData[0].Mesh.triangles.Take(3), Enumerable.Range(0, FbxHandler2.aiFace_GetNumIndices(face)).Select(i => FbxHandler2.aiFace_GetIndex(face, i)));
+        }
 
         // a body mesh without its "_<n>" cannot be drawn in order: the load fails and names it
         File.WriteAllText(role.fbx, File.ReadAllText(role.fbx).Replace("Model::shenti_1", "Model::shenti"));
         Assert.Null(CustomRoleLoader.loadmodel(role, out result));
         Assert.Contains("shenti", result);
+    }
+
+    [Fact]
+    public void AModelWithKeyPoseClips_StillFollowsTheFace()
+    {
+        var model = CustomRoleLoader.loadmodel(role, out _);
+        var anim = model.AddComponent<Animation>();
+        foreach (var name in Enumerable.Range(0, 6).Select(VirtualArchorHandler.AnimElements.get_manual_base_anim_name).Append(VirtualArchorHandler.AnimElements.get_base_anim_name()))
+            anim.AddClip(new AnimationClip(), name);
+        AIHandler.cur_info[0] = new AIHandler.KsFaceInfo { expressions = new float[53], miscs = new float[18], extend_exps = new float[82] };
+        AIHandler.cur_info[0].expressions[24] = 0.5f;
+        foreach (var step in new[] { "Start", "LateUpdate" })
+            typeof(VirtualArchorHandler).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model.GetComponent<VirtualArchorHandler>(), null);
+        Assert.Equal(50f, Bone(model, "lian").GetComponent<SkinnedMeshRenderer>().GetBlendShapeWeight(3), 3);
     }
 
     [Fact]
