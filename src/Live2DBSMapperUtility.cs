@@ -38,7 +38,11 @@ public class Live2DBSMapperUtility
         {
             var line = animojis[j];
             var colomns = line.Split(' ');
-            if (colomns.Length < 3) continue;
+            if (colomns.Length < 3)
+            {
+                keyHelper[j] = new List<string>();
+                continue;
+            }
 
             // Splits before every capital letter except the first. For example, "EyeBlinkLeft"
             // becomes "Eye", "Blink", "Left".
