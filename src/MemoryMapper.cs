@@ -196,7 +196,7 @@ public class MemoryMapper
         for (int i = 0; i < memoryMappers.Length; i++)
         {
             if (memoryMappers[i] == null || mutexs[i] == null)
-                break;
+                continue;
 
             try
             {

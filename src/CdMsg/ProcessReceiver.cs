@@ -123,9 +123,10 @@ namespace CdMsg
             {
                 case WM_NCDESTROY:
                     {
+                        IntPtr prevWndProcPtr = oldWndProcPtr;
                         Term();
+                        return CallWindowProcA(prevWndProcPtr, hWnd, msg, wParam, lParam);
                     }
-                    break;
                 case WM_NCHITTEST:
                     {
                         if (!resizeable)
