@@ -32,6 +32,7 @@ public sealed class GameProcess : IDisposable
                 catch (ArgumentException) { try { Directory.Delete(dir, true); } catch (IOException) { } }
             }
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", inProcessDataDir);
+            Directory.CreateDirectory(inProcessDataDir);
         }
         return inProcessDataDir;
     }
