@@ -17,14 +17,14 @@ public class ColorPicker_manmager
             colorPickerBox = (Resources.Load("uiprefab/PickerColor") as GameObject).GetComponent<ColorPickerControl>();
         }
 
-        if (!Panel_Background)
-        {
-            Panel_Background = Resources.Load("uiprefab/Panel_Background") as GameObject;
-        }
-
         if (!uiroot)
         {
             uiroot = PureMVC.Patterns.Facade.Instance.RetrieveMediator("UIRootMediator").ViewComponent as GameObject;
+        }
+
+        if (!Panel_Background)
+        {
+            Panel_Background = GameObject.Instantiate(Resources.Load("uiprefab/Panel_Background") as GameObject, uiroot.transform);
         }
 
         colorBackup = color;

@@ -50,7 +50,7 @@ public class messageBox_manager {
         }
         if (!panel_Background)
         {
-            panel_Background = Resources.Load("uiprefab/Panel_Background") as GameObject;
+            panel_Background = GameObject.Instantiate(Resources.Load("uiprefab/Panel_Background") as GameObject, uiroot.transform);
         }
         return true;
     }

@@ -42,6 +42,18 @@ public class BackgroundShotSettingsTests
     }
 
     [Fact]
+    public void TheColourPicker_AndADialog_ShowTheBackgroundPanelWhileOpen()
+    {
+        using (var game = new GameProcess())
+        {
+            string tile = Window + "/Panel_display_scene/ScrollView/Content/SolidColor", bg = "dump UI_root/Panel_Background";
+            var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_scene", "frames 2", "click " + tile, "frames 2",
+                "click " + tile + "/HoverMask/BotoomLayout/BtnHover[0]", "frames 2", bg, "click UI_root/PickerColor/btnOK", "frames 2", bg, Quit, bg, Confirm).Run();
+            Assert.Equal(new[] { "Panel_Background", "", "Panel_Background" }, o.All(bg));
+        }
+    }
+
+    [Fact]
     public void Screenshot_IsWrittenIntoThePickedFolder_WhichOpensInExplorer()
     {
         using (var game = new GameProcess())
