@@ -14,8 +14,11 @@ public class LoginTests
         using (var game = new GameProcess())
         {
             const string panel = "Login/objVerCode/";
-            var o = game.Send("frames 5", "set " + panel + "inputAccount 13800000000", "click " + panel + "btnGetVerCode", "frames 2",
-                "dump " + panel + "btnGetVerCode", "set " + panel + "inputVer1 123456", "click " + panel + "btnLogin", "frames 2", "dump Login").Run("login");
+            // no number yet: both buttons ask for one, and the code can be asked for once it is typed
+            var o = game.Send("frames 5", "click " + panel + "btnGetVerCode", "dump " + panel + "textError", "set " + panel + "inputVer1 123456",
+                "click " + panel + "btnLogin", "dump " + panel + "textError", "set " + panel + "inputAccount 13800000000", "click " + panel + "btnGetVerCode", "frames 2",
+                "dump " + panel + "btnGetVerCode", "click " + panel + "btnLogin", "frames 2", "dump Login").Run("login");
+            Assert.Equal(new[] { "textError text=\"请输入正确的手机号\"", "textError text=\"请正确输入手机号\"" }, o.All("dump " + panel + "textError"));
             Assert.Contains("已发送 (60s)", o.Of("dump " + panel + "btnGetVerCode"));
             Assert.Contains("textUserName text=\"user0000\"", o.Of("dump Login"));
             Assert.True(o.Ended);

@@ -29,8 +29,8 @@ namespace Login
         {
             btnQRError.onClick.AddListener(delegate ()
             {
-                RefreshQR();
                 HideErrorMsg();
+                RefreshQR();
             });
 
             btnBackVer.onClick.AddListener(delegate ()

@@ -75,6 +75,7 @@ namespace Login
             else
             {
                 textError.text = "请输入正确的手机号";
+                btnGetVerCode.interactable = true;
             }
         }
 
@@ -82,7 +83,7 @@ namespace Login
         {
             if (string.IsNullOrEmpty(inputAccount.text) || inputAccount.text.Length != 11)
             {
-                inputAccount.text = "10000000000";
+                return false;
             }
             return true;
         }
