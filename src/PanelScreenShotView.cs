@@ -110,8 +110,8 @@ public class PanelScreenShotView : MonoBehaviour
         {
             OnTgRecord(false);
             messageBox_manager.getDoubleButton("继续录制", "已成功录制3小时视频，是否继续录制新的视频？", "继续录制", "不用了",
-                () =>{ messageBox_manager.Close(); OnTgRecord(true); }, () => { messageBox_manager.Close();OnBtnOpenRecordPath(); });
-            tgRecord.isOn = false;
+                () =>{ messageBox_manager.Close(); tgRecord.isOn = true; }, () => { messageBox_manager.Close();OnBtnOpenRecordPath(); });
+            tgRecord.SetIsOnWithoutNotify(false);
         }
     }
     
@@ -267,7 +267,7 @@ public class PanelScreenShotView : MonoBehaviour
         if (isRecording)
         {
             messageBox_manager.getDoubleButton("提示", "正在录屏，需要先终止录屏哦", "好的", "取消",
-                () =>{ messageBox_manager.Close(); OnTgRecord(false); tgRecord.isOn = false;}, () => { messageBox_manager.Close();});
+                () =>{ messageBox_manager.Close(); OnTgRecord(false); tgRecord.SetIsOnWithoutNotify(false);}, () => { messageBox_manager.Close();});
             return;
         }
 

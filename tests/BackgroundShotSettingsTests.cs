@@ -80,12 +80,15 @@ public class BackgroundShotSettingsTests
             // in split mode: the menu's page times two seconds of recording, the view records; the toggle stays locked until the video is finished
             string[] record = { "set " + panel + "tgRecord true", "wait 1.5", "dump " + panel + "recordToast/textSign", "wait 0.5", "set " + panel + "tgRecord false", "wait 3",
                 "dump UI_root/messageBox_oneButton/content", "click UI_root/messageBox_oneButton/button1" };
-            var (view, menu) = SplitModeTests.RunBoth(game, new[] { "frames 30", "wait 20" }, new[] { "frames 30", "click " + Window + "/Panel_left/tg_screenShot", "frames 2",
-                "pick " + folder, "click " + panel + "btnEditRecordPath" }.Concat(record).Concat(record).Concat(new[] { Quit, "frames 3", Confirm }).ToArray());
+            // a third one stopped from the prompt of the folder button: one stop is sent for each
+            string[] viaPrompt = { "set " + panel + "tgRecord true", "wait 1", "click " + panel + "btnEditRecordPath", Confirm, "wait 3", "click UI_root/messageBox_oneButton/button1" };
+            var (view, menu) = SplitModeTests.RunBoth(game, new[] { "frames 30", "wait 25" }, new[] { "frames 30", "click " + Window + "/Panel_left/tg_screenShot", "frames 2",
+                "pick " + folder, "click " + panel + "btnEditRecordPath" }.Concat(record).Concat(record).Concat(viaPrompt).Concat(new[] { Quit, "frames 3", Confirm }).ToArray());
             Assert.Contains("正在录制…  00:00:01", menu.Of("dump " + panel + "recordToast/textSign", 1));
             Assert.Contains("视频录制成功！", menu.Of("dump UI_root/messageBox_oneButton/content", 1));
             Assert.DoesNotContain("Exception", view.Stderr + menu.Stderr);
-            Assert.Equal(2, Directory.GetFiles(folder, "*.mp4").Length);
+            Assert.Equal(3, Directory.GetFiles(folder, "*.mp4").Length);
+            Assert.Equal(3, menu.Stderr.Split('\n').Count(l => l.Contains("ScreenRecordEnd")));
             Assert.All(Directory.GetFiles(folder, "*.mp4"), f => Assert.True(new FileInfo(f).Length > 0));
         }
     }
