@@ -61,6 +61,7 @@ public class PanelCameraView : MonoBehaviour
             }
             catch (System.Exception e)
             {
+                if (tex != camRaw.texture) Destroy(tex);
                 Debug.LogError(e.ToString());
             }
         }

@@ -297,11 +297,12 @@ public class PanelScreenShotView : MonoBehaviour
     /// </summary>
     private void UpdatePreviewPanel()
     {
+        Texture2D texture = null;
         try
         {
 
             image = MemoryMapper.Read<RecordImage>(1);
-            var texture = new Texture2D(image.width, image.height, TextureFormat.RGBA32, false); // 注意此处的参数
+            texture = new Texture2D(image.width, image.height, TextureFormat.RGBA32, false); // 注意此处的参数
             texture.LoadRawTextureData(image.bytes);
             texture.Apply();
             
@@ -314,6 +315,7 @@ public class PanelScreenShotView : MonoBehaviour
         }
         catch (Exception e)
         {
+            Destroy(texture);
             UnityEngine.Debug.LogError(e.ToString());
         }
     }
