@@ -214,7 +214,7 @@ public class PanelChangePsd : MonoBehaviour
             {
                 // An in-progress reply yields one frame and then polls again. getProgress is
                 // called inline, so there is one request per frame.
-                if (progress_result.data.percent < 100 && progress_result.data.finished == 0)
+                if (progress_result.data.finished == 0)
                 {
                     textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", progress_result.data.percent);
                     // The slider only moves forward, so an out-of-order lower percent does not
@@ -479,7 +479,7 @@ public class PanelChangePsd : MonoBehaviour
             GetProgress progress_result = HttpHelper.getProgress(caseID);
             if (progress_result.data.succ > 0)
             {
-                if (progress_result.data.percent < 100 && progress_result.data.finished == 0)
+                if (progress_result.data.finished == 0)
                 {
                     textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", progress_result.data.percent);
                     if (progress_result.data.percent > sliderProgress.value)

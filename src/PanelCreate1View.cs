@@ -203,7 +203,7 @@ public class PanelCreate1View : MonoBehaviour
             // rejected file logs BI before the dialog.
             if (progress_result.data.succ > 0)
             {
-                if (progress_result.data.percent < 100 && progress_result.data.finished == 0)
+                if (progress_result.data.finished == 0)
                 {
                     textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", progress_result.data.percent);
                     if (progress_result.data.percent > sliderProgress.value) {
@@ -483,7 +483,7 @@ public class PanelCreate1View : MonoBehaviour
             {
                 // The slider only moves forward, so an out-of-order lower percent from the server
                 // does not make the bar jump back.
-                if (progress_result.data.percent < 100 && progress_result.data.finished == 0)
+                if (progress_result.data.finished == 0)
                 {
                     textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", progress_result.data.percent);
                     if (progress_result.data.percent>sliderProgress.value)
