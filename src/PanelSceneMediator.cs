@@ -133,6 +133,7 @@ public class PanelSceneMediator : Mediator
     public void ToggleRightClick(GameObject toggle)
     {
         Scene sce = SceneData.FindScene(toggle.name);
+        this.index_RightClick = SceneData.data.scenes.IndexOf(sce);
         if ( sce != null)
         {
             if (sce.type == SceneType.Prefab.ToString())
