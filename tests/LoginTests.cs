@@ -23,6 +23,8 @@ public class LoginTests
             Assert.Contains("textUserName text=\"user0000\"", o.Of("dump Login"));
             Assert.True(o.Ended);
             Assert.True(File.Exists(Path.Combine(game.UserData, "User.json")));
+            // the next start fills in the number signed in with
+            Assert.Contains("input=\"13800000000\"", game.Send("frames 5", "dump " + panel + "inputAccount", "quit").Run("login").Of("dump " + panel + "inputAccount"));
         }
     }
 

@@ -32,7 +32,7 @@ namespace Login
         {
             if (UserData.data.user != null)
             {
-                inputAccount.text = UserData.data.user.name;
+                inputAccount.text = UserData.data.user.account;
                 tgAutoLogin.isOn = UserData.data.user.auto;
             }
 
