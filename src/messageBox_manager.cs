@@ -207,9 +207,11 @@ public class messageBox_manager {
         cur.transform.GetComponentsInChildren<Button>()[1].onClick.AddListener(action);
         Facade.Instance.SendNotification("mask_window", true);
         // The upload dialog is detached from cur, so neither Close nor the next dialog destroys
-        // it. The caller owns the returned object and must destroy it.
+        // it, and the background, which only Close hides, is not left on for it. The caller owns
+        // the returned object and must destroy it.
         GameObject now = cur;
         cur = null;
+        panel_Background.SetActive(false);
         return now;
     }
 }
