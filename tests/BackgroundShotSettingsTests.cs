@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using AppMain;
+using PureMVC.Patterns;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Backgrounds, screenshots, the settings and the update check, driven as a user does.</summary>
@@ -191,6 +193,41 @@ public class SceneAndSettingDataTests
         SceneData.Json2Instance();
         Assert.Equal(new[] { "SolidColor", "Background" }, SceneData.data.scenes.Select(s => s.name));
         Assert.Equal(1, SceneData.data.cache.sceneIndex);
+    }
+
+    /// <summary>The screenshot page when the three hours of a recording are up, and the user goes on recording.</summary>
+    [Fact]
+    public void TheRecordingLimit_SendsOneStop_AndContinuing_SwitchesTheToggleOn()
+    {
+        FunCallTests.WireMainScene();
+        int stops = 0;
+        CdMsg.ProcessSender.Instance.OnSendMsg.AddListener(m => stops += m.Contains("ScreenRecordEnd") ? 1 : 0);
+        Facade.Instance.RegisterMediator(new Mediator("UIRootMediator", new GameObject("UI_root")));
+        var helper = new GameObject("ScreenRecordHelper").AddComponent<ScreenRecordHelper>();
+        var page = new GameObject("Panel_display_screenShot");
+        page.SetActive(false);
+        var view = page.AddComponent<PanelScreenShotView>();
+        T Part<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+        (view.windowIndex, view.imgPreview, view.tgRecord, view.textSign, view.inputShotPath, view.inputRecordPath) = (Part<Dropdown>(), Part<RawImage>(), Part<Toggle>(), Part<Text>(), Part<InputField>(), Part<InputField>());
+        (view.btnShot, view.btnOpenShotPath, view.btnEditShotPath, view.btnOpenRecordPath, view.btnEditRecordPath) = (Part<Button>(), Part<Button>(), Part<Button>(), Part<Button>(), Part<Button>());
+        (view.recordToast, view.afterRecordToast) = (new GameObject("recordToast"), new GameObject("afterRecordToast"));
+        try
+        {
+            page.SetActive(true);
+            EngineLoop.RunFrames(1);
+            view.tgRecord.isOn = true;
+            helper.OnCountEnd();
+            Assert.Equal(1, stops);
+            Assert.False(view.tgRecord.isOn);
+            // "继续录制"
+            messageBox_manager.cur.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Assert.True(view.tgRecord.isOn);
+            Assert.True(view.recordToast.activeSelf);
+        }
+        finally
+        {
+            Facade.Instance.RemoveMediator("UIRootMediator");
+        }
     }
 
     [Fact]
