@@ -195,6 +195,30 @@ public class SceneAndSettingDataTests
         Assert.Equal(1, SceneData.data.cache.sceneIndex);
     }
 
+    [Fact]
+    public void DeletingAfterARightClickGivenTheToggle_RemovesItsScene()
+    {
+        FunCallTests.WireMainScene();
+        var set = new SceneSet { version = 2, cache = new SceneCache { sceneIndex = 1 }, scenes = new[] { "SolidColor", "Background", "mine", "other" }.Select(Bg).ToList() };
+        set.scenes[2].type = set.scenes[3].type = SceneType.Custom.ToString();
+        File.WriteAllText(FilePath.DataPath + "/SceneSet.json", JsonUtility.ToJson(set));
+        SceneData.Json2Instance();
+        Facade.Instance.RegisterMediator(new Mediator("UIRootMediator", new GameObject("UI_root")));
+        var view = new GameObject("Panel_display_scene").AddComponent<PanelSceneView>();
+        (view.group_, view.group, view.addbuilding, view.scrollView) = (new GameObject("Content").transform, view.gameObject.AddComponent<ToggleGroup>(), new GameObject("addbuilding").AddComponent<Button>(), view.gameObject.AddComponent<ScrollRect>());
+        try
+        {
+            var mediator = new PanelSceneMediator(view.gameObject);
+            mediator.ToggleRightClick(new GameObject("mine"));
+            mediator.DeleteToggle();
+            Assert.Equal(new[] { "SolidColor", "Background", "other" }, SceneData.data.scenes.Select(s => s.name));
+        }
+        finally
+        {
+            Facade.Instance.RemoveMediator("UIRootMediator");
+        }
+    }
+
     /// <summary>The screenshot page when the three hours of a recording are up, and the user goes on recording.</summary>
     [Fact]
     public void TheRecordingLimit_SendsOneStop_AndContinuing_SwitchesTheToggleOn()
