@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using AppMain;
+using PureMVC.Patterns;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Backgrounds, screenshots, the settings and the update check, driven as a user does.</summary>
@@ -42,6 +44,18 @@ public class BackgroundShotSettingsTests
     }
 
     [Fact]
+    public void TheColourPicker_AndADialog_ShowTheBackgroundPanelWhileOpen()
+    {
+        using (var game = new GameProcess())
+        {
+            string tile = Window + "/Panel_display_scene/ScrollView/Content/SolidColor", bg = "dump UI_root/Panel_Background";
+            var o = game.Send("frames 10", "click " + Window + "/Panel_left/tg_scene", "frames 2", "click " + tile, "frames 2",
+                "click " + tile + "/HoverMask/BotoomLayout/BtnHover[0]", "frames 2", bg, "click UI_root/PickerColor/btnOK", "frames 2", bg, Quit, bg, Confirm).Run();
+            Assert.Equal(new[] { "Panel_Background", "", "Panel_Background" }, o.All(bg));
+        }
+    }
+
+    [Fact]
     public void Screenshot_IsWrittenIntoThePickedFolder_WhichOpensInExplorer()
     {
         using (var game = new GameProcess())
@@ -68,12 +82,15 @@ public class BackgroundShotSettingsTests
             // in split mode: the menu's page times two seconds of recording, the view records; the toggle stays locked until the video is finished
             string[] record = { "set " + panel + "tgRecord true", "wait 1.5", "dump " + panel + "recordToast/textSign", "wait 0.5", "set " + panel + "tgRecord false", "wait 3",
                 "dump UI_root/messageBox_oneButton/content", "click UI_root/messageBox_oneButton/button1" };
-            var (view, menu) = SplitModeTests.RunBoth(game, new[] { "frames 30", "wait 20" }, new[] { "frames 30", "click " + Window + "/Panel_left/tg_screenShot", "frames 2",
-                "pick " + folder, "click " + panel + "btnEditRecordPath" }.Concat(record).Concat(record).Concat(new[] { Quit, "frames 3", Confirm }).ToArray());
+            // a third one stopped from the prompt of the folder button: one stop is sent for each
+            string[] viaPrompt = { "set " + panel + "tgRecord true", "wait 1", "click " + panel + "btnEditRecordPath", Confirm, "wait 3", "click UI_root/messageBox_oneButton/button1" };
+            var (view, menu) = SplitModeTests.RunBoth(game, new[] { "frames 30", "wait 25" }, new[] { "frames 30", "click " + Window + "/Panel_left/tg_screenShot", "frames 2",
+                "pick " + folder, "click " + panel + "btnEditRecordPath" }.Concat(record).Concat(record).Concat(viaPrompt).Concat(new[] { Quit, "frames 3", Confirm }).ToArray());
             Assert.Contains("正在录制…  00:00:01", menu.Of("dump " + panel + "recordToast/textSign", 1));
             Assert.Contains("视频录制成功！", menu.Of("dump UI_root/messageBox_oneButton/content", 1));
             Assert.DoesNotContain("Exception", view.Stderr + menu.Stderr);
-            Assert.Equal(2, Directory.GetFiles(folder, "*.mp4").Length);
+            Assert.Equal(3, Directory.GetFiles(folder, "*.mp4").Length);
+            Assert.Equal(3, menu.Stderr.Split('\n').Count(l => l.Contains("ScreenRecordEnd")));
             Assert.All(Directory.GetFiles(folder, "*.mp4"), f => Assert.True(new FileInfo(f).Length > 0));
         }
     }
@@ -262,6 +279,65 @@ public class SceneAndSettingDataTests
         ScenesManager.ActiveScene("Background");
         Assert.Equal(1, ScenesManager.curIndex);
         Assert.False(ScenesManager.is3dScene());
+    }
+
+    [Fact]
+    public void DeletingAfterARightClickGivenTheToggle_RemovesItsScene()
+    {
+        FunCallTests.WireMainScene();
+        var set = new SceneSet { version = 2, cache = new SceneCache { sceneIndex = 1 }, scenes = new[] { "SolidColor", "Background", "mine", "other" }.Select(Bg).ToList() };
+        set.scenes[2].type = set.scenes[3].type = SceneType.Custom.ToString();
+        File.WriteAllText(FilePath.DataPath + "/SceneSet.json", JsonUtility.ToJson(set));
+        SceneData.Json2Instance();
+        Facade.Instance.RegisterMediator(new Mediator("UIRootMediator", new GameObject("UI_root")));
+        var view = new GameObject("Panel_display_scene").AddComponent<PanelSceneView>();
+        (view.group_, view.group, view.addbuilding, view.scrollView) = (new GameObject("Content").transform, view.gameObject.AddComponent<ToggleGroup>(), new GameObject("addbuilding").AddComponent<Button>(), view.gameObject.AddComponent<ScrollRect>());
+        try
+        {
+            var mediator = new PanelSceneMediator(view.gameObject);
+            mediator.ToggleRightClick(new GameObject("mine"));
+            mediator.DeleteToggle();
+            Assert.Equal(new[] { "SolidColor", "Background", "other" }, SceneData.data.scenes.Select(s => s.name));
+        }
+        finally
+        {
+            Facade.Instance.RemoveMediator("UIRootMediator");
+        }
+    }
+
+    /// <summary>The screenshot page when the three hours of a recording are up, and the user goes on recording.</summary>
+    [Fact]
+    public void TheRecordingLimit_SendsOneStop_AndContinuing_SwitchesTheToggleOn()
+    {
+        FunCallTests.WireMainScene();
+        int stops = 0;
+        CdMsg.ProcessSender.Instance.OnSendMsg.AddListener(m => stops += m.Contains("ScreenRecordEnd") ? 1 : 0);
+        Facade.Instance.RegisterMediator(new Mediator("UIRootMediator", new GameObject("UI_root")));
+        var helper = new GameObject("ScreenRecordHelper").AddComponent<ScreenRecordHelper>();
+        var page = new GameObject("Panel_display_screenShot");
+        page.SetActive(false);
+        var view = page.AddComponent<PanelScreenShotView>();
+        T Part<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+        (view.windowIndex, view.imgPreview, view.tgRecord, view.textSign, view.inputShotPath, view.inputRecordPath) = (Part<Dropdown>(), Part<RawImage>(), Part<Toggle>(), Part<Text>(), Part<InputField>(), Part<InputField>());
+        (view.btnShot, view.btnOpenShotPath, view.btnEditShotPath, view.btnOpenRecordPath, view.btnEditRecordPath) = (Part<Button>(), Part<Button>(), Part<Button>(), Part<Button>(), Part<Button>());
+        (view.recordToast, view.afterRecordToast) = (new GameObject("recordToast"), new GameObject("afterRecordToast"));
+        try
+        {
+            page.SetActive(true);
+            EngineLoop.RunFrames(1);
+            view.tgRecord.isOn = true;
+            helper.OnCountEnd();
+            Assert.Equal(1, stops);
+            Assert.False(view.tgRecord.isOn);
+            // "继续录制"
+            messageBox_manager.cur.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Assert.True(view.tgRecord.isOn);
+            Assert.True(view.recordToast.activeSelf);
+        }
+        finally
+        {
+            Facade.Instance.RemoveMediator("UIRootMediator");
+        }
     }
 
     [Fact]
