@@ -111,10 +111,8 @@ public class AnalyticsRuleTests
     {
         GameProcess.StartServices();
         FunCallTests.WireMainScene();
-        var manager = new UnityEngine.GameObject("AppManager");
-        new UnityEngine.GameObject("AppVersionManager", typeof(ObsaTo.AppVersionManager)).transform.SetParent(manager.transform);
-        new UnityEngine.GameObject("BIManager", typeof(BIManager)).transform.SetParent(manager.transform);
-        manager.AddComponent<AppManager>();
+        // the main scene's AppManager, with its version and analytics children, as the player builds it
+        ((UnityEngine.GameObject)typeof(AppManager).Assembly.GetType("Scenes").GetMethod("AppManagerRoot", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null)).SetActive(true);
         string log = Path.Combine(GameProcess.Root, "stubs", "servers", "bi.log");
         long before = File.Exists(log) ? new FileInfo(log).Length : 0;
         var user = Login.UserData.data;
