@@ -314,7 +314,7 @@ public class PsdCharacterRuleTests
         {
             // the register route answers "key:secret", not JSON
             HttpHelper.AsyncPostJson("https://ai-api.example/belridex/api/register", role.fbx, null);
-            Assert.True(reported.Wait(10000));
+            Assert.True(reported.Wait(60000));
             Assert.NotEqual("succeed", message);
         }
         finally
