@@ -145,11 +145,11 @@ namespace AppMain
             }
             else if (hotKey.type == HotKeyType.L2dAction.ToString())
             {
-                // For L2dAction, mapId has the form "roleType:actionIndex". The action only plays
-                // when that type equals the current role's type.
+                // For L2dAction, mapId has the form "roleId:actionIndex". The action only plays
+                // when that id equals the current role's id.
                 string[] maps = hotKey.mapId.Split(new char[] { ':' });
-                string curType = RoleManager.GetRoleInfo(out int index);
-                if (!string.IsNullOrEmpty(curType) && curType == maps[0])
+                string curRoleId = RoleManager.GetRoleInfo(out int roleType);
+                if (!string.IsNullOrEmpty(curRoleId) && curRoleId == maps[0])
                 {
                     RoleManager.PlayAction2D(int.Parse(maps[1]));
                 }
