@@ -24,11 +24,11 @@ namespace AppMain
             {
                 // JsonUtility writes only the serialized public fields of CustomRoleSet.
                 string jsonStr = JsonUtility.ToJson(data, true);
-                string ddd = FilePath.DataPath + "/CustomRoleSet.json";
-                Debug.Log(ddd);
+                string path = FilePath.DataPath + "/CustomRoleSet.json";
+                Debug.Log(path);
                 // A write error is logged and swallowed, so callers cannot tell that the save
                 // failed.
-                File.WriteAllText(ddd, jsonStr, Encoding.UTF8);
+                File.WriteAllText(path, jsonStr, Encoding.UTF8);
             }
             catch (Exception e)
             {

@@ -18,9 +18,9 @@ namespace AppMain
             try
             {
                 string jsonStr = JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.Indented);
-                string ddd = FilePath.DataPath + "/ExpressionSet.json";
-                Debug.Log(ddd);
-                File.WriteAllText(ddd, jsonStr, Encoding.UTF8);
+                string path = FilePath.DataPath + "/ExpressionSet.json";
+                Debug.Log(path);
+                File.WriteAllText(path, jsonStr, Encoding.UTF8);
             }
             catch (Exception e)
             {
@@ -69,10 +69,10 @@ namespace AppMain
             {
                 File.Delete(path);
             }
-            string roleDir = FilePath.DataPath + "/Expression";
-            if (Directory.Exists(roleDir))
+            string dir = FilePath.DataPath + "/Expression";
+            if (Directory.Exists(dir))
             {
-                Directory.Delete(roleDir, true);
+                Directory.Delete(dir, true);
             }
         }
         static void CheckVersion()
