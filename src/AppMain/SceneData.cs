@@ -102,24 +102,24 @@ namespace AppMain
             // a shorter list), copies their folders and saves the result.
             if(data.version == 0)
             {
-                var ob = new Scene("Acfun04","Acfun04")
+                var firstScene = new Scene("Acfun04","Acfun04")
                 {
                     type = SceneType.Prefab.ToString(),
                     color = Color.white,
                     is3D = false,
                 };
-                var ob2 = new Scene("Acfun05", "Acfun05")
+                var secondScene = new Scene("Acfun05", "Acfun05")
                 {
                     type = SceneType.Prefab.ToString(),
                     color = Color.white,
                     is3D = false,
                 };
                 int at = Math.Min(5, data.scenes.Count);
-                data.scenes.Insert(at,ob);
-                data.scenes.Insert(at + 1, ob2);
+                data.scenes.Insert(at,firstScene);
+                data.scenes.Insert(at + 1, secondScene);
                 {
-                    string defaultConfigDir = FilePath.AssetsPath + "defaultRes/scenes/"+ob.modelAddress;
-                    string localConfigDir = ob.dir;
+                    string defaultConfigDir = FilePath.AssetsPath + "defaultRes/scenes/"+firstScene.modelAddress;
+                    string localConfigDir = firstScene.dir;
                     if (!Directory.Exists(localConfigDir))
                     {
                         Directory.CreateDirectory(localConfigDir);
@@ -127,8 +127,8 @@ namespace AppMain
                     LoadUtils.CopyFolder(defaultConfigDir, localConfigDir);
                 }
                 {
-                    string defaultConfigDir = FilePath.AssetsPath + "defaultRes/scenes/"+ ob2.modelAddress;
-                    string localConfigDir = ob2.dir;
+                    string defaultConfigDir = FilePath.AssetsPath + "defaultRes/scenes/"+ secondScene.modelAddress;
+                    string localConfigDir = secondScene.dir;
                     if (!Directory.Exists(localConfigDir))
                     {
                         Directory.CreateDirectory(localConfigDir);
@@ -148,12 +148,12 @@ namespace AppMain
             // that icon file already exists.
             if (data.version == 1)
             {
-                var ss = data.scenes.Find(f=>f.name == "Translation");
-                if (ss != null)
+                var translation = data.scenes.Find(f=>f.name == "Translation");
+                if (translation != null)
                 {
-                    if (File.Exists(ss.icon))
+                    if (File.Exists(translation.icon))
                     {
-                        File.Copy(FilePath.AssetsPath + "defaultRes/scenes/Translation/icon.png",ss.icon, true);
+                        File.Copy(FilePath.AssetsPath + "defaultRes/scenes/Translation/icon.png",translation.icon, true);
                     }
                 }
                 // The version-2 change is not saved here; it is written at the next Instance2Json,
