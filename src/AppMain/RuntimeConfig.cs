@@ -48,8 +48,7 @@ namespace AppMain
         /// </summary>
         public RuntimeConfig Clone()
         {
-            RuntimeConfig newData = JsonUtility.FromJson<RuntimeConfig>(JsonUtility.ToJson(this, false));
-            return newData;
+            return JsonUtility.FromJson<RuntimeConfig>(JsonUtility.ToJson(this, false));
         }
     };
 
