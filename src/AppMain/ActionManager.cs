@@ -50,18 +50,18 @@ namespace AppMain
                     string path = FilePath.AssetsPath + "defaultRes/action3D/" + item + ".bundle";
                     // The bundles are never unloaded, so their clips stay valid for the life of
                     // the app.
-                    var abrole = AssetBundle.LoadFromFile(path);
-                    var objs = abrole.LoadAllAssets();
+                    var bundle = AssetBundle.LoadFromFile(path);
+                    var objs = bundle.LoadAllAssets();
 
-                    foreach (var item2 in objs)
+                    foreach (var asset in objs)
                     {
-                        if (item2 as AnimationClip)
+                        if (asset as AnimationClip)
                         {
-                            clips3d.Add(item2 as AnimationClip);
+                            clips3d.Add(asset as AnimationClip);
                         }
-                        if (item2 as Texture2D)
+                        if (asset as Texture2D)
                         {
-                            clips3dIcon.Add(item2 as Texture2D);
+                            clips3dIcon.Add(asset as Texture2D);
                         }
                     }
                 }
