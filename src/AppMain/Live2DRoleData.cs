@@ -201,10 +201,10 @@ namespace AppMain
         {
             res = Live2D.Cubism.Framework.Json.CubismModel3Json.LoadAtPath(path);
             var ins = res.ToModel(true);
-            GameObject a_go = ins.gameObject;
-            a_go.AddComponent<live2Ddrive>();
-            a_go.transform.localScale = Vector3.one * 7;
-            return a_go.transform;
+            GameObject go = ins.gameObject;
+            go.AddComponent<live2Ddrive>();
+            go.transform.localScale = Vector3.one * 7;
+            return go.transform;
         }
 
         public static void release()
