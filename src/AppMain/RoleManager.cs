@@ -766,15 +766,15 @@ namespace AppMain
                     {
                         return drive.GetRoleHeight();
                     }
-                    var drive2 = roleCurrent.GetComponent<DefaultRoleDrive>();
-                    if (drive2 != null)
+                    var defaultDrive = roleCurrent.GetComponent<DefaultRoleDrive>();
+                    if (defaultDrive != null)
                     {
-                        return drive2.GetRoleHeight();
+                        return defaultDrive.GetRoleHeight();
                     }
-                    var drive3 = roleCurrent.GetComponent<DefaultRoleDriveCustomBs>();
-                    if (drive3 != null)
+                    var customBsDrive = roleCurrent.GetComponent<DefaultRoleDriveCustomBs>();
+                    if (customBsDrive != null)
                     {
-                        return drive3.GetRoleHeight();
+                        return customBsDrive.GetRoleHeight();
                     }
                 }
                 else if (roleTypeCurrent == RoleType.Custom)
