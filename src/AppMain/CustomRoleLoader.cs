@@ -621,7 +621,7 @@ namespace AppMain
                                 // Body meshes must end in "_<int>". The number sets the draw
                                 // order, so "x_5" gives renderQueue 3005. Any other name aborts
                                 // the load and destroys the model.
-                                if (!int.TryParse(renderer.name.Split('_').Last(), out var parseName))
+                                if (!int.TryParse(renderer.name.Split('_').Last(), out var order))
                                 {
                                     // The message reads "mesh name is invalid, cannot load".
                                     result = $"结果的蒙皮：{renderer.name} 名字有问题，无法加载";
@@ -632,7 +632,7 @@ namespace AppMain
                                     }
                                     return null;
                                 }
-                                material.renderQueue = 3000 + parseName;
+                                material.renderQueue = 3000 + order;
                             }
                             else if (renderer.name == "lian")
                             {
