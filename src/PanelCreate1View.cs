@@ -16,7 +16,7 @@ public class PanelCreate1View : MonoBehaviour
 {
     public Button button_openWeb;
 
-    public static Process C;//网页，需要保证变量切换场景时不会销毁
+    public static Process webPage;//网页，需要保证变量切换场景时不会销毁
 
     public Text textUpState;
     public Slider sliderProgress;
@@ -31,7 +31,7 @@ public class PanelCreate1View : MonoBehaviour
 
     public void OnClick_openWeb()
     {
-        C = Process.Start("https://www.acfun.cn/a/ac20977739"); 
+        webPage = Process.Start("https://www.acfun.cn/a/ac20977739"); 
     }
     void Start()
     {
@@ -228,23 +228,23 @@ public class PanelCreate1View : MonoBehaviour
                     {
                         Directory.CreateDirectory(tempRole.dir);
                     }
-                    HttpHelper.HttpDownload _Download1 = new HttpHelper.HttpDownload();
-                    _Download1.DownloadAsyn(resUrl.data.fbxUrl, tempRole.fbx);
-                    HttpHelper.HttpDownload _Download2 = new HttpHelper.HttpDownload();
-                    _Download2.DownloadAsyn(resUrl.data.faceUrl, tempRole.facetex);
-                    HttpHelper.HttpDownload _Download3 = new HttpHelper.HttpDownload();
-                    _Download3.DownloadAsyn(resUrl.data.bodyUrl, tempRole.bodytex);
+                    HttpHelper.HttpDownload fbxDownload = new HttpHelper.HttpDownload();
+                    fbxDownload.DownloadAsyn(resUrl.data.fbxUrl, tempRole.fbx);
+                    HttpHelper.HttpDownload faceDownload = new HttpHelper.HttpDownload();
+                    faceDownload.DownloadAsyn(resUrl.data.faceUrl, tempRole.facetex);
+                    HttpHelper.HttpDownload bodyDownload = new HttpHelper.HttpDownload();
+                    bodyDownload.DownloadAsyn(resUrl.data.bodyUrl, tempRole.bodytex);
 
                     // state -1 is failure and 1 is done; any other value keeps waiting a frame.
                     while (true)
                     {
-                        if (_Download1.state==-1)
+                        if (fbxDownload.state==-1)
                         {
-                            UpLoadingError(_Download1.error, "下载模型失败：");
+                            UpLoadingError(fbxDownload.error, "下载模型失败：");
                             BIUpdatePsd(false);
                             yield break;
                         }
-                        else if(_Download1.state==1)
+                        else if(fbxDownload.state==1)
                         {
                             break;     
                         }          
@@ -253,13 +253,13 @@ public class PanelCreate1View : MonoBehaviour
 
                     while (true)
                     {
-                        if (_Download2.state == -1)
+                        if (faceDownload.state == -1)
                         {
-                            UpLoadingError(_Download2.error, "下载脸部贴图失败：");
+                            UpLoadingError(faceDownload.error, "下载脸部贴图失败：");
                             BIUpdatePsd(false);
                             yield break;
                         }
-                        else if (_Download2.state == 1)
+                        else if (faceDownload.state == 1)
                         {
                             break;
                         }
@@ -268,13 +268,13 @@ public class PanelCreate1View : MonoBehaviour
 
                     while (true)
                     {
-                        if (_Download3.state == -1)
+                        if (bodyDownload.state == -1)
                         {
-                            UpLoadingError(_Download3.error, "下载身体贴图失败：");
+                            UpLoadingError(bodyDownload.error, "下载身体贴图失败：");
                             BIUpdatePsd(false);
                             yield break;
                         }
-                        else if (_Download3.state == 1)
+                        else if (bodyDownload.state == 1)
                         {
                             break;
                         }
