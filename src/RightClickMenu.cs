@@ -123,7 +123,7 @@ public class RightClickMenu : MonoBehaviour
     {
         // For example, 4 items give a height of 112 and an anchor share of 0.25. The buttons then
         // span 1–0.75, 0.75–0.5 and so on, in hierarchy order, with clones last.
-        Panel_rightClickMenu_height = (int)itemNum * button_height;
+        Panel_rightClickMenu_height = itemNum * button_height;
         button_height_anchor = 1f / itemNum;
         Panel_rightClickMenu.GetComponent<RectTransform>().sizeDelta = new Vector2(Panel_rightClickMenu_width, Panel_rightClickMenu_height);
         float Max = 1;

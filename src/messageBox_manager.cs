@@ -61,15 +61,14 @@ public class messageBox_manager {
     /// <param name="go">对话框模板</param>
     static void getButton(GameObject go)
     {
-        GameObject temp = go;
-        GameObject newButton = GameObject.Instantiate(temp);
+        GameObject newButton = GameObject.Instantiate(go);
         if (newButton != null)
         {
             // SetParent keeps the world position by default. The template's local position and
             // scale are copied afterwards so the dialog sits where the prefab places it.
             newButton.transform.SetParent(uiroot.transform);
-            newButton.transform.localPosition = temp.transform.localPosition;
-            newButton.transform.localScale = temp.transform.localScale;
+            newButton.transform.localPosition = go.transform.localPosition;
+            newButton.transform.localScale = go.transform.localScale;
             newButton.GetComponent<CanvasGroup>().alpha = 1;
             newButton.GetComponent<CanvasGroup>().interactable = true;
             newButton.GetComponent<CanvasGroup>().blocksRaycasts = true;

@@ -29,7 +29,7 @@ public class messageHover_manager {
             // UIRootMediator is not registered, this line throws.
             uiroot = Facade.Instance.RetrieveMediator("UIRootMediator").ViewComponent as GameObject;
         }
-        GameObject newMessageHover = GameObject.Instantiate(messageHover) as GameObject;
+        GameObject newMessageHover = GameObject.Instantiate(messageHover);
         if (newMessageHover != null)
         {
             if (uiroot != null)
