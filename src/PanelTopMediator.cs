@@ -19,8 +19,7 @@ public class PanelTopMediator : PureMVC.Patterns.Mediator
 
     void onMiniSize()
     {
-        // 2 is passed straight to ShowWindow as the show command for minimising.
-        WindowsTools.ShowWindow(WindowsTools.ThisWnd, 2);
+        WindowsTools.ShowWindow(WindowsTools.ThisWnd, (int)WindowsTools.SW.SW_SHOWMINIMIZED);
     }
 
     void onClose()

@@ -50,7 +50,7 @@ public class TopBar : MonoBehaviour
 
     void onMinimize()
     {
-        WindowsTools.ShowWindow(WindowsTools.ThisWnd, 2);
+        WindowsTools.ShowWindow(WindowsTools.ThisWnd, (int)WindowsTools.SW.SW_SHOWMINIMIZED);
     }
 
     void onMaximize()
