@@ -198,7 +198,7 @@ public class PanelChangePsd : MonoBehaviour
 
     /// <summary>
     /// Older polling and download path that uses HttpHelper.HttpDownload. Update starts
-    /// UpProgress(string) instead, and no call to this method appears in these files.
+    /// UpProgress(string) instead, and nothing calls this method.
     /// </summary>
     IEnumerator ProgressDownLoad(string caseID)
     {

@@ -61,7 +61,7 @@ public class PanelSettingsView : MonoBehaviour
         }
         if (fps.options.Count > 0)
         {
-            // The saved index must lie within fpsValues, or line 56 throws.
+            // The saved index must lie within fpsValues, or the caption below throws.
             int value = AppMain.SettingData.FPSIndex;
             fps.value = value;
             fps.captionText.text = fpsValues[value].ToString();
