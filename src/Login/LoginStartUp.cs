@@ -26,8 +26,8 @@ namespace Login
         IEnumerator LoadAvatar(string url)
         {
             UnityWebRequest wr = new UnityWebRequest(url);
-            DownloadHandlerTexture texD1 = new DownloadHandlerTexture(true);
-            wr.downloadHandler = texD1;
+            DownloadHandlerTexture textureHandler = new DownloadHandlerTexture(true);
+            wr.downloadHandler = textureHandler;
             yield return wr.SendWebRequest();
 
             int width = 200;
@@ -36,7 +36,7 @@ namespace Login
             if (!wr.isNetworkError)
             {
                 Texture2D t = new Texture2D(width, height);
-                t = texD1.texture;
+                t = textureHandler.texture;
                 Sprite sp = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
                 imgAvatar.GetComponent<Image>().sprite = sp;
             }
