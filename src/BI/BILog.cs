@@ -422,8 +422,8 @@ namespace BI
         public void LogStat_Launch(LaunchEvent.Source source, LaunchEvent.Mode mode)
         {
             ReportStat_LaunchEvent launchEvent = new ReportStat_LaunchEvent();
-            StatPackage_LaunchEvent statPackage1 = new StatPackage_LaunchEvent(source, mode);
-            launchEvent.stat_package = statPackage1;
+            StatPackage_LaunchEvent statPackage = new StatPackage_LaunchEvent(source, mode);
+            launchEvent.stat_package = statPackage;
             this.LogBase(launchEvent);
         }
 
@@ -433,18 +433,18 @@ namespace BI
         /// <param name="times"></param>
         public void LogStat_Quit(long times)
         {
-            ReportStat_QuitEvent launchEvent = new ReportStat_QuitEvent();
-            StatPackage_QuitEvent statPackage1 = new StatPackage_QuitEvent(times);
-            launchEvent.stat_package = statPackage1;
-            this.LogBase(launchEvent);
+            ReportStat_QuitEvent quitEvent = new ReportStat_QuitEvent();
+            StatPackage_QuitEvent statPackage = new StatPackage_QuitEvent(times);
+            quitEvent.stat_package = statPackage;
+            this.LogBase(quitEvent);
         }
 
         /// <summary>保活统计事件</summary>
         public void LogStat_HeartBeatEvent(int iFre, int iSeq, int iDur)
         {
             ReportStat_HeartBeatEvent heartBeatEvent = new ReportStat_HeartBeatEvent();
-            StatPackage_HeartBeatEvent statPackage1 = new StatPackage_HeartBeatEvent(iFre, iSeq, iDur);
-            heartBeatEvent.stat_package = statPackage1;
+            StatPackage_HeartBeatEvent statPackage = new StatPackage_HeartBeatEvent(iFre, iSeq, iDur);
+            heartBeatEvent.stat_package = statPackage;
             this.LogBase(heartBeatEvent);
         }
 
