@@ -14,10 +14,10 @@ namespace Assets.scripts.Debug
             string downloadpath = "C:/Users/Administrator/AppData/LocalLow/fentaro/ARLiveData/CustomRole/33dd99e0-3f9a-4be2-a439-cb7b4aba0780_1610542758/";
             string modelPath = string.Format("/belridex/api/virtual/reconstruct/resource?rawKey={0}_model.fbx",rawkey);
             string modelDesPath = "C:/Users/Administrator/Desktop/model.fbx";
-            string bodyName = string.Format("/belridex/api/virtual/reconstruct/resource?rawKey={0}_face_texture.png", rawkey);
-            string bodyDesPath = "C:/Users/Administrator/Desktop/face.png";
-            string faceName = string.Format("/belridex/api/virtual/reconstruct/resource?rawKey={0}_body_texture.png", rawkey);
-            string faceDesPath = "C:/Users/Administrator/Desktop/body.png";
+            string facePath = string.Format("/belridex/api/virtual/reconstruct/resource?rawKey={0}_face_texture.png", rawkey);
+            string faceDesPath = "C:/Users/Administrator/Desktop/face.png";
+            string bodyPath = string.Format("/belridex/api/virtual/reconstruct/resource?rawKey={0}_body_texture.png", rawkey);
+            string bodyDesPath = "C:/Users/Administrator/Desktop/body.png";
 
             if (!Directory.Exists(downloadpath))
                 Directory.CreateDirectory(downloadpath);
@@ -27,16 +27,16 @@ namespace Assets.scripts.Debug
                 HttpDownload.DownloadSync(modelPath, modelDesPath);
             });
             model.Start();
-            UnityEngine.Debug.Log("Start download: " + bodyName);
-            var body = new Thread(() => {
-                HttpDownload.DownloadSync(bodyName, bodyDesPath);
-            });
-            body.Start();
-            UnityEngine.Debug.Log("Start download: " + faceName);
+            UnityEngine.Debug.Log("Start download: " + facePath);
             var face = new Thread(() => {
-                HttpDownload.DownloadSync(faceName, faceDesPath);
+                HttpDownload.DownloadSync(facePath, faceDesPath);
             });
             face.Start();
+            UnityEngine.Debug.Log("Start download: " + bodyPath);
+            var body = new Thread(() => {
+                HttpDownload.DownloadSync(bodyPath, bodyDesPath);
+            });
+            body.Start();
 
             UnityEngine.Debug.Log("All completed");
         }
