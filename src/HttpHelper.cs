@@ -512,7 +512,7 @@ public class HttpHelper
         // with the newest key.
         getApiKey();
 
-        string url_progress = Ip + "/belridex/api/virtual/reconstruct/upload/file";
+        string url_upload = Ip + "/belridex/api/virtual/reconstruct/upload/file";
         IDictionary<string, string> param = new Dictionary<string, string>();
         param.Add("api_key", apikey);
         param.Add("timestamp", timestamp.ToString());
@@ -520,7 +520,7 @@ public class HttpHelper
 
         // A null response means the request threw; CreatePostHttpResponseJson already logged it,
         // so this returns null instead of a SendPSD.
-        HttpWebResponse response = CreatePostHttpResponseJson(url_progress, path, param);
+        HttpWebResponse response = CreatePostHttpResponseJson(url_upload, path, param);
         if (response == null)
         {
             Debug.Log("出错了,可能是由于您的网络环境差、不稳定或安全软件禁止访问网络，您可在网络好时或关闭安全软件后重试。");
@@ -538,7 +538,7 @@ public class HttpHelper
         {
             getApiKey();
 
-            string url_progress = Ip + "/belridex/api/virtual/reconstruct/upload/file";
+            string url_upload = Ip + "/belridex/api/virtual/reconstruct/upload/file";
             IDictionary<string, string> param = new Dictionary<string, string>();
             param.Add("api_key", apikey);
             param.Add("timestamp", timestamp.ToString());
@@ -546,7 +546,7 @@ public class HttpHelper
 
             // Results come back only through OnDownLoadCompleted, called from the response thread,
             // not the caller's thread.
-            HttpHelper.AsyncPostJson(url_progress, path, param);
+            HttpHelper.AsyncPostJson(url_upload, path, param);
         }
         catch (Exception e)
         {
@@ -583,7 +583,7 @@ public class HttpHelper
             try
             {
                 getApiKey();
-                string url_progress = HttpHelper.Ip + url;
+                string url_download = HttpHelper.Ip + url;
                 IDictionary<string, string> param = new Dictionary<string, string>();
                 StringBuilder buffer = new StringBuilder();
                 // param is always empty, so nothing is appended; if entries were added they would
@@ -592,7 +592,7 @@ public class HttpHelper
                 {
                     buffer.AppendFormat("&{0}={1}", key, param[key]);
                 }
-                url = url_progress + buffer.ToString();
+                url = url_download + buffer.ToString();
                 //通过HttpWebRequest获取远程连接
                 HttpWebRequest remote_conn = (HttpWebRequest)WebRequest.Create(url); 
                 remote_conn.Method = "GET";
@@ -659,14 +659,14 @@ public class HttpHelper
             {
                 getApiKey();
 
-                string url_progress = Ip+url; 
+                string url_download = Ip+url; 
                 IDictionary<string, string> param = new Dictionary<string, string>();
                 StringBuilder buffer = new StringBuilder();
                 foreach (var key in param.Keys)
                 {
                     buffer.AppendFormat("&{0}={1}", key, param[key]);
                 }
-                url = url_progress + buffer.ToString();
+                url = url_download + buffer.ToString();
                 //通过HttpWebRequest获取远程连接
                 HttpWebRequest remote_conn = (HttpWebRequest)WebRequest.Create(url);
 
