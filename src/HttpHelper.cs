@@ -58,8 +58,7 @@ public class HttpHelper
                     reqStream.Write(data, 0, data.Length);
                 }
                 reqStream.Close();
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                return response;
+                return request.GetResponse() as HttpWebResponse;
             }
             else
                 return null;
@@ -111,8 +110,7 @@ public class HttpHelper
                 reqStream.Write(data, 0, data.Length);
             }
             reqStream.Close();
-            HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-            return response;
+            return request.GetResponse() as HttpWebResponse;
         }
         else
             return null;
@@ -171,8 +169,7 @@ public class HttpHelper
                     string json = "{\"psdStr\":\"" + base64Str +"\"}";
                     streamWriter.Write(json);
                 }
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                return response;
+                return request.GetResponse() as HttpWebResponse;
             }
             else
                 return null;
