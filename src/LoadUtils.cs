@@ -32,7 +32,7 @@ public class LoadUtils
         Texture2D oNewTex = new Texture2D(xWidth, xHeight, TextureFormat.RGBA32, false);
 
         //*** Make destination array
-        int xLength = (int)xWidth * (int)xHeight;
+        int xLength = xWidth * xHeight;
         Color[] aColor = new Color[xLength];
 
         // This is source pixels per destination pixel. Example: 512 down to 128 gives 4, so
@@ -109,7 +109,7 @@ public class LoadUtils
                 }
 
                 //*** Average Color
-                aColor[i] = oColorTemp / (float)xGridCount;
+                aColor[i] = oColorTemp / xGridCount;
             }
         }
 
@@ -431,8 +431,7 @@ public class LoadUtils
     {
         try
         {
-            FileStream files = new FileStream(imagePath, FileMode.Open);
-            Stream sw = files;
+            Stream sw = new FileStream(imagePath, FileMode.Open);
             byte[] imgByte = new byte[sw.Length];
             sw.Read(imgByte, 0, imgByte.Length);
             sw.Close();
