@@ -14,9 +14,9 @@ namespace ObsaTo
             private set;
         }
 
-        public ResVersion(int resVerisonStr)
+        public ResVersion(int resVersionNumber)
         {
-            this.ResVersionNumber = resVerisonStr;
+            this.ResVersionNumber = resVersionNumber;
         }
 
         public string ResVersionStr
