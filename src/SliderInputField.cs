@@ -22,10 +22,10 @@ public class SliderInputField : MonoBehaviour {
 		input.onValueChanged.AddListener ((v) => {
 			float f;
 			if (float.TryParse (v, out f)) {
-				float f0 = Mathf.Clamp(f, slider.minValue, slider.maxValue);
+				float clamped = Mathf.Clamp(f, slider.minValue, slider.maxValue);
 				// An out-of-range entry is written back clamped; unparsable text is ignored.
-				if (f != f0) {
-					f = f0;
+				if (f != clamped) {
+					f = clamped;
                     input.text = ((int)f).ToString();
 				}
                 slider.value = f;
@@ -43,9 +43,9 @@ public class SliderInputField : MonoBehaviour {
 	
     public void SetValue(float value) {
         // Converts a value in [min, max] to the slider's 0..100 scale, e.g. 0.25 in 0..1 gives 25.
-        var value0 = Mathf.Clamp((value - min) / (max - min) * 100, slider.minValue, slider.maxValue);
-        if (System.Math.Abs(value - value0) > TOLERANCE) {
-            value = value0;
+        var sliderValue = Mathf.Clamp((value - min) / (max - min) * 100, slider.minValue, slider.maxValue);
+        if (System.Math.Abs(value - sliderValue) > TOLERANCE) {
+            value = sliderValue;
         }
         slider.value = value;
         input.text = ((int)value).ToString();
