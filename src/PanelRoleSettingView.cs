@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions.ColorPicker;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
-using System.IO;
 using AppMain;
 using UI = UnityEngine.UI;
 
@@ -77,8 +76,7 @@ public class PanelRoleSettingView : MonoBehaviour
         if (!string.IsNullOrEmpty(CustomRoleData.createId))
         {
             //创建
-            int index = 0;
-            curRole = CustomRoleData.data.roles[index];
+            curRole = CustomRoleData.data.roles[0];
             btnSaveAs.gameObject.SetActive(false);
         }
         else
