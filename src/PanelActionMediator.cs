@@ -24,7 +24,7 @@ public class PanelActionMediator : Mediator
     /// Index of the last clicked toggle, kept across reloads so the same toggle is switched on
     /// again when the panel is rebuilt.
     /// </summary>
-    private int index_RightClick = 0;
+    private int index_Selected = 0;
     public PanelActionMediator(object viewComponent) : base(NAME, viewComponent)
     {
         View = ((GameObject)base.ViewComponent).GetComponent<PanelActionView>();
@@ -113,7 +113,7 @@ public class PanelActionMediator : Mediator
 
                 EventListener.Get(toggle.gameObject).onLeftClick = delegate (PointerEventData e)
                 {
-                    index_RightClick = index;
+                    index_Selected = index;
                     CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall()
                     {
                         Namespace = "AppMain",
@@ -126,7 +126,7 @@ public class PanelActionMediator : Mediator
                 };
 
                 // Restores the selection from the last click; with ToggleGroup only one stays on.
-                if (a == index_RightClick) toggle.GetComponent<Toggle>().isOn = true;
+                if (a == index_Selected) toggle.GetComponent<Toggle>().isOn = true;
 
                 EventListener.Get(toggle.gameObject).onBeginDrag = delegate (PointerEventData e)
                 {
@@ -269,7 +269,7 @@ public class PanelActionMediator : Mediator
                         EventListener.Get(toggle.gameObject).onLeftClick = delegate (PointerEventData e)
                         {
                             // Stop resets the remembered selection to the stop toggle.
-                            index_RightClick = 0;
+                            index_Selected = 0;
                             CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall()
                             {
                                 Namespace = "AppMain",
@@ -318,7 +318,7 @@ public class PanelActionMediator : Mediator
                         {
                             // Stored as index + 1 because the remembered value counts toggle
                             // positions, stop included.
-                            index_RightClick = index + 1;
+                            index_Selected = index + 1;
                             CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall()
                             {
                                 Namespace = "AppMain",
@@ -352,7 +352,7 @@ public class PanelActionMediator : Mediator
 
                     // Same selection restore as the 3D branch, compared against the toggle
                     // position.
-                    if (i == index_RightClick) toggle.GetComponent<Toggle>().isOn = true;
+                    if (i == index_Selected) toggle.GetComponent<Toggle>().isOn = true;
 
                     EventListener.Get(toggle.gameObject).onDrag = delegate (PointerEventData e)
                     {
