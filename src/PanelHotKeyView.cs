@@ -19,8 +19,8 @@ public class PanelHotKeyView : MonoBehaviour
 
     public Sprite[] mainKeySprites;
 
-    private Sprite dfuSprite1;
-    private Sprite dfuSprite2;
+    private Sprite defaultBtnSprite;
+    private Sprite defaultSlotSprite;
 
     // Start is called before the first frame update
     void Start()
@@ -28,8 +28,8 @@ public class PanelHotKeyView : MonoBehaviour
         // Keeps the icon image each prefab starts with as the fallback for slots whose icon
         // texture fails to load. Image [1] is the icon, since [0] is the element's own background
         // Image.
-        dfuSprite1 = btnsHotKey[0].gameObject.GetComponentsInChildren<Image>()[1].sprite;
-        dfuSprite2 = objHotKeySettings[0].GetComponentsInChildren<Image>()[1].sprite;
+        defaultBtnSprite = btnsHotKey[0].gameObject.GetComponentsInChildren<Image>()[1].sprite;
+        defaultSlotSprite = objHotKeySettings[0].GetComponentsInChildren<Image>()[1].sprite;
 
         tgExpand.onValueChanged.AddListener(OnTgExpandChanged);
         // Hotkey data must be loaded before InitHotKey reads models.
@@ -157,7 +157,7 @@ public class PanelHotKeyView : MonoBehaviour
                             HotKeyData.data.ClearItemIcon(index);
 
                             btnHotKeySetting.GetComponentInChildren<Text>().text = "";
-                            btnHotKeySetting.GetComponentsInChildren<Image>()[1].sprite = dfuSprite2;
+                            btnHotKeySetting.GetComponentsInChildren<Image>()[1].sprite = defaultSlotSprite;
 
                             AppMain.HotKeyData.Instance2Json();
                             CdMsg.ProcessSender.Instance.DoProcessCall(new FunCall
@@ -199,7 +199,7 @@ public class PanelHotKeyView : MonoBehaviour
                         btnHotKey.GetComponentsInChildren<Image>()[1].sprite = sp;
                     }
                     else
-                        btnHotKey.GetComponentsInChildren<Image>()[1].sprite = dfuSprite1;
+                        btnHotKey.GetComponentsInChildren<Image>()[1].sprite = defaultBtnSprite;
                 }
             }
         }
@@ -227,7 +227,7 @@ public class PanelHotKeyView : MonoBehaviour
                         btnHotKeySetting.GetComponentsInChildren<Image>()[1].sprite = sp;
                     }
                     else
-                        btnHotKeySetting.GetComponentsInChildren<Image>()[1].sprite = dfuSprite2;
+                        btnHotKeySetting.GetComponentsInChildren<Image>()[1].sprite = defaultSlotSprite;
                 }
             }
         }
