@@ -158,11 +158,11 @@ public class PanelDefaultExpMediator : Mediator
                                 // Slot index is its sibling index minus one, so each slot is
                                 // assumed to sit one place after a leading child; for example the
                                 // third child (sibling 2) maps to model 1.
-                                int index1 = results[j].gameObject.transform.GetSiblingIndex() - 1;
-                                ModelHotKey modelHotKey = HotKeyData.data.models[index1];
+                                int hotKeyIndex = results[j].gameObject.transform.GetSiblingIndex() - 1;
+                                ModelHotKey modelHotKey = HotKeyData.data.models[hotKeyIndex];
                                 // The old icon is cleared before the slot's fields are overwritten
                                 // with the dragged expression.
-                                HotKeyData.data.ClearItemIcon(index1);
+                                HotKeyData.data.ClearItemIcon(hotKeyIndex);
                                 modelHotKey.name = HotKeyDragObj.hotkey.name;
                                 modelHotKey.mapId = HotKeyDragObj.hotkey.mapId;
                                 modelHotKey.type = HotKeyDragObj.hotkey.type;

@@ -117,9 +117,9 @@ public class PanelExpressionMediator : Mediator
                 }
                 break;
             case "set_exp":
-                int man = (int)notification.Body;
+                int tabIndex = (int)notification.Body;
                 // The body is a tab index. Turning that toggle on raises OnValueChanged for it.
-                View.tgs[man].isOn = true;
+                View.tgs[tabIndex].isOn = true;
                 break;
             default:
                 break;
