@@ -559,7 +559,7 @@ public class PanelEditExpView : MonoBehaviour
         {
             // Rounded to 5 decimals; faceInfo.expressions needs at least as many entries as there
             // are sliders.
-            float value = (float) Math.Round((double)faceInfo.expressions[i], 5);
+            float value = (float) Math.Round(faceInfo.expressions[i], 5);
             sliderInputs[i].SetValue(value);
         }
         isSetValue = false;
