@@ -12,7 +12,7 @@ public class ExpMapperTextRoll : MonoBehaviour {
     public float offset;
     public float blank;
 
-    private string temp;
+    private string lastText;
     private bool rolling = true;
     private float timer;
     private Vector3 defPos;
@@ -25,7 +25,7 @@ public class ExpMapperTextRoll : MonoBehaviour {
     void OnEnable() {
         defPos = text.transform.localPosition;        
         areaWidth = transform.parent.GetComponent<RectTransform>().rect.width;
-        temp = text.text;
+        lastText = text.text;
     }
     void OnDisable() {
         text.transform.localPosition = defPos;
@@ -34,10 +34,10 @@ public class ExpMapperTextRoll : MonoBehaviour {
     }
 
     void Update() {
-        if(text.text != temp) {
+        if(text.text != lastText) {
             text.transform.localPosition = defPos;
             timer = 0;
-            temp = text.text;
+            lastText = text.text;
         }
 
         // Scrolls only when the text is wider than the visible area minus offset.
