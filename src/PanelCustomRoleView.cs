@@ -58,7 +58,7 @@ public class PanelCustomRoleView : MonoBehaviour
         AppFacade.Instance.SendNotification("show_create", true);
         AppFacade.Instance.SendNotification("show_create1", true);
         AppFacade.Instance.SendNotification("reset_create1");
-        AppFacade.Instance.SendNotification("set_left", 3);
+        AppFacade.Instance.SendNotification("set_left", (int)LeftButtonEvent.RoleFaceFrame);
         AppFacade.Instance.SendNotification("show_role", false);
     }
 
@@ -173,7 +173,7 @@ public class PanelCustomRoleView : MonoBehaviour
 
     void SetSelected(string id)
     {
-        AppMain.SceneData.data.cache.roleType = 1;
+        AppMain.SceneData.data.cache.roleType = (int)RoleType.CustomRole;
         AppMain.SceneData.data.cache.roleIndex = id;
         AppMain.SceneData.data.cache.tabIndex= 1;
     }
@@ -189,7 +189,7 @@ public class PanelCustomRoleView : MonoBehaviour
         {
             var roleType = cacheData.roleType;
 
-            if (roleType == 1)
+            if (roleType == (int)RoleType.CustomRole)
             {
                 return cacheData.roleIndex;
             }
@@ -252,7 +252,7 @@ public class PanelCustomRoleView : MonoBehaviour
         });
         SetSelected(CustomRoleData.selId);
         messageBox_manager.Close();
-        AppFacade.Instance.SendNotification("set_left", 3);
+        AppFacade.Instance.SendNotification("set_left", (int)LeftButtonEvent.RoleFaceFrame);
         AppFacade.Instance.SendNotification("show_create", true);
         AppFacade.Instance.SendNotification("show_create1", false);
         AppFacade.Instance.SendNotification("show_roleSetting", true);
@@ -271,7 +271,7 @@ public class PanelCustomRoleView : MonoBehaviour
     public void OnClick_Save()
     {
         messageBox_manager.Close();
-        AppFacade.Instance.SendNotification("set_left", 3);
+        AppFacade.Instance.SendNotification("set_left", (int)LeftButtonEvent.RoleFaceFrame);
         AppFacade.Instance.SendNotification("show_create", true);
         AppFacade.Instance.SendNotification("show_roleSetting", true);
         gameObject.SetActive(false);

@@ -119,7 +119,7 @@ public class PanelDefaultRoleView : MonoBehaviour
 
     void SetSelected(string id)
     {
-        AppMain.SceneData.data.cache.roleType = 0;
+        AppMain.SceneData.data.cache.roleType = (int)RoleType.Default;
         AppMain.SceneData.data.cache.roleIndex = id;
         AppMain.SceneData.data.cache.tabIndex = 0;
     }
@@ -135,7 +135,7 @@ public class PanelDefaultRoleView : MonoBehaviour
         {
             var roleType = cacheData.roleType;
             int roleIndex = -1;
-            if (roleType == 0 && int.TryParse(cacheData.roleIndex, out roleIndex))
+            if (roleType == (int)RoleType.Default && int.TryParse(cacheData.roleIndex, out roleIndex))
             {
                 return roleIndex;
             }
@@ -149,7 +149,7 @@ public class PanelDefaultRoleView : MonoBehaviour
         if (cacheData != null && cacheData.roleType != -1 && !string.IsNullOrEmpty(cacheData.roleIndex))
         {
             var roleType = cacheData.roleType;
-            if (roleType == 1)
+            if (roleType == (int)RoleType.CustomRole)
             {
                 return cacheData.roleIndex;
             }

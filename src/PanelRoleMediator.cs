@@ -61,7 +61,7 @@ public class PanelRoleMediator : Mediator
             // With no cache, the default is activated but nothing is recorded.
             if (cache != null)
             {
-                cache.roleType = 0;
+                cache.roleType = (int)AppMain.RoleType.Default;
                 cache.roleIndex = "2";
             }
         }

@@ -40,7 +40,7 @@ public class PanelRoleSettingMediator :Mediator {
                 }
                 else
                 {
-                    Facade.SendNotification("set_left", 3);
+                    Facade.SendNotification("set_left", (int)LeftButtonEvent.RoleFaceFrame);
                     View.OnExitClick();
                 }
             }
