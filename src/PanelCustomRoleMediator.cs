@@ -85,11 +85,11 @@ public class PanelCustomRoleMediator : PureMVC.Patterns.Mediator
             // The id is stored as the GameObject name, and selection compares ids.
             newToggle.name = CustomRoleData.data.roles[i].id;
 
-            Texture2D temp = LoadUtils.loadTexture(CustomRoleData.data.roles[i].icon);
+            Texture2D icontex = LoadUtils.loadTexture(CustomRoleData.data.roles[i].icon);
             Transform imageTrans = newToggle.transform.Find("front");
-            if (temp)
+            if (icontex)
             {
-                Sprite sprite = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0, 0));
+                Sprite sprite = Sprite.Create(icontex, new Rect(0, 0, icontex.width, icontex.height), new Vector2(0, 0));
                 imageTrans.GetComponent<Image>().sprite = sprite;
             }
 

@@ -161,10 +161,10 @@ public class PanelVRMRoleView : MonoBehaviour {
             newToggle.transform.SetParent(group, false);
             newToggle.GetComponent<Toggle>().group = togglegroup;
             Transform imageTrans = newToggle.transform.Find("front");
-            Texture2D temp = LoadUtils.loadTexture(VRMRoleData.data.roles[i].icon);
-            if (temp)
+            Texture2D icontex = LoadUtils.loadTexture(VRMRoleData.data.roles[i].icon);
+            if (icontex)
             {
-                Sprite sprite = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0, 0));
+                Sprite sprite = Sprite.Create(icontex, new Rect(0, 0, icontex.width, icontex.height), new Vector2(0, 0));
                 imageTrans.GetComponent<Image>().sprite = sprite;
             }
 
@@ -366,10 +366,10 @@ public class PanelVRMRoleView : MonoBehaviour {
         if (role == null || string.IsNullOrEmpty(role.vrm))
             return;
 
-        var temp = LoadModelTemp(role.vrm);
-        if (temp == null)
+        var model = LoadModelTemp(role.vrm);
+        if (model == null)
             return;
-        var sms = temp.GetComponentsInChildren<SkinnedMeshRenderer>();
+        var sms = model.GetComponentsInChildren<SkinnedMeshRenderer>();
         if (role.runtimeConfigInfo == null || role.runtimeConfigInfo.bsInfo == null || role.runtimeConfigInfo.bsInfo.Count == 0)
         {
             role.runtimeConfigInfo = new RuntimeConfig();
@@ -381,16 +381,16 @@ public class PanelVRMRoleView : MonoBehaviour {
             }
             for (int j = 0; j < sms.Length; j++)
             {
-                var k = sms[j];
-                if (k && k.sharedMesh)
+                var sm = sms[j];
+                if (sm && sm.sharedMesh)
                 {
-                    for (int i = 0; i < k.sharedMesh.blendShapeCount; i++)
+                    for (int i = 0; i < sm.sharedMesh.blendShapeCount; i++)
                     {
                         BsQudongElement tempBSQ = new BsQudongElement();
                         tempBSQ.idx_mesh = j;
                         tempBSQ.idx_bs_in_mesh = i;
-                        tempBSQ.mesh_name = k.name;
-                        tempBSQ.bs_name = k.sharedMesh.GetBlendShapeName(i);
+                        tempBSQ.mesh_name = sm.name;
+                        tempBSQ.bs_name = sm.sharedMesh.GetBlendShapeName(i);
                         tempBSQ.idx_bs_use = 0;
                         tempBSQ.bias = 0;
                         tempBSQ.gain = 1;
@@ -428,7 +428,7 @@ public class PanelVRMRoleView : MonoBehaviour {
             }
         }
         // The model was loaded only to read its meshes, so the scene copy is destroyed afterwards.
-        UnityEngine.Object.Destroy(temp);
+        UnityEngine.Object.Destroy(model);
     }
 
     void AutoMapperAnimoji()
