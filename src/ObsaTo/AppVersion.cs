@@ -134,8 +134,8 @@ namespace ObsaTo
                 throw new ArgumentException("Illegal version integer.");
             }
             // Secondary comes from the middle two digits: (10203 % 10000) / 100 = 2.
-            int secondary = (appVersionInt % ChiefVersionMod) / 100;
-            int patch = appVersionInt % 100;
+            int secondary = (appVersionInt % ChiefVersionMod) / SecondaryVersionMod;
+            int patch = appVersionInt % PatchVersionMd;
             ChiefVersion = chief;
             SecondaryVersion = secondary;
             PatchVersion = patch;
@@ -273,7 +273,7 @@ namespace ObsaTo
                 Debug.LogError("AppVersion Parse String segments.Length is invalid :" + segments.Length);
                 return false;
             }
-            if (!int.TryParse(segments[0], out chief) || chief < 0 || chief > 99)
+            if (!int.TryParse(segments[0], out chief) || chief < 0 || chief > ChiefVersionMaxValue)
             {//大版本号只能是非负整数，最多两位
                 Debug.LogError("AppVersion Parse String chief is not int:" + segments[0]);
                 return false;
@@ -283,7 +283,7 @@ namespace ObsaTo
             { //版本号只有一节的时候这样处理
                 return true;
             }
-            if (!int.TryParse(segments[1], out secondary) || secondary < 0 || secondary > 99)
+            if (!int.TryParse(segments[1], out secondary) || secondary < 0 || secondary > SecondaryVersionMaxValue)
             {
                 Debug.LogError("AppVersion Parse String secondary is not int:" + segments[1]);
                 return false;
@@ -293,7 +293,7 @@ namespace ObsaTo
                 return true;
             }
 
-            if (!int.TryParse(segments[2], out patch) || patch < 0 || patch > 99)
+            if (!int.TryParse(segments[2], out patch) || patch < 0 || patch > PatchVersionMaxValue)
             { //段位只能是非负整数，最多两位
                 Debug.LogError("AppVersion Parse String patch is not int:" + segments[2]);
                 return false;
