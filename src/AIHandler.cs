@@ -1216,7 +1216,7 @@ public class AIHandler : MonoBehaviour
                         // The first three columns are degrees turned into radians (π/180) and go
                         // into the head-rotation slots; the rest go to expressions shifted down by
                         // 3. A line longer than 56 values runs past expressions.
-                        cur_info[0].extend_exps[i] = 0.017453292f * expScript[i];
+                        cur_info[0].extend_exps[i] = Mathf.Deg2Rad * expScript[i];
                     } else {
                         cur_info[0].expressions[i - 3] = expScript[i];
                     }

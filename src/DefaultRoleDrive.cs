@@ -142,10 +142,10 @@ public class DefaultRoleDrive : MonoBehaviour
             float factor = 0.5f;//头部转动的幅值系数
             float factor2 = 0.7f;//chest部转动幅值系数
             //头部动作执行
-            human2skeleton["Neck"].localEulerAngles = new Vector3(-extend_exps[1] * 57.295776f, -extend_exps[0] * 57.295776f, extend_exps[2] * 57.295776f) * factor;
+            human2skeleton["Neck"].localEulerAngles = new Vector3(-extend_exps[1] * Mathf.Rad2Deg, -extend_exps[0] * Mathf.Rad2Deg, extend_exps[2] * Mathf.Rad2Deg) * factor;
             // The chest follows the same angles at a smaller scale: 0.6 x 0.7 = 0.42 for pitch and
             // yaw, and 0.2 x 0.7 = 0.14 for roll.
-            human2skeleton["Chest"].localEulerAngles = new Vector3(-extend_exps[1] * 57.295776f * 0.6f, -extend_exps[0] * 57.295776f * 0.6f, extend_exps[2] * 57.295776f * 0.2f) * factor2;
+            human2skeleton["Chest"].localEulerAngles = new Vector3(-extend_exps[1] * Mathf.Rad2Deg * 0.6f, -extend_exps[0] * Mathf.Rad2Deg * 0.6f, extend_exps[2] * Mathf.Rad2Deg * 0.2f) * factor2;
             // 动态表情设置
             float[] v_bs = new float[runtimeConfigInfo.bsInfo.Count];
             for (int bi = 0; bi < runtimeConfigInfo.bsInfo.Count; bi++)

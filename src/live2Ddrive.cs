@@ -96,28 +96,28 @@ public class live2Ddrive : MonoBehaviour
                 else if (param.Id == "ParamAngleX" || param.Id == "PARAM_ANGLE_X")
                 {
                     // Radians to degrees for the head angles, e.g. 0.1 rad gives about 5.7.
-                    param.Value = 57.295776f * curInfo_face.extend_exps[0];
+                    param.Value = Mathf.Rad2Deg * curInfo_face.extend_exps[0];
                 }
                 else if (param.Id == "ParamAngleY" || param.Id == "PARAM_ANGLE_Y")
                 {
-                    param.Value = 57.295776f * curInfo_face.extend_exps[1];
+                    param.Value = Mathf.Rad2Deg * curInfo_face.extend_exps[1];
                 }
                 else if (param.Id == "ParamAngleZ" || param.Id == "PARAM_ANGLE_Z")
                 {
-                    param.Value = 57.295776f * curInfo_face.extend_exps[2];
+                    param.Value = Mathf.Rad2Deg * curInfo_face.extend_exps[2];
                 }
                 else if (param.Id == "ParamBodyAngleX" || param.Id == "PARAM_BODY_ANGLE_X")
                 {
                     // The body turns with 30% of the head angle.
-                    param.Value = 57.295776f * curInfo_face.extend_exps[0] * 0.3f;
+                    param.Value = Mathf.Rad2Deg * curInfo_face.extend_exps[0] * 0.3f;
                 }
                 else if (param.Id == "ParamBodyAngleY" || param.Id == "PARAM_BODY_ANGLE_Y")
                 {
-                    param.Value = 57.295776f * curInfo_face.extend_exps[1] * 0.3f;
+                    param.Value = Mathf.Rad2Deg * curInfo_face.extend_exps[1] * 0.3f;
                 }
                 else if (param.Id == "ParamBodyAngleZ" || param.Id == "PARAM_BODY_ANGLE_Z")
                 {
-                    param.Value = 57.295776f * curInfo_face.extend_exps[2] * 0.3f;
+                    param.Value = Mathf.Rad2Deg * curInfo_face.extend_exps[2] * 0.3f;
                 }
 
             }
