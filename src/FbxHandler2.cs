@@ -86,8 +86,7 @@ public static class FbxHandler2
     /// </summary>
     public static string ReadStringFromPointer(IntPtr pointer)
     {
-        string str = Marshal.PtrToStringAnsi(pointer);
-        return str;
+        return Marshal.PtrToStringAnsi(pointer);
     }
 
     /// <summary>

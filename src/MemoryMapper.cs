@@ -85,15 +85,13 @@ public class MemoryMapper
 
     public static T Read<T>(int index = 0) where T : struct
     {
-        T t;
         try
         {
             InitMemory(index);
             mutexs[index].WaitOne();
             using (MemoryMappedViewAccessor accessor = memoryMappers[index].CreateViewAccessor())
             {
-                t = Marshal.PtrToStructure<T>(accessor.SafeMemoryMappedViewHandle.DangerousGetHandle() + index);
-                return t;
+                return Marshal.PtrToStructure<T>(accessor.SafeMemoryMappedViewHandle.DangerousGetHandle() + index);
             }
         }
         finally

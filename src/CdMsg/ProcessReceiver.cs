@@ -268,8 +268,7 @@ namespace CdMsg
                     }
             }
 
-            IntPtr ret = CallWindowProcA(oldWndProcPtr, hWnd, msg, wParam, lParam);
-            return ret;
+            return CallWindowProcA(oldWndProcPtr, hWnd, msg, wParam, lParam);
         }
 
         #endregion

@@ -128,14 +128,12 @@ namespace CdMsg
 
         private object SendData(IntPtr pData, ushort wDataSize)
         {
-            var rcvWnd = RcvWnd;
-
             COPYDATASTRUCT cds;
             cds.lpData = pData;
             cds.dwData = (IntPtr)(IDT_ASYNCHRONISM);
             cds.cbData = wDataSize;
 
-            IntPtr RetPtr = SendMessage(RcvWnd, WM_COPYDATA, (int)WindowsTools.ThisWnd, ref cds);
+            SendMessage(RcvWnd, WM_COPYDATA, (int)WindowsTools.ThisWnd, ref cds);
 
             return true;
         }
