@@ -152,7 +152,7 @@ namespace CdMsg
                         {
                             if (MainProcess.GetInstance() != null)
                             {
-                                const float scale = 1.6931217f;
+                                const float scale = AppVar.MainDefAspect;
                                 int fwSide = wParam.ToInt32();
                                 switch (fwSide)
                                 {
