@@ -50,7 +50,7 @@ public class UIProcess: MonoBehaviour
     {
         // The window is restored and focused first, because this can be triggered by a call from
         // the other process while it is hidden.
-        WindowsTools.ShowWindow(WindowsTools.ThisWnd, 1);
+        WindowsTools.ShowWindow(WindowsTools.ThisWnd, WindowsTools.SW_NORMAL);
         WindowsTools.SetWindowForeground(WindowsTools.ThisWnd);
         messageBox_manager.getDoubleButton("退出确认", "确认要退出程序？", "是", "否", new UnityEngine.Events.UnityAction(() => {
             // The flag must be set before Application.Quit, or QuitCancelAsk would cancel the quit
@@ -123,7 +123,7 @@ public class UIProcess: MonoBehaviour
 
     static void HandleRunningInstance(Process instance)
     {
-       WindowsTools.ShowWindowAsync(instance.MainWindowHandle, 1);
+       WindowsTools.ShowWindowAsync(instance.MainWindowHandle, WindowsTools.SW_NORMAL);
        WindowsTools.SetForegroundWindow(instance.MainWindowHandle);
     }
 }
