@@ -159,15 +159,15 @@ public class vrmDrive : MonoBehaviour {
             }
             //angle
 
-            var kk = AIHandler.cur_info[0].extend_exps;
+            var extendExps = AIHandler.cur_info[0].extend_exps;
             // The neck gets half the head angle and the chest a further reduced share (0.6 or 0.2
             // per axis, then 0.7), so the turn is spread across the spine.
             float headScale = 0.5f;
             float chestScale = 0.7f;
             // extend_exps holds angles in radians; pitch and yaw are negated to mirror the tracked
             // head onto the avatar.
-            human2skeleton["Neck"].localEulerAngles = new Vector3(-kk[1] * Mathf.Rad2Deg, -kk[0] * Mathf.Rad2Deg, kk[2] * Mathf.Rad2Deg) * headScale;
-            human2skeleton["Chest"].localEulerAngles = new Vector3(-kk[1] * Mathf.Rad2Deg * 0.6f, -kk[0] * Mathf.Rad2Deg * 0.6f, kk[2] * Mathf.Rad2Deg * 0.2f)*chestScale;
+            human2skeleton["Neck"].localEulerAngles = new Vector3(-extendExps[1] * Mathf.Rad2Deg, -extendExps[0] * Mathf.Rad2Deg, extendExps[2] * Mathf.Rad2Deg) * headScale;
+            human2skeleton["Chest"].localEulerAngles = new Vector3(-extendExps[1] * Mathf.Rad2Deg * 0.6f, -extendExps[0] * Mathf.Rad2Deg * 0.6f, extendExps[2] * Mathf.Rad2Deg * 0.2f)*chestScale;
 
             if (AIHandler.body) {
                 var bodyInfo = AIHandler.cur_body_info[0];
