@@ -1214,8 +1214,8 @@ public class VirtualArchorHandler : MonoBehaviour
                     {
                         meshes[runtimeConfigInfo.bsInfo[i].idx_mesh].GetComponent<SkinnedMeshRenderer>().SetBlendShapeWeight(runtimeConfigInfo.bsInfo[i].idx_bs_in_mesh, 100 * coef[i]);
 
-                        string[] eyes_v = { "A28", "A29", "A30", "A31", "A36", "A37", "A44", "A45", "A46",  "A47", "A48", "A49" };
-                        if (runtimeConfigInfo.bsInfo[i].mesh_name.Contains("lian") && CheckContains(eyes_v, runtimeConfigInfo.bsInfo[i].bs_name))
+                        string[] mouth_v = { "A28", "A29", "A30", "A31", "A36", "A37", "A44", "A45", "A46",  "A47", "A48", "A49" };
+                        if (runtimeConfigInfo.bsInfo[i].mesh_name.Contains("lian") && CheckContains(mouth_v, runtimeConfigInfo.bsInfo[i].bs_name))
                         {
                             // Overwrites the stored config for these shapes every frame from the
                             // inspector values, so any edited gain or max_v is lost.
