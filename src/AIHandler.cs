@@ -1274,14 +1274,14 @@ public class AIHandler : MonoBehaviour
     public void SetAutoWink(bool value, float rate, float winkSpeed) {
         autoWink = value;
         if (value) {
-            StartCoroutine(GetAutoWindValue(rate, winkSpeed));
+            StartCoroutine(GetAutoWinkValue(rate, winkSpeed));
         } else {
             // Stops every coroutine on this component, not only the wink.
             StopAllCoroutines();
         }
     }
 
-    IEnumerator GetAutoWindValue(float rate, float winkSpeed) {
+    IEnumerator GetAutoWinkValue(float rate, float winkSpeed) {
         while (autoWink) {
             // The number of frames each half of a wink takes is estimated from the current frame
             // time. If winkSpeed is shorter than one frame, winkCount is 0 and the divisions give
