@@ -261,8 +261,8 @@ namespace CdMsg
                     break;
                 case WM_COPYDATA:
                     {
-                        COPYDATASTRUCT mystr = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
-                        string msgStr = Marshal.PtrToStringAnsi(mystr.lpData);
+                        COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
+                        string msgStr = Marshal.PtrToStringAnsi(cds.lpData);
                         OnReceiveMsg?.Invoke(msgStr);
                         return returnData;
                     }
