@@ -97,18 +97,18 @@ public class Live2DBSMapperUtility
             }
             if(key.Contains('_'))
             {
-                var keyChar = key.Split('_');
+                var keyParts = key.Split('_');
                 for (int i = 0; i < matchList.Length; i++)
                 {
                     times = 0;
-                    foreach (string s in keyChar)
+                    foreach (string s in keyParts)
                     {
                         //模糊匹配
                         if (matchList[i].Contains(s)){
                             times++;
-                            if ((float)times / keyChar.Length > percent)
+                            if ((float)times / keyParts.Length > percent)
                             {
-                                percent = (float)times / keyChar.Length;
+                                percent = (float)times / keyParts.Length;
                                 valueIndex = i;
                             }
                         }
