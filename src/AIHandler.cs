@@ -1216,7 +1216,7 @@ public class AIHandler : MonoBehaviour
                         // The first three columns are degrees turned into radians (π/180) and go
                         // into the head-rotation slots; the rest go to expressions shifted down by
                         // 3. A line longer than 56 values runs past expressions.
-                        cur_info[0].extend_exps[i] = 0.017453292f * expScript[i];
+                        cur_info[0].extend_exps[i] = Mathf.Deg2Rad * expScript[i];
                     } else {
                         cur_info[0].expressions[i - 3] = expScript[i];
                     }
@@ -1274,14 +1274,14 @@ public class AIHandler : MonoBehaviour
     public void SetAutoWink(bool value, float rate, float winkSpeed) {
         autoWink = value;
         if (value) {
-            StartCoroutine(GetAutoWindValue(rate, winkSpeed));
+            StartCoroutine(GetAutoWinkValue(rate, winkSpeed));
         } else {
             // Stops every coroutine on this component, not only the wink.
             StopAllCoroutines();
         }
     }
 
-    IEnumerator GetAutoWindValue(float rate, float winkSpeed) {
+    IEnumerator GetAutoWinkValue(float rate, float winkSpeed) {
         while (autoWink) {
             // The number of frames each half of a wink takes is estimated from the current frame
             // time. If winkSpeed is shorter than one frame, winkCount is 0 and the divisions give

@@ -152,7 +152,7 @@ namespace CdMsg
                         {
                             if (MainProcess.GetInstance() != null)
                             {
-                                const float scale = 1.6931217f;
+                                const float scale = AppVar.MainDefAspect;
                                 int fwSide = wParam.ToInt32();
                                 switch (fwSide)
                                 {
@@ -261,15 +261,14 @@ namespace CdMsg
                     break;
                 case WM_COPYDATA:
                     {
-                        COPYDATASTRUCT mystr = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
-                        string msgStr = Marshal.PtrToStringAnsi(mystr.lpData);
+                        COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
+                        string msgStr = Marshal.PtrToStringAnsi(cds.lpData);
                         OnReceiveMsg?.Invoke(msgStr);
                         return returnData;
                     }
             }
 
-            IntPtr ret = CallWindowProcA(oldWndProcPtr, hWnd, msg, wParam, lParam);
-            return ret;
+            return CallWindowProcA(oldWndProcPtr, hWnd, msg, wParam, lParam);
         }
 
         #endregion
