@@ -27,7 +27,6 @@ int main(int argc, char **argv)
     if (!game)
         return 1;
     argv[0] = path;
-    int code = mono_jit_exec(domain, game, argc, argv);
-    mono_jit_cleanup(domain);
-    return code;
+    /* the exit code at once: the runtime's cleanup would wait for the console thread, blocked in its read */
+    return mono_jit_exec(domain, game, argc, argv);
 }

@@ -15,16 +15,18 @@ public class SplitModeTests
     const string Yes = "click UI_root/messageBox_doubleButton/button1";
 
     /// <summary>
-    /// Runs split mode's programs (AppVar's names) with their commands, each started once the first runs (it writes
-    /// the camera frame), and waits until all have ended. They run in a process space of their own, as on a machine
-    /// of their own: the programs look each other up by name among all the machine's processes.
+    /// Runs split mode's programs (AppVar's names) with their arguments and commands, each started once the first
+    /// runs (it writes the camera frame), and waits until all have ended. Each reads its commands from a console that
+    /// stays open, as a terminal does. They run in a process space of their own, as on a machine of their own: the
+    /// programs look each other up by name among all the machine's processes.
     /// </summary>
-    static Output[] RunTogether(GameProcess game, params (string program, string[] commands)[] runs)
+    static Output[] RunTogether(GameProcess game, params (string program, string args, string[] commands)[] runs)
     {
         string io = Path.Combine(game.DataDir, "io");
         Directory.CreateDirectory(io);
         var psi = new ProcessStartInfo("unshare", "--pid --fork --kill-child --mount-proc bash -c "
-            + "'i=0; for p in \"$@\"; do \"$p\" true < \"$IO/in$i\" > \"$IO/out$i\" 2> \"$IO/err$i\" & "
+            + "'i=0; for p in \"$@\"; do mkfifo \"$IO/con$i\"; \"$p\" $(cat \"$IO/args$i\") < \"$IO/con$i\" > \"$IO/out$i\" 2> \"$IO/err$i\" & "
+            + "exec {con}> \"$IO/con$i\"; cat \"$IO/in$i\" >&$con; "
             + "[ $i = 0 ] && for t in $(seq 600); do [ -f \"$FRAME\" ] && break; sleep 0.1; done; i=$((i+1)); done; wait' bash")
         {
             UseShellExecute = false,
@@ -33,6 +35,7 @@ public class SplitModeTests
         for (int i = 0; i < runs.Length; i++)
         {
             File.WriteAllLines(Path.Combine(io, "in" + i), runs[i].commands);
+            File.WriteAllText(Path.Combine(io, "args" + i), runs[i].args);
             psi.Arguments += " " + Path.Combine(GameProcess.Root, "out", runs[i].program, runs[i].program + ".exe");
         }
         psi.EnvironmentVariables["GAME_DATA_DIR"] = game.DataDir;
@@ -55,7 +58,7 @@ public class SplitModeTests
     /// <summary>The view, then the menu, each with its commands.</summary>
     internal static (Output view, Output menu) RunBoth(GameProcess game, string[] view, string[] menu)
     {
-        var o = RunTogether(game, (AppVar.MainName, view), (AppVar.UIName, menu));
+        var o = RunTogether(game, (AppVar.MainName, "true", view), (AppVar.UIName, "true", menu));
         return (o[0], o[1]);
     }
 
@@ -80,11 +83,23 @@ public class SplitModeTests
     {
         using (var game = new GameProcess())
         {
-            var o = RunTogether(game, (AppVar.MainName, new[] { "frames 30", "wait 6", "window", "quit" }), (AppVar.MainName, new[] { "frames 300", "window" }));
+            var o = RunTogether(game, (AppVar.MainName, "true", new[] { "frames 30", "wait 6", "window", "quit" }), (AppVar.MainName, "true", new[] { "frames 300", "window" }));
             Assert.DoesNotContain("ok", o[1].Stdout);
             Assert.Contains("Has Instance exist", o[1].Stderr);
             Assert.Contains("normal", o[0].Of("window"));
             Assert.True(o[0].Ended);
+        }
+    }
+
+    [Fact]
+    public void TheView_StartedAsTheLauncherStartsIt_EndsByItsCloseButton_AndSoDoesTheMenuOnItsQuit()
+    {
+        using (var game = new GameProcess())
+        {
+            var o = RunTogether(game, (AppVar.MainName, "", new[] { "frames 30", "wait 8", "click Canvas_TopBar/TopBar/btnClose" }),
+                (AppVar.UIName, "true asddd sadef", new[] { "frames 30", "wait 14", "quit", "frames 3", Yes }));
+            Assert.Equal("ok", o[1].Of(Yes));
+            Assert.True(o[1].Ended);
         }
     }
 
