@@ -312,8 +312,12 @@ public class PsdCharacterRuleTests
         HttpHelper.OnDownLoadCompleted = (psd, msg) => { message = msg; reported.Set(); };
         try
         {
-            // the register route answers "key:secret", not JSON
-            HttpHelper.AsyncPostJson("https://ai-api.example/belridex/api/register", role.fbx, null);
+            // the register route answers "key:secret", not JSON. Sent from a thread of its own: on a thread that holds the
+            // engine's main-thread context (this one, or a pool thread an engine test ran on), the request may go on in a
+            // frame, and no frames turn here.
+            var send = new System.Threading.Thread(() => HttpHelper.AsyncPostJson("https://ai-api.example/belridex/api/register", role.fbx, null));
+            send.Start();
+            send.Join();
             Assert.True(reported.Wait(60000));
             Assert.NotEqual("succeed", message);
         }
