@@ -65,11 +65,14 @@ public sealed class GameProcess : IDisposable
     }
 
     /// <summary>Starts the program with the commands sent so far as its console input; waits until it ends.</summary>
-    public Output Run(string arg = "true", int timeoutSeconds = 120)
+    public Output Run(string arg = "true", int timeoutSeconds = 120, string until = null)
     {
         string exe = Path.Combine(Root, "out", "Game.exe") + (arg == null ? "" : " " + arg);
-        // the login launcher starts split mode's programs: they run in a process space of the launcher's own and end with it
-        var psi = new ProcessStartInfo(arg == "login" ? "unshare" : "mono", arg == "login" ? "--pid --fork --kill-child --mount-proc mono " + exe : exe)
+        // the login launcher starts split mode's programs: they run in a process space of the launcher's own and end with it,
+        // or, given until, once the view has written its first frame and their error output shows until (at most 30 s after the launcher)
+        string shown = Path.Combine(DataDir, "shown");
+        var psi = new ProcessStartInfo(arg == "login" ? "unshare" : "mono", arg == "login" ? "--pid --fork --kill-child --mount-proc bash -c "
+            + "'mono \"$@\"; for t in $(seq 300); do [ -e \"$SHOWN\" ] && [ -e \"$FRAME\" ] && break; sleep 0.1; done' bash " + exe : exe)
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
@@ -80,12 +83,19 @@ public sealed class GameProcess : IDisposable
         };
         psi.EnvironmentVariables["GAME_DATA_DIR"] = DataDir;
         psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        psi.EnvironmentVariables["SHOWN"] = until == null ? DataDir : shown;
+        psi.EnvironmentVariables["FRAME"] = until == null ? DataDir : Path.Combine(DataDir, "DefaultCompany", "Game", "sharemap0");
         foreach (var e in Env)
             psi.EnvironmentVariables[e.Key] = e.Value;
         using (var p = Process.Start(psi))
         {
             var err = new StringBuilder();
-            p.ErrorDataReceived += (s, e) => { lock (err) err.AppendLine(e.Data); };
+            p.ErrorDataReceived += (s, e) =>
+            {
+                lock (err) err.AppendLine(e.Data);
+                if (until != null && e.Data != null && e.Data.Contains(until))
+                    File.WriteAllText(shown, "");
+            };
             p.BeginErrorReadLine();
             var outTask = p.StandardOutput.ReadToEndAsync();
             foreach (var c in commands)

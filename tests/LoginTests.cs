@@ -37,7 +37,7 @@ public class LoginTests
             // a first sign-in: no user data folder yet
             // the launcher seen every quarter second: the scan, then the confirmation, a poll of the service each
             var o = game.Send("frames 5", "click Login/objVerCode/btnSwitch", "set Login/objQRCode/tgAutoLogin true", "frames 2", "dump Login/objQRCode")
-                .Send(Enumerable.Range(0, 60).SelectMany(i => new[] { "wait 0.25", "dump Login" }).ToArray()).Run("login");
+                .Send(Enumerable.Range(0, 60).SelectMany(i => new[] { "wait 0.25", "dump Login" }).ToArray()).Run("login", until: "GetCheckFaceFromMenu");
             Assert.Contains("imgQR image=120x120", o.Of("dump Login/objQRCode"));
             var seen = o.All("dump Login").SkipWhile(d => !d.Contains("ObjQRMask")).ToList();
             Assert.NotEmpty(seen);
