@@ -12,6 +12,8 @@ public sealed class GameProcess : IDisposable
     public readonly string DataDir;
     /// <summary>Where the program keeps the user's data (FilePath.DataPath: beside the engine's persistent data folder).</summary>
     public string UserData => Path.Combine(DataDir, "DefaultCompany", "ARLiveData");
+    /// <summary>The view's camera frame for the menu (memory map slot 0), written once split mode's view runs.</summary>
+    public string Frame => Path.Combine(DataDir, "DefaultCompany", "Game", "sharemap0");
     readonly List<string> commands = new List<string>();
     /// <summary>Environment variables of the program (the device stand-in's settings, e.g. KSAVATAR_FEED).</summary>
     public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
@@ -84,7 +86,7 @@ public sealed class GameProcess : IDisposable
         psi.EnvironmentVariables["GAME_DATA_DIR"] = DataDir;
         psi.EnvironmentVariables["MONO_IOMAP"] = "all";
         psi.EnvironmentVariables["SHOWN"] = until == null ? DataDir : shown;
-        psi.EnvironmentVariables["FRAME"] = until == null ? DataDir : Path.Combine(DataDir, "DefaultCompany", "Game", "sharemap0");
+        psi.EnvironmentVariables["FRAME"] = until == null ? DataDir : Frame;
         foreach (var e in Env)
             psi.EnvironmentVariables[e.Key] = e.Value;
         using (var p = Process.Start(psi))

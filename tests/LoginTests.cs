@@ -44,7 +44,7 @@ public class LoginTests
             Assert.Contains(seen, d => d.Contains("textUserName text=\"qruser\"") && d.Contains("textLoading text=\"\""));
             Assert.True(o.Ended);
             // the view wrote its camera frame for the menu, and the menu called the view back
-            Assert.True(File.Exists(Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0")));
+            Assert.True(File.Exists(game.Frame));
             Assert.Contains("GetCheckFaceFromMenu", o.Stderr);
             o = game.Send("frames 2", "dump Login").Run("login");
             Assert.Contains("textUserName text=\"qruser\"", o.Of("dump Login"));

@@ -41,7 +41,7 @@ public class SplitModeTests
         psi.EnvironmentVariables["GAME_DATA_DIR"] = game.DataDir;
         psi.EnvironmentVariables["MONO_IOMAP"] = "all";
         psi.EnvironmentVariables["IO"] = io;
-        psi.EnvironmentVariables["FRAME"] = Path.Combine(game.DataDir, "DefaultCompany", "Game", "sharemap0");
+        psi.EnvironmentVariables["FRAME"] = game.Frame;
         using (var p = Process.Start(psi))
         {
             bool ended = p.WaitForExit(120 * 1000);
