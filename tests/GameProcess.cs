@@ -73,6 +73,7 @@ public sealed class GameProcess : IDisposable
         // the login launcher starts split mode's programs: they run in a process space of the launcher's own and end with it,
         // or, given until, once the view has written its first frame and their error output shows until (at most 30 s after the launcher)
         string shown = Path.Combine(DataDir, "shown");
+        File.Delete(shown);
         var psi = new ProcessStartInfo(arg == "login" ? "unshare" : "mono", arg == "login" ? "--pid --fork --kill-child --mount-proc bash -c "
             + "'mono \"$@\"; for t in $(seq 300); do [ -e \"$SHOWN\" ] && [ -e \"$FRAME\" ] && break; sleep 0.1; done' bash " + exe : exe)
         {
